@@ -1,0 +1,516 @@
+using FParser;
+using FlibustaConfig;
+using Resources;
+using BRruEa7YSAlvVh54Bi;
+using Archive;
+using PageGroups;
+using Converters;
+using km60i3o1UHTtITY8hXO;
+using BookCatalog;
+using InpxFormats;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+#pragma warning disable
+namespace BookExport
+{
+    class BookExporter : BaseNotify {
+        Dictionary<string, ArchiveItem> booksByName = new Dictionary<string, ArchiveItem>();
+        InpVersion mode;
+        public InpVersion GetMode() {
+            return mode;
+        }
+        public void SetMode(InpVersion value) {
+            mode = value;
+        }
+        bool stripExtensions;
+        public bool GetStripExtensions() {
+            return stripExtensions;
+        }
+        public void SetStripExtensions(bool value) {
+            stripExtensions = value;
+        }
+        public string typestring { get { return GetMode().ToString(); } }
+        string rootPath;
+        public string GetRootPath() {
+            return rootPath;
+        }
+        public void SetRootPath(string value) {
+            rootPath = value;
+        }
+        bool cancelRequested;
+        internal bool GetCancelRequested() {
+            return cancelRequested;
+        }
+        internal void SetCancelRequested(bool value) {
+            cancelRequested = value;
+        }
+        Action onCompleted;
+        internal Action GetOnCompleted() {
+            return onCompleted;
+        }
+        internal void SetOnCompleted(Action value) {
+            onCompleted = value;
+        }
+        List<PageGroup> groupList = new List<PageGroup>();
+        List<PageGroup> GroupList {
+            get { return groupList; }
+            set { groupList = value;  }
+        }
+        SortedDictionary<string, PageGroup> groups = new SortedDictionary<string, PageGroup>();
+        SortedDictionary<string, PageGroup> Groups {
+            get { return groups; }
+            set { groups = value;  }
+        }
+        List<string> missedNames = new List<string>();
+        public List<string> GetMissedNames() {
+            return missedNames;
+        }
+        public void SetMissedNames(List<string> value) {
+            missedNames = value;
+        }
+        IEnumerable<ArchiveItem> Items;
+        public BookExporter() { }
+        internal BookExporter(InpVersion typePublication, IEnumerable<ArchiveItem> items, string folder):this() {
+            SetMode(typePublication);
+            Items = items;
+            SetRootPath(folder);
+        }
+        void OperationCompleted() {
+            IsUpdating = false;
+            GetOnCompleted()?.Invoke();
+        }
+        Stopwatch stopwatch;
+        internal string LogPath;
+        internal string OutputFolder;
+        internal void Export() {
+            // Items must be non-null; the constructor taking items has to be used before Export.
+            Stopwatch sw = Stopwatch.StartNew();
+            // Two stopwatches start here: "sw" times only record loading, while "stopwatch" runs
+            // until the index is saved.
+            stopwatch = Stopwatch.StartNew(); 
+            StatusMessage = StringResolver.MffXXl85AT(4202);
+            IsUpdating = true;
+            foreach (ArchiveItem book in this.Items) {
+                try {
+                    // Add throws on a duplicate InpFileName; the exception is swallowed, so only
+                    // the first record with a given name is kept for matching, while every record
+                    // still has its flags reset below.
+                    booksByName.Add(book.item.InpFileName, book);
+                }catch(Exception) { }
+                book.HasArchive = new bool?(false);
+                book.Title = null;
+                book.item.SetCustomFileName(null);
+            }
+            if (booksByName.Count() > 0) {
+                // Extension stripping is decided once from the first record only: if it is zipped,
+                // every scanned name is cut at its first dot before lookup, so "123.fb2.zip" looks
+                // up "123".
+                SetStripExtensions(booksByName.First().Value.item.Context.mark.file.State == FileState.Zipped);
+            }
+            sw.Stop();
+            StatusMessage = StringResolver.MffXXl85AT(4248);
+            if (GetMode() == InpVersion.Folder) {
+                ScanArchives(GetRootPath());
+            }
+            if (GetMode() == InpVersion.Inp17) {
+                ScanFolder(GetRootPath());
+            }
+            OperationCompleted();
+        }
+        private void ScanArchives(string folder) {
+            foreach (string file in Directory.GetFiles(folder, StringResolver.MffXXl85AT(4302), SearchOption.TopDirectoryOnly).ToList()) {
+                try {
+                    if (GetCancelRequested()) return;
+                    string inpFileName = file.Substring(GetRootPath().Length + 1);
+                    var lines = ReadArchiveEntries(file);
+                    var books = MatchBooks(lines, true, inpFileName);
+                    AddGroup(true, file, books);
+                }
+                catch (Exception) {
+                }
+            }
+            WriteIndex();
+        }
+
+        void ScanFolder(string folder) {
+            if (GetCancelRequested()) return;
+            string name = DateConverter.tyuru0o8yT(folder);
+            // The output folder and the data file are skipped so the exporter does not index its
+            // own results.
+            if (name == SettingsStore.GetRootElementName()) { return; }
+            if (name==SettingsStore.GetDataFileName()) { return; }
+            string relativeFileName = folder.Substring(GetRootPath().Length);
+            // Only the top-level call writes the index, after all recursion has finished; nested
+            // calls just add groups.
+            var isroot=string.Compare(GetRootPath(), folder) == 0;
+            var files = Directory.GetFiles(folder).ToList();
+            var books = MatchBooks(files, false, relativeFileName);
+            AddGroup(false, folder, books);
+            foreach (var file in files) {
+                foreach (var archive in ReadArchiveFolders(file)) {
+                    relativeFileName = file.Substring(GetRootPath().Length+1);
+                    var books1 = MatchBooks(archive.Value, true, relativeFileName);
+                    AddGroup(false, file + StringResolver.MffXXl85AT(262) + archive.Key, books1);
+                }
+                if (GetCancelRequested()) return;
+
+            }
+            var folders = Directory.GetDirectories(folder).ToList();
+            foreach (var subfolder in folders) {
+                ScanFolder(subfolder);
+            }
+            if (GetCancelRequested()) return;
+            if (isroot) {
+                WriteIndex();
+            }
+        }
+        void AddGroup(bool inArchive,string file, List<ArchiveItem> books) {
+            if(books==null || books.Count == 0) return;
+            var path = DateConverter.aaDrxSvG4a(file.Substring(GetRootPath().Length));
+            string outPath = null;
+            if (inArchive) {
+                outPath = DateConverter.kSHrUnEZIn(path);
+            }
+            else {
+                outPath = DateConverter.aaDrxSvG4a(path).Replace(StringResolver.MffXXl85AT(262), StringResolver.MffXXl85AT(4316));
+            }
+            // Zip sources have their extension swapped for the index extension; other names get a
+            // suffix appended.
+            if (outPath.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                outPath = Path.ChangeExtension(outPath, StringResolver.MffXXl85AT(4334));
+            }
+            else {
+                outPath += StringResolver.MffXXl85AT(2640);
+            }
+            // Groups.Add throws if two sources map to the same output name; in ScanArchives that
+            // exception is swallowed per archive, dropping that group.
+            Groups.Add(outPath, new PageGroup(path, books));
+            AddedBooks += books.Count;
+
+        }
+        string time;
+        public string Time {
+            get { return time; }
+            set { time = value; SetProperty(StringResolver.MffXXl85AT(4052)); }
+        }
+        int addedBooks;
+        public int AddedBooks {
+            get { return addedBooks; }
+            set { addedBooks = value; SetProperty(StringResolver.MffXXl85AT(5354)); }
+        }
+        int missedBooks;
+        public int MissedBooks {
+            get { return missedBooks; }
+            set { missedBooks = value; SetProperty(StringResolver.MffXXl85AT(5378)); }
+        }
+        List<ArchiveItem> MatchBooks(List<string> lines, bool inArchive, string network) {
+            List<ArchiveItem> items = new List<ArchiveItem>(7000);
+            List<string> unMatchedFiles = new List<string>(7000);
+            for (int j = 0; j < lines.Count; j++) {
+                var name = lines[j];
+                string name1 = GetMode()==InpVersion.Folder? name: DateConverter.tyuru0o8yT(name);
+                if (string.IsNullOrWhiteSpace(name1)) continue;
+                var fileName = name1;
+                ArchiveItem book;
+                if (GetStripExtensions()) {
+                    // The first dot is used, not the last, so a name like "a.b.fb2" is looked up
+                    // as "a"; a leading dot (k == 0) leaves the name whole.
+                    var k = name1.IndexOf('.');
+                    if (k > 0) {
+                        name1 = name1.Substring(0, k);
+                    }
+                }
+                if (booksByName.TryGetValue(name1, out book)) {
+                    if (GetStripExtensions()) {
+                        book.item.SetCustomFileName(fileName);
+                    }
+                    if (inArchive) {
+                        // Inside an archive the sequence number is the entry's position in the
+                        // listing passed in, counting skipped blank entries too.
+                        book.item.SetCustomSeqNum(new int?(j));
+                    }
+                    else {
+                        ResolveSeqNum(name, book);
+                    }
+                    items.Add(book);
+                    book.ArchiveFlag = new bool?(true);
+                    if (inArchive) {
+                        book.Title = DateConverter.Cikr6xXVx7(name)?.Replace('/', '\\');
+                    }
+                    // A matched record is removed so a second file with the same name is reported
+                    // as missing rather than matched twice, and so later folders cannot reclaim
+                    // it.
+                    booksByName.Remove(name1);
+                }
+                else {
+                    unMatchedFiles.Add(name);
+                    var relname = inArchive ? name : name.Substring(GetRootPath().Length + 1);
+                    GetMissedNames().Add(DateConverter.aaDrxSvG4a(network) + StringResolver.MffXXl85AT(262) + DateConverter.aaDrxSvG4a(relname.Replace(StringResolver.MffXXl85AT(256), StringResolver.MffXXl85AT(262))));
+                }
+            }
+            lines.Clear();
+            // The input list is rewritten in place to hold only the unmatched names, so callers
+            // passing a list they still need see it emptied of matches.
+            lines.AddRange(unMatchedFiles);
+
+            // MissedBooks counts all misses so far across every call, not just this batch.
+            MissedBooks = GetMissedNames().Count;
+            return items;
+        }
+
+        void ResolveSeqNum(string name, ArchiveItem book) {
+            if (GetMode() == InpVersion.Folder) return;
+            var info = book.item; 
+            // Reset to 0 before any zip inspection, so a failed or non-matching archive still
+            // leaves a defined sequence number.
+            info.SetCustomSeqNum(new int?(0));
+            if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                var type = info.FileType.ToLower();
+                if (type==StringResolver.MffXXl85AT(4130)) return;
+                if (GetStripExtensions()) {
+                    var k0 = name.LastIndexOf('.');
+                    if (k0 > 0) {
+                        // With extensions stripped, the file type is taken from between the last
+                        // two dots, e.g. "123.fb2.zip" gives "fb2"; a name with a single dot keeps
+                        // the record's type.
+                        var k1 = name.LastIndexOf('.', k0 - 1);
+                        if (k1 > 0) {
+                            var filetype = name.Substring(k1 + 1, k0 - k1 - 1);
+                            info.SetCustomFileType(filetype);
+                        }
+                    }
+                }
+                try {
+                    var fsfiles = ZipArchive.ExafIbCaL(name, FileAccess.Read).CJf3HyDWf().Select(en => DateConverter.KEtr1K9Byo(DateConverter.FnNrKmI86h(en.oMLfCngTHf)).ToLower()).ToList();
+                    // The archive's entry names, transformed the same way, are searched first for
+                    // the record's file type, then for its file name; the first hit becomes the
+                    // sequence number.
+                    var i = fsfiles.IndexOf(type);
+                    if (i >= 0) {
+                        info.SetCustomSeqNum( new int?(i));
+                        return;
+                    }
+                    i = fsfiles.IndexOf(DateConverter.KEtr1K9Byo(DateConverter.FnNrKmI86h(info.FileName)).ToLower());
+                    if (i >= 0) {
+                        info.SetCustomSeqNum( new int?(i));
+                        return;
+                    }
+                    // Fallback for a two-entry archive whose first entry matches the fixed name:
+                    // the book is taken to be the second entry. Otherwise the number stays 0 as
+                    // set above.
+                    if(fsfiles.Count==2 && fsfiles[0]==StringResolver.MffXXl85AT(4344)) {
+                        info.SetCustomSeqNum( new int?(1));
+                        return;
+                    }
+                }
+                catch (Exception) {
+                }
+            }
+        }
+        List<string> ReadArchiveEntries(string name) {
+            List<string> items = new List<string>();
+            try {
+                if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                    var f = ZipArchive.ExafIbCaL(name, FileAccess.Read);
+                    items = f.CJf3HyDWf().Select(en => en.oMLfCngTHf).ToList();
+                    f.Dispose();
+                    return items;
+                }
+            }
+            catch (Exception) {
+            }
+            
+            return items;
+        }
+        SortedDictionary<string, List<string> > ReadArchiveFolders(string name) {
+            SortedDictionary<string, List<string> > items = new SortedDictionary<string, List<string> >();
+                
+            try {
+                if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                    var f = ZipArchive.ExafIbCaL(name, FileAccess.Read);
+                    var all = f.CJf3HyDWf().Select(en => en.oMLfCngTHf).ToList();
+                    f.Dispose();
+                    var root = all.Where(en => !en.Contains(StringResolver.MffXXl85AT(262))).ToList();
+
+
+                    // Entries without a separator form the root group under the empty key, which
+                    // sorts first in the SortedDictionary.
+                    if (root.Count > 0) items.Add("", root);
+                    foreach (var xtop in all.Where(en => en.EndsWith(StringResolver.MffXXl85AT(262))).ToList()) {
+                        all.Remove(xtop);
+                        // Entries under a folder are grouped by prefix; each entry is removed from
+                        // "all" once grouped so nested folder prefixes do not claim it again.
+                        var collection = all.Where(en => en.StartsWith(xtop) && !DateConverter.D9OrblVjJo(en, xtop.Length, '\\')).ToList();
+                        if (collection.Count > 0) {
+                            items.Add(xtop, collection);
+                            collection.ForEach(en => all.Remove(en));
+                        }
+                    }
+                    return items;
+                }
+            }
+            catch (Exception) {
+            }
+            return items;
+        }
+        void WriteVersionEntry(ZipArchive zip) {
+            if (GetMode() == InpVersion.Folder) return;
+            var ms = new MemoryStream();
+            var sw = new StreamWriter(ms);
+            sw.WriteLine(StringResolver.MffXXl85AT(4774));
+            sw.Flush();
+            ms.Position = 0;
+            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(4970), ms, DateTime.Now, null);
+        }
+        void WriteDateEntry(ZipArchive zip) {
+            var now = DateTime.Now;
+            var now_=now.ToString(StringResolver.MffXXl85AT(5002));
+            var ms = new MemoryStream();
+            var sw = new StreamWriter(ms);
+            sw.Write(now_);
+            sw.Flush();
+            ms.Position = 0;
+            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5022), ms, DateTime.Now, null);
+        }
+
+        void WriteInfoEntry(ZipArchive zip) {
+            var ms = new MemoryStream();
+            var sw = new StreamWriter(ms);
+            sw.Write(StringResolver.MffXXl85AT(5050));
+            sw.WriteLine(DateTime.Now.ToString(StringResolver.MffXXl85AT(2274), CultureInfo.GetCultureInfo(StringResolver.MffXXl85AT(2302))));
+            sw.Write(StringResolver.MffXXl85AT(5088));
+            sw.WriteLine(DateTime.Now.ToString(StringResolver.MffXXl85AT(5130)));
+            if (GetMode() == InpVersion.Folder) {
+                sw.WriteLine(StringResolver.MffXXl85AT(5154));
+            }
+            if (GetMode() == InpVersion.Inp17) {
+                sw.WriteLine(StringResolver.MffXXl85AT(5168));
+            }
+            sw.Write(StringResolver.MffXXl85AT(5182));
+            var x0 = Groups.Sum(en => en.Value.Items.Count);
+            sw.Write(x0.ToString());
+            sw.WriteLine(StringResolver.MffXXl85AT(5260));
+            sw.WriteLine(StringResolver.MffXXl85AT(5278));
+            sw.Flush();
+            ms.Position = 0;
+            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5320), ms, DateTime.Now, null);
+        }
+        string savePath;
+        public string SavePath {
+            get { return savePath; }
+            set { savePath = value; SetProperty(StringResolver.MffXXl85AT(5434)); }
+        }
+        bool isUpdating;
+        public bool IsUpdating {
+            get { return isUpdating; }
+            set { isUpdating = value; SetProperty(StringResolver.MffXXl85AT(5454)); }
+        }
+        string statusMessage;
+        public string StatusMessage {
+            get { return statusMessage; }
+            set { statusMessage = value; SetProperty(StringResolver.MffXXl85AT(5404)); }
+        }
+        void WriteIndex() {
+            ZipArchive zip=null;
+            StatusMessage = StringResolver.MffXXl85AT(4354);
+            OutputFolder = Path.Combine(GetRootPath(), SettingsStore.GetRootElementName());
+            var path = Path.Combine(OutputFolder, DateTime.Now.ToString(StringResolver.MffXXl85AT(4384)) + StringResolver.MffXXl85AT(4426));
+            LogPath = Path.Combine(OutputFolder, SettingsStore.GetLogFileName());
+            int count = 0;
+            int written = 0;
+            var ms = new MemoryStream();
+            try {
+                if (!Directory.Exists(OutputFolder)) {
+                    Directory.CreateDirectory(OutputFolder);
+                }
+                zip = ZipArchive.WVlA2ft5S(ms, null, false);
+                zip.eDfnxFtyY = true;
+                WriteVersionEntry(zip);
+                WriteInfoEntry(zip);
+                WriteDateEntry(zip);
+
+                Task t = null;
+                foreach (var kvp in Groups) {
+                    if (GetCancelRequested()) {
+                        // Cancelling mid-write throws so the catch below reports the status and
+                        // the partial archive is not saved.
+                        Exception ex = new Exception(StringResolver.MffXXl85AT(4440));
+                        throw ex;
+                    }
+                    var fileName = kvp.Key;
+                    var cards = kvp.Value.Items;
+                    var a0 = new StringBuilder();
+                    foreach (var card in cards) {
+                        var an = kvp.Value.Name;
+                        // Group names that contain the separator get a trailing one, marking them
+                        // as folder paths inside an archive.
+                        if (an.Contains(StringResolver.MffXXl85AT(262))) {
+                            an += StringResolver.MffXXl85AT(262);
+                        }
+                        a0.AppendLine(card.item.BuildInpLine(an));
+
+                        count++;
+                    }
+                    if (a0.Length > 0) {
+                        // At most one entry write runs at a time: the previous task is awaited
+                        // before the next starts, because all tasks share one zip object; group
+                        // building overlaps with the pending write.
+                        t?.Wait();
+                        t = Task.Factory.StartNew(() => {
+                            var s = fileName;
+                            var stream = new MemoryStream();
+                            var sw = new StreamWriter(stream);
+                            sw.Write(a0.ToString());
+                            sw.Flush();
+                            stream.Position = 0;
+                            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, s, stream, DateTime.Now, null);
+                            written++;
+                        });
+                    }
+
+                }
+                // The last write must finish before "written" is checked and the zip is saved.
+                t?.Wait();
+                // Nothing is saved when no group produced lines, so an empty scan leaves no index
+                // or log file.
+                if (written > 0) {
+                    zip.gb3PFKvkN(path);
+                    zip.gb3PFKvkN(LogPath);
+                    StatusMessage = StringResolver.MffXXl85AT(4458) + count.ToString() + StringResolver.MffXXl85AT(4482);
+                    SavePath = path + StringResolver.MffXXl85AT(4520) + LogPath;
+                
+                    stopwatch.Stop();
+                    // Elapsed time in seconds, e.g. 2500 ms becomes 2.5 before formatting.
+                    Time = (stopwatch.ElapsedMilliseconds / 1000.0).ToString(StringResolver.MffXXl85AT(4528));
+                    IsSavedOk = true;
+                }
+                else {
+                    StatusMessage = StringResolver.MffXXl85AT(4536);
+                }
+            } 
+            catch (Exception ex) {
+                StatusMessage = StringResolver.MffXXl85AT(4722) + ex.Message;
+            }
+            // Disposal runs on both success and failure; its own errors are ignored so IsUpdating
+            // is always cleared.
+            try {
+                zip?.Dispose();
+
+            }
+            catch { }
+            IsUpdating = false;
+        }
+        bool isSavedOk;
+        public bool IsSavedOk {
+            get { return isSavedOk; }
+            set { isSavedOk = value; SetProperty(StringResolver.MffXXl85AT(5478)); }
+        }
+    }
+}
+#pragma warning restore

@@ -1,5 +1,3 @@
-using Common.Json;
-using Core;
 using System;
 using System.Collections.Generic;
 using System.IO;

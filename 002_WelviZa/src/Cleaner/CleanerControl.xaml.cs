@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -585,22 +586,22 @@ namespace WelviZa.Cleaner
 
         private void itemcheckAllLang(object sender, RoutedEventArgs e)
         {
-            checkAllPrep(BookField.lang, true);
+            checkAllPrep(RecordProperty.lang, true);
         }
 
         private void itemuncheckAllLang(object sender, RoutedEventArgs e)
         {
-            checkAllPrep(BookField.lang, false);
+            checkAllPrep(RecordProperty.lang, false);
         }
 
         private void itemcheckAllGenre(object sender, RoutedEventArgs e)
         {
-            checkAllPrep(BookField.genre, true);
+            checkAllPrep(RecordProperty.genre, true);
         }
 
         private void itemuncheckAllGenre(object sender, RoutedEventArgs e)
         {
-            checkAllPrep(BookField.genre, false);
+            checkAllPrep(RecordProperty.genre, false);
         }
 
         /// <summary>
@@ -655,7 +656,7 @@ namespace WelviZa.Cleaner
         /// Each item is passed to click on its own, but reCalc runs once after the loop rather than
         /// per item. preDelete must exist.
         /// </summary>
-        private void checkAllPrep(BookField prep, bool val)
+        private void checkAllPrep(RecordProperty prep, bool val)
         {
             foreach (ViewItem item in preDelete.Items)
             {
@@ -766,7 +767,7 @@ namespace WelviZa.Cleaner
                 return;
             }
 
-            var targetDesc = BookField.del;
+            var targetDesc = RecordProperty.del;
             if (item is ViewSample)
             {
                 targetDesc = (item as ViewSample)!.kind;
@@ -780,15 +781,15 @@ namespace WelviZa.Cleaner
             DataGrid? destDatagrid = null;
             switch (targetDesc)
             {
-                case BookField.del:
+                case RecordProperty.del:
                     prepareTabs.SelectedIndex = 0;
                     destDatagrid = copiesDataGrid;
                     break;
-                case BookField.lang:
+                case RecordProperty.lang:
                     prepareTabs.SelectedIndex = 1;
                     destDatagrid = langDataGrid;
                     break;
-                case BookField.genre:
+                case RecordProperty.genre:
                     prepareTabs.SelectedIndex = 2;
                     destDatagrid = genreDataGrid;
                     break;

@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -120,9 +121,9 @@ namespace WelviZa.Cleaner
 
 			// The order is fixed: index 0 is DEL, 1 is Lang, 2 is Genre. reCalc assigns its lists
 			// by these indexes.
-			Items.Add(new ViewSample("DEL") { kind = BookField.del });
-			Items.Add(new ViewSample("Lang") { kind = BookField.lang });
-			Items.Add(new ViewSample("Genre") { kind = BookField.genre });
+			Items.Add(new ViewSample("DEL") { kind = RecordProperty.del });
+			Items.Add(new ViewSample("Lang") { kind = RecordProperty.lang });
+			Items.Add(new ViewSample("Genre") { kind = RecordProperty.genre });
 		}
 
 
@@ -154,15 +155,15 @@ namespace WelviZa.Cleaner
 				{
 					switch(view.myDesc)
 					{
-						case BookField.del:
+						case RecordProperty.del:
 							iscopy = true;
 							list0.Add(view);
 							break;
-						case BookField.lang:
+						case RecordProperty.lang:
 							langs.Add(view.original);
 							list1.Add(view);
 							break;
-						case BookField.genre:
+						case RecordProperty.genre:
 							mgenresSet.Add(view.original);
 							mIDset.Add(view.ID);
 							list2.Add(view);
@@ -201,15 +202,15 @@ namespace WelviZa.Cleaner
 			foreach(var view in views)
 				switch(view.myDesc)
 				{
-					case BookField.del:
+					case RecordProperty.del:
 						if(iscopy)
 							view.IsSelected = true;
 						break;
-					case BookField.lang:
+					case RecordProperty.lang:
 						if(langs.Contains(view.original))
 							view.IsSelected = true;
 						break;
-					case BookField.genre:
+					case RecordProperty.genre:
 						if(mgenresSet.Contains(view.original))
 							view.IsSelected = true;
 						break;
@@ -317,7 +318,7 @@ namespace WelviZa.Cleaner
 		#region mvars =====================================
 		string mcaption;
 		List<ViewItem> mitems;
-		internal BookField kind;
+		internal RecordProperty kind;
 		#endregion
 
 		public ViewSample(string header)

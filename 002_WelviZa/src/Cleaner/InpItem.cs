@@ -1,3 +1,4 @@
+using Base;
 using System.ComponentModel;
 using System.Linq;
 
@@ -12,7 +13,7 @@ namespace WelviZa.Cleaner
         public string[] genres {
             get
             {
-                string[] genr = desc(BookField.genre)?.Split(new char[] { ':' }, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] genr = desc(RecordProperty.genre)?.Split(new char[] { ':' }, System.StringSplitOptions.RemoveEmptyEntries);
                 // An empty genre field yields the default genre code.
                 if (genr.Count() == 0)
                 {
@@ -26,7 +27,7 @@ namespace WelviZa.Cleaner
         private string _lang;
         public string lang { get => _lang; set => _lang = value; }
 
-        public string title { get => desc(BookField.title); }
+        public string title { get => desc(RecordProperty.title); }
 
         private long _size;
         public long size { get => _size; set => _size = value; }
@@ -47,9 +48,9 @@ namespace WelviZa.Cleaner
         /// <summary>
         /// The key sync looks up in an archive: file "12345" with ext "fb2" gives "12345.fb2".
         /// </summary>
-        public string file { get => desc(BookField.file) + "." + desc(BookField.ext); }
+        public string file { get => desc(RecordProperty.file) + "." + desc(RecordProperty.ext); }
 
-        public string author { get => desc(BookField.author)?.Replace(',', ' ')?.Split(new char[] { ':' }, System.StringSplitOptions.RemoveEmptyEntries)?.MergeStrings(); }
+        public string author { get => desc(RecordProperty.author)?.Replace(',', ' ')?.Split(new char[] { ':' }, System.StringSplitOptions.RemoveEmptyEntries)?.MergeStrings(); }
         
         
         public string genre => new GenresCollection(genres).ToString();
@@ -69,7 +70,7 @@ namespace WelviZa.Cleaner
         /// true on to sync.
         /// </summary>
         public bool isok = false;
-        private string desc(BookField a)
+        private string desc(RecordProperty a)
         {
             return RecordBase.DescToString(line, a);
         }

@@ -1,3 +1,4 @@
+using Base;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,16 +7,16 @@ using System.Globalization;
 namespace WelviZa.Cleaner
 {
     /// <summary>
-    /// A book record keeps all fields in one string, slots separated by (char)4 in BookField order.
+    /// A book record keeps all fields in one string, slots separated by (char)4 in RecordProperty order.
     /// bookLine holds stored values; editLine holds user edits over them.
     /// </summary>
     public class RecordBase
     {
         /// <summary>
-        /// One separator fewer than the number of BookField names, so a blank line of descCount
+        /// One separator fewer than the number of RecordProperty names, so a blank line of descCount
         /// separators has exactly one empty slot per field.
         /// </summary>
-        public static int descCount { get; set; } = Enum.GetNames(typeof(BookField)).Count() - 1;
+        public static int descCount { get; set; } = Enum.GetNames(typeof(RecordProperty)).Count() - 1;
         recordStatus _Status = recordStatus.empty;
         public recordStatus Status { get { return _Status; } set { _Status = value; } }
         string _Error = null;
@@ -47,8 +48,8 @@ namespace WelviZa.Cleaner
             if (!string.IsNullOrWhiteSpace(inp))
             {
                 bookLine = inp;
-                var fileName = bookReader(BookField.file);
-                var zipName = PathHelper.TrimPoint(bookReader(BookField.ext));
+                var fileName = bookReader(RecordProperty.file);
+                var zipName = PathHelper.TrimPoint(bookReader(RecordProperty.ext));
                 var tempExt = PathHelper.GetExtension(fileName);
                 if((PathHelper.HasZipExt(tempExt)) && ((String.Compare(zipName, PathHelper.TrimPoint(tempExt),true) != 0)))
                 {
@@ -70,20 +71,20 @@ namespace WelviZa.Cleaner
             get
             {
                 // For a nested record the file field already holds the whole name.
-                var ext = IsNested ? "" : PathHelper.TrimEndPoint("." + bookReader(BookField.ext));
-                return bookReader(BookField.file)+ext;
+                var ext = IsNested ? "" : PathHelper.TrimEndPoint("." + bookReader(RecordProperty.ext));
+                return bookReader(RecordProperty.file)+ext;
             }
             // Splits "book.fb2" into file "book" and ext "fb2", and a name without an extension
             // clears ext. A nested record stores the whole value in the file field.
             set 
             {
                 if (IsNested)
-                    bookWriter(BookField.file, value);
+                    bookWriter(RecordProperty.file, value);
                 else
                 {
                     var ext = PathHelper.GetExtension(value);
                     if (string.IsNullOrWhiteSpace(ext)) { ext = ""; } else { ext = PathHelper.TrimPoint(ext); }
-                    bookWriter(BookField.ext, ext);
+                    bookWriter(RecordProperty.ext, ext);
                     string vl = null ;
                     if (string.IsNullOrWhiteSpace(ext))
                     {
@@ -95,7 +96,7 @@ namespace WelviZa.Cleaner
                         // Cuts at the last dot, so "a.b.fb2" keeps file "a.b".
                         vl = value.Remove(value.LastIndexOf('.'));
                     }
-                    bookWriter(BookField.file, vl);
+                    bookWriter(RecordProperty.file, vl);
                 }
             }
         }
@@ -104,7 +105,7 @@ namespace WelviZa.Cleaner
         {   
             // An empty name leaves no trailing backslash, but an empty folder still gives a
             // leading one.
-            get { return (bookReader(BookField.folder) + "\\" + FileName).Trim().TrimEnd('\\'); }
+            get { return (bookReader(RecordProperty.folder) + "\\" + FileName).Trim().TrimEnd('\\'); }
             set {
                 // Errors from path parsing are swallowed. FileName is written before the folder,
                 // so a failure there leaves the new name with the old folder.
@@ -112,7 +113,7 @@ namespace WelviZa.Cleaner
                 {
                 FileName = PathHelper.GetFileName(value);
                 var folder = PathHelper.GetDirectoryName(value);
-                bookWriter(BookField.folder, folder);
+                bookWriter(RecordProperty.folder, folder);
                 }
                 catch
                 {
@@ -123,13 +124,13 @@ namespace WelviZa.Cleaner
         {
             set 
             {
-                bookWriter(BookField.size, value.ToString());
+                bookWriter(RecordProperty.size, value.ToString());
             }
             get
             {
                 long s = 0;
                 // A missing or unparseable size reads as 0.
-                long.TryParse(bookReader(BookField.size), out s);
+                long.TryParse(bookReader(RecordProperty.size), out s);
                 return s;
             }
         }
@@ -139,7 +140,7 @@ namespace WelviZa.Cleaner
         #endregion
 
         #region методы
-        public string resultDisplay(BookField id)
+        public string resultDisplay(RecordProperty id)
         {
             string edt = editReader(id).Trim();
             // An edit that is blank after trimming falls back to the stored value.
@@ -147,23 +148,23 @@ namespace WelviZa.Cleaner
             return edt;
         }
 
-        public string bookReader(BookField id)
+        public string bookReader(RecordProperty id)
         {
             return DescToString(bookLine, id);
         }
 
-        public string editReader(BookField id)
+        public string editReader(RecordProperty id)
         {
             return DescToString(editLine, id);
         }
 
 
-        public void bookWriter(BookField id, string data)
+        public void bookWriter(RecordProperty id, string data)
         {
             WriteToLine(ref bookLine, id, data);
         }
 
-        public void editWriter(BookField id, string data)
+        public void editWriter(RecordProperty id, string data)
         {
             if (string.IsNullOrWhiteSpace(editLine)) editLine = new string((char)4, descCount);
             // The editLine getter above has already filled _editLine with a full line, so the ref
@@ -181,7 +182,7 @@ namespace WelviZa.Cleaner
         /// next one. With separators at 1 and 3, field 1 starts at 2 with length 1. Author is taken
         /// as the slot before the first separator, publisher as the one after the last.
         /// </summary>
-        public static void lineStartLen(string line, BookField d, out int start, out int len)
+        public static void lineStartLen(string line, RecordProperty d, out int start, out int len)
         {
             start = 0;
             len = 0;
@@ -191,11 +192,11 @@ namespace WelviZa.Cleaner
 
             switch (d)   
             {
-                case BookField.author:
+                case RecordProperty.author:
                     // Gives -1 when the line has no separator, and readers treat that as empty.
                     len = line.IndexOf((char)4);
                     break;
-                case BookField.publisher:
+                case RecordProperty.publisher:
                     start = line.LastIndexOf((char)4) + 1;
                     len = line.Length - start;
                     break;
@@ -225,7 +226,7 @@ namespace WelviZa.Cleaner
 
         }
 
-        public static string DescToString(string line, BookField id)
+        public static string DescToString(string line, RecordProperty id)
         {
             if (string.IsNullOrWhiteSpace(line)) return "";
             int start, ln;
@@ -242,7 +243,7 @@ namespace WelviZa.Cleaner
         /// Replaces the slot content, and null writes an empty slot. A value containing (char)4
         /// would add slots and shift every later field.
         /// </summary>
-        public static void WriteToLine(ref string line, BookField id, string value)
+        public static void WriteToLine(ref string line, RecordProperty id, string value)
         {
 
             int start, ln;
@@ -256,7 +257,7 @@ namespace WelviZa.Cleaner
 
         #region конвертация для трансформации dat->inp
 
-        public static object Display(string data, BookField id)
+        public static object Display(string data, RecordProperty id)
         {
             string inp = data;
             if (inp == null) return "";
@@ -264,7 +265,7 @@ namespace WelviZa.Cleaner
             switch (id)
             {
                 // поиск авторов
-                case BookField.author:
+                case RecordProperty.author:
 
                     // Stored authors are "Last,First,Middle:" entries. For example,
                     // "A,B,C,:D,E,,:" shows as "A B C, D E".
@@ -283,12 +284,12 @@ namespace WelviZa.Cleaner
                     }
                     inp = accum.TrimEnd(',',' ').Trim();
                     break;
-                case BookField.genre:
+                case RecordProperty.genre:
                     return new GenresCollection(inp).ToString();
-                case BookField.publisher:
+                case RecordProperty.publisher:
                     inp = publisherDisplay(inp);
                     break;
-                case BookField.del:
+                case RecordProperty.del:
                     if (inp != "")
                     {
                         // Any non-empty value other than "0" shows as a yes mark.
@@ -296,7 +297,7 @@ namespace WelviZa.Cleaner
                     }
                     break;
 
-                case BookField.serianum:
+                case RecordProperty.serianum:
                     // -1 marks a book without a series number.
                     if (inp == "-1")
                     {
@@ -304,7 +305,7 @@ namespace WelviZa.Cleaner
                     }
                     break;
 
-                case BookField.size:
+                case RecordProperty.size:
                     long sz;
                     if (long.TryParse(inp, out  sz))
                     {
@@ -335,7 +336,7 @@ namespace WelviZa.Cleaner
             return inp;
         }
 
-        public string Display(BookField id)
+        public string Display(RecordProperty id)
         {
             return Display(bookReader(id), id).ToString();
         }
@@ -345,12 +346,12 @@ namespace WelviZa.Cleaner
         /// rejected and data was replaced with a default. Fields without a case pass through
         /// unchanged.
         /// </summary>
-        public static bool DisplayToInp(BookField id, ref string data)
+        public static bool DisplayToInp(RecordProperty id, ref string data)
         {
             string inp = data;
             switch (id)
             {
-                case BookField.author:
+                case RecordProperty.author:
                     var matches = inp.Replace(":", "").Replace(":", "").Replace("\\", "").Split(',').Where((s) =>
                     {
                         return (!(string.IsNullOrWhiteSpace(s)));
@@ -375,7 +376,7 @@ namespace WelviZa.Cleaner
                     }
 
                     data = accum; break;
-                case BookField.rating:
+                case RecordProperty.rating:
                     int res;
                     // Only ratings 1 to 5 are kept; anything else is stored as 0.
                     if (int.TryParse(inp, out res) && res >= 1 && res <= 5)
@@ -383,7 +384,7 @@ namespace WelviZa.Cleaner
                         break;
                     }
                     data = ("0"); return false;
-                case BookField.lang:
+                case RecordProperty.lang:
                     CultureInfo cul = null;
                     try
                     {
@@ -405,7 +406,7 @@ namespace WelviZa.Cleaner
                         data = cul.TwoLetterISOLanguageName;
                     }
                     break;
-                case BookField.del:
+                case RecordProperty.del:
                     // Only "0" and "2" are accepted.
                     if (!((inp == "0") || (inp == "2")))
                     {
@@ -501,17 +502,17 @@ namespace WelviZa.Cleaner
                 {
                     // Date and publisher are read before bookLine is replaced, so non-blank
                     // existing values survive the new line.
-                    var dateval = bookReader(BookField.date);
-                    var publishers = bookReader(BookField.publisher);                    
+                    var dateval = bookReader(RecordProperty.date);
+                    var publishers = bookReader(RecordProperty.publisher);                    
                     bookLine = data;
                     if (!string.IsNullOrWhiteSpace(dateval))
                     {
-                        bookWriter(BookField.date, dateval);
+                        bookWriter(RecordProperty.date, dateval);
                     }
 
                     if (!string.IsNullOrWhiteSpace(publishers))
                     {
-                        bookWriter(BookField.publisher, publishers);
+                        bookWriter(RecordProperty.publisher, publishers);
                     }
                     Status = recordStatus.recordInpx;
                 }
@@ -535,9 +536,9 @@ namespace WelviZa.Cleaner
                     // Location fields are blanked in the edit line so the stored folder and name
                     // keep showing.
                     editLine = data;
-                    editWriter(BookField.folder, "");
-                    editWriter(BookField.file, "");
-                    editWriter(BookField.ext, "");
+                    editWriter(RecordProperty.folder, "");
+                    editWriter(RecordProperty.file, "");
+                    editWriter(RecordProperty.ext, "");
                     
                 }
 

@@ -8,8 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using DotNet.Ionic;
-using DotNet.Ionic.Zip;
+using Ionic.Zip;
 
 // ----------------
 // RunDelete ------

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DotNet.Ionic.Zip;
+using Ionic.Zip;
 using System.Windows;
 
 namespace WelviZa.Cleaner

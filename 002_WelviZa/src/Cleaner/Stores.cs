@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,10 +28,10 @@ namespace WelviZa.Cleaner
 
 		public Saver(string dir)
 		{
-			copy = new StoreCopy(Path.Combine(dir, "copy.xml"), BookField.del);
-			lang = new StoreLang(Path.Combine(dir, "lang.xml"), BookField.lang);
-			genre = new StoreGenre(Path.Combine(dir, "genre.xml"), BookField.genre);
-			exclude = new StoreExclude(Path.Combine(dir, "exclude.xml"), BookField.libid);
+			copy = new StoreCopy(Path.Combine(dir, "copy.xml"), RecordProperty.del);
+			lang = new StoreLang(Path.Combine(dir, "lang.xml"), RecordProperty.lang);
+			genre = new StoreGenre(Path.Combine(dir, "genre.xml"), RecordProperty.genre);
+			exclude = new StoreExclude(Path.Combine(dir, "exclude.xml"), RecordProperty.libid);
 			// The exclude store is left out because it works on InpItem, not ViewItem. save
 			// handles it separately.
 			slist.AddRange(new StoreBase[] { copy, lang, genre });
@@ -104,12 +105,12 @@ namespace WelviZa.Cleaner
 			= new SortedSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
 		#region vars ======================================
-		BookField myDesc;
+		RecordProperty myDesc;
 		XDocument xml;
 		string fileName;
 		#endregion
 
-		public StoreBase(string dir, BookField dsc)
+		public StoreBase(string dir, RecordProperty dsc)
 		{
 			fileName = dir;
 			myDesc = dsc;
@@ -187,7 +188,7 @@ namespace WelviZa.Cleaner
 	{
 		public bool iscopy;
 
-		public StoreCopy(string dir, BookField dsc) : base(dir, dsc)
+		public StoreCopy(string dir, RecordProperty dsc) : base(dir, dsc)
 		{
 		}
 
@@ -216,7 +217,7 @@ namespace WelviZa.Cleaner
 		/// </summary>
 		SortedSet<int> set = new SortedSet<int>();
 
-		public StoreLang(string dir, BookField dsc) : base(dir, dsc)
+		public StoreLang(string dir, RecordProperty dsc) : base(dir, dsc)
 		{ 
 		}
 
@@ -240,7 +241,7 @@ namespace WelviZa.Cleaner
 	{
 		SortedSet<int> set { set; get; } = new SortedSet<int>();
 
-		public StoreGenre(string dir, BookField dsc) : base(dir, dsc)
+		public StoreGenre(string dir, RecordProperty dsc) : base(dir, dsc)
 		{ 
 		}
 
@@ -271,7 +272,7 @@ namespace WelviZa.Cleaner
 
 	public class StoreExclude: StoreBase
 	{
-		public StoreExclude(string dir, BookField dsc) : base(dir, dsc)
+		public StoreExclude(string dir, RecordProperty dsc) : base(dir, dsc)
 		{ 
 		}
 

@@ -1,3 +1,4 @@
+using Base;
 namespace WelviZa.Cleaner
 {
 using System;
@@ -5,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 public class ViewItem : INotifyPropertyChanged {
-  private BookField myDesc_;
+  private RecordProperty myDesc_;
   private string caption_;
 
   private List<InpItem> items_ = new List<InpItem>(10000);
@@ -13,7 +14,7 @@ public class ViewItem : INotifyPropertyChanged {
   private bool isNotSelected_;
   private string original_;
   private int id_;
-  public  BookField myDesc
+  public  RecordProperty myDesc
   {
     get {return myDesc_;}
     set {myDesc_ = value;}
@@ -106,7 +107,7 @@ public class ViewItem : INotifyPropertyChanged {
     OnPropertyChanged("Exclude");
     OnPropertyChanged("Delete");
     // Only insno rows also re-raise IsSelected.
-    if (myDesc == BookField.insno) 
+    if (myDesc == RecordProperty.insno) 
     {OnPropertyChanged("IsSelected");}
   }
 

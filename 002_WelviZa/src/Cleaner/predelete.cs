@@ -1,3 +1,4 @@
+using Base;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -48,8 +49,8 @@ namespace WelviZa.Cleaner
         bool prepare_t()
         {
             sGenres.init();
-            copiesView = new ViewItem() { Caption = "дублированные книги", myDesc = BookField.del, original = "x" };
-            excludeView = new ViewItem() { Caption = "исключенные книги", myDesc = BookField.insno };
+            copiesView = new ViewItem() { Caption = "дублированные книги", myDesc = RecordProperty.del, original = "x" };
+            excludeView = new ViewItem() { Caption = "исключенные книги", myDesc = RecordProperty.insno };
             long size = 0;
             long zsize = 0;
             int count = 0;
@@ -84,7 +85,7 @@ namespace WelviZa.Cleaner
 
                         // An unknown language code throws and is caught, and its raw code becomes
                         // the caption.
-                        view_lang = new ViewItem { Caption = ((cul == null) ? b.lang : cul.DisplayName), original = b.lang, myDesc = BookField.lang };
+                        view_lang = new ViewItem { Caption = ((cul == null) ? b.lang : cul.DisplayName), original = b.lang, myDesc = RecordProperty.lang };
                         langs.Add(b.lang, view_lang);                        
                     }
                     view_lang.Items.Add(b);
@@ -99,7 +100,7 @@ namespace WelviZa.Cleaner
                             {
                                 var genr = sGenres.GetGenre(bg);
 
-                                view_genre = new ViewItem { Caption = genr.NameRu, original = bg, ID = sGenres.getIDgenre(bg), myDesc = BookField.genre };
+                                view_genre = new ViewItem { Caption = genr.NameRu, original = bg, ID = sGenres.getIDgenre(bg), myDesc = RecordProperty.genre };
                                 geners.Add(bg, view_genre);
                                 }
                             view_genre.Items.Add(b);

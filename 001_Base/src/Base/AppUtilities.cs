@@ -154,7 +154,7 @@ namespace Base
         }
         public static string TrimSeparator(this string str)
         {
-            return str.Trim(new char[] { '\\', '/' });
+            return str?.Trim(new char[] { '\\', '/' });
         }
         public static string TrimEndPoint(this string str)
         {
@@ -355,7 +355,7 @@ namespace Base
         /// Joins trimmed items with separator between them, but not after the last one. Null items
         /// add nothing.
         /// </summary>
-        public static string MergeStrings(IEnumerable<string> list, string separator, bool reverse = false)
+        public static string MergeStrings(this IEnumerable<string> list, string separator = ", ", bool reverse = false)
         {
             if (list == null) return "";
             StringBuilder sb = new StringBuilder();

@@ -1,5 +1,4 @@
 using Ionic.Zip;
-using Q42.WinFormsUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +17,8 @@ namespace Base
         public List<string> Entries;
         public Action<string> message;
         public Action<int> progress;
+        /// <summary>Hears every save step; setting Cancel on it stops the save and keeps the archive as it was.</summary>
+        public Action<SaveProgressEventArgs> processEvent;
         public int time;
         public bool HasError;
 
@@ -86,6 +87,7 @@ namespace Base
             int lastProgress = 0;
             this.zip.SaveProgress += (sender, e) =>
             {
+                processEvent?.Invoke(e);
                 if (e.EventType != ZipProgressEventType.Saving_AfterWriteEntry)
                     return;
 

@@ -111,7 +111,7 @@ namespace Base
 					stream = en.OpenReader();
 					if (stream == null)
 						throw new Exception();
-					return new ZipIonic { Archive = arc };
+					return new ZipIonic { arc = arc };
 				}
 				catch
 				{

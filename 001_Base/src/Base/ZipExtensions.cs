@@ -62,6 +62,13 @@ namespace Base {
             }
             return en;
         }
+        public static long SizeFull(this ZipEntry entry) => entry.UncompressedSize;
+        public static long SizeArchive(this ZipEntry entry) => entry.CompressedSize;
+        /// <summary>The entry's file name, without its folder.</summary>
+        public static string file(this ZipEntry entry) => System.IO.Path.GetFileName(entry.FileName);
+        public static long SizeFull(this IArchiveEntry entry) => entry.Size;
+        public static long SizeArchive(this IArchiveEntry entry) => entry.CompressedSize;
+        public static string file(this IArchiveEntry entry) => System.IO.Path.GetFileName(entry.Key);
         public static bool HasRecord(this recordStatus status) {
             return status == recordStatus.recordBook || status == recordStatus.recordInpx;
         }

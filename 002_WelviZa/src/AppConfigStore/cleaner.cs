@@ -50,7 +50,7 @@ namespace AppConfigStore {
 
     public static string GetOrCreateStorageDirectory() {
       // Returns null when the directory can't be created; callers must check.
-      string p = GetSettingsDirectory() + "\\mask";
+      string p = GetSettingsDirectory() + "\\storage";
 
       if ( ! Directory.Exists( p ) ) {
         try {

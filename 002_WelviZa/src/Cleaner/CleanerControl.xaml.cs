@@ -569,7 +569,7 @@ namespace WelviZa.Cleaner
             }
             else
             {
-                cell = PathHelper.FindVisualParent<DataGridCell>(sender as DependencyObject);
+                cell = AppUtilities.FindVisualParent<DataGridCell>(sender as DependencyObject);
             }
 
             if (cell?.Content is TextBlock tb)
@@ -631,12 +631,12 @@ namespace WelviZa.Cleaner
             if (e.ClickCount == 2) //двойной клик
             {
                 //клик на чек-бокс, выходим
-                if (PathHelper.FindVisualParent<CheckBox>(e.OriginalSource as DependencyObject) != null)
+                if (AppUtilities.FindVisualParent<CheckBox>(e.OriginalSource as DependencyObject) != null)
                 {
                     return;
                 }
 
-                if (PathHelper.FindVisualParent<DataGridRow>(e.OriginalSource as DependencyObject)?.Item == booksDataGrid.SelectedItem)
+                if (AppUtilities.FindVisualParent<DataGridRow>(e.OriginalSource as DependencyObject)?.Item == booksDataGrid.SelectedItem)
                 {
                     //справка
                     bookDetaill();
@@ -722,7 +722,7 @@ namespace WelviZa.Cleaner
         /// </summary>
         private void prepareTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            curDatagrid = PathHelper.FindChild<DataGrid>(prepareTabs.SelectedItem as DependencyObject);
+            curDatagrid = AppUtilities.FindChild<DataGrid>(prepareTabs.SelectedItem as DependencyObject);
             // The copies and exclude grids hold exactly one item, added directly to Items in
             // prepareDelBegin. That item is auto-selected so the book list is filled at once.
             if (curDatagrid.Items.Count == 1)
@@ -982,8 +982,8 @@ namespace WelviZa.Cleaner
                 copiesDataGrid.Columns[1].Width = new System.Windows.Controls.DataGridLength(AppSettings.GetDouble("copiesViewSizeDn", 150.0));
                 langDataGrid.Columns[1].Width = new System.Windows.Controls.DataGridLength(AppSettings.GetDouble("langViewSizeDn", 174.0));
                 genreDataGrid.Columns[1].Width = new System.Windows.Controls.DataGridLength(AppSettings.GetDouble("genreViewSizeDn", 200.0));
-                Inpx = AppSettings.GetValue("inpx");
-                Catalog = AppSettings.GetValue("catalog");
+                Inpx = AppSettings.GetValue("currentDirInpx");
+                Catalog = AppSettings.GetValue("currentDirLibrusec");
                 Init();
 
                 // On the first run, help is shown once and the flag is stored, so it is not shown

@@ -1,3 +1,4 @@
+using Base;
 namespace WelviZa.Cleaner
 {
 using System;
@@ -24,7 +25,7 @@ public class InfoItem : INotifyPropertyChanged {
   public  string ZipSizeStr
   {
     // Formatted on each read from the stored size.
-    get {return PathHelper.sizeToStringConvert(zipsize_);}
+    get {return AppUtilities.sizeToStringConvert(zipsize_);}
   }
   public long ZipSize
   {
@@ -33,7 +34,7 @@ public class InfoItem : INotifyPropertyChanged {
   }
   public  string FullSizeStr
   {
-    get {return PathHelper.sizeToStringConvert(fullsize_);}
+    get {return AppUtilities.sizeToStringConvert(fullsize_);}
   }
   public long FullSize
   {

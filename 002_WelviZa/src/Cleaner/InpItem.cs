@@ -34,7 +34,7 @@ namespace WelviZa.Cleaner
 
         public int langID;
 
-        public string Size { get => PathHelper.sizeToStringConvert(size, false); }
+        public string Size { get => AppUtilities.sizeToStringConvert(size, false); }
 
         public bool iscopy;
 

@@ -49,9 +49,9 @@ namespace WelviZa.Cleaner
             {
                 bookLine = inp;
                 var fileName = bookReader(RecordProperty.file);
-                var zipName = PathHelper.TrimPoint(bookReader(RecordProperty.ext));
-                var tempExt = PathHelper.GetExtension(fileName);
-                if((PathHelper.HasZipExt(tempExt)) && ((String.Compare(zipName, PathHelper.TrimPoint(tempExt),true) != 0)))
+                var zipName = AppUtilities.TrimPoint(bookReader(RecordProperty.ext));
+                var tempExt = AppUtilities.GetExtension(fileName);
+                if((AppUtilities.HasZipExt(tempExt)) && ((String.Compare(zipName, AppUtilities.TrimPoint(tempExt),true) != 0)))
                 {
                     IsNested = true;
                 }
@@ -71,7 +71,7 @@ namespace WelviZa.Cleaner
             get
             {
                 // For a nested record the file field already holds the whole name.
-                var ext = IsNested ? "" : PathHelper.TrimEndPoint("." + bookReader(RecordProperty.ext));
+                var ext = IsNested ? "" : AppUtilities.TrimEndPoint("." + bookReader(RecordProperty.ext));
                 return bookReader(RecordProperty.file)+ext;
             }
             // Splits "book.fb2" into file "book" and ext "fb2", and a name without an extension
@@ -82,8 +82,8 @@ namespace WelviZa.Cleaner
                     bookWriter(RecordProperty.file, value);
                 else
                 {
-                    var ext = PathHelper.GetExtension(value);
-                    if (string.IsNullOrWhiteSpace(ext)) { ext = ""; } else { ext = PathHelper.TrimPoint(ext); }
+                    var ext = AppUtilities.GetExtension(value);
+                    if (string.IsNullOrWhiteSpace(ext)) { ext = ""; } else { ext = AppUtilities.TrimPoint(ext); }
                     bookWriter(RecordProperty.ext, ext);
                     string vl = null ;
                     if (string.IsNullOrWhiteSpace(ext))
@@ -111,8 +111,8 @@ namespace WelviZa.Cleaner
                 // so a failure there leaves the new name with the old folder.
                 try
                 {
-                FileName = PathHelper.GetFileName(value);
-                var folder = PathHelper.GetDirectoryName(value);
+                FileName = AppUtilities.GetFileName(value);
+                var folder = AppUtilities.GetDirectoryName(value);
                 bookWriter(RecordProperty.folder, folder);
                 }
                 catch

@@ -1,3 +1,4 @@
+using Base;
 namespace WelviZa.Cleaner
 {
 using System.Collections.Generic;
@@ -30,7 +31,7 @@ public class RunCatalog : RunBase {
   }
   public string zipSizeStr 
   {
-    get { return PathHelper.sizeToStringConvert(zipSize); }
+    get { return AppUtilities.sizeToStringConvert(zipSize); }
   }
   public  long zipDeleteSize
   {
@@ -40,7 +41,7 @@ public class RunCatalog : RunBase {
   }
   public string zipDeleteSizeStr 
   {
-    get { return PathHelper.sizeToStringConvert(zipDeleteSize, true); }
+    get { return AppUtilities.sizeToStringConvert(zipDeleteSize, true); }
   }
   public  double deleteTime 
   {

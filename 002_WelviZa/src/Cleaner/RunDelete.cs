@@ -1,3 +1,4 @@
+using Base;
 namespace WelviZa.Cleaner
 {
 using System;
@@ -69,7 +70,7 @@ public class RunDelete : INotifyPropertyChanged {
   public  string deletedSizeStr
   {
     get 
-    {return PathHelper.sizeToStringConvert(deletedSizeZip, true);}
+    {return AppUtilities.sizeToStringConvert(deletedSizeZip, true);}
   }
   public   ProcessStatus status
   {
@@ -131,7 +132,7 @@ public class RunDelete : INotifyPropertyChanged {
            zipSize = zipSize1, zipDeleteSize = zipDeleteSize1, deleteTime = deleteTime1, 
            IsBold=true, IsCompleted=true});
 
-    totalDeleteSizeStr = PathHelper.sizeToStringConvert(zipDeleteSize1, true);
+    totalDeleteSizeStr = AppUtilities.sizeToStringConvert(zipDeleteSize1, true);
 
     return true;
   }

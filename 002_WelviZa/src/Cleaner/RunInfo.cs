@@ -1,3 +1,5 @@
+using AppConfigStore;
+using Base;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -78,7 +80,7 @@ namespace WelviZa.Cleaner
 			{
 				// Choosing the source folder as the target resets the value to null, which takes
 				// the null branch below. The getter then falls back to the default target.
-				if (string.Compare(PathHelper.TrimSeparator(sync.Catalog), PathHelper.TrimSeparator(value), true) == 0)
+				if (string.Compare(AppUtilities.TrimSeparator(sync.Catalog), AppUtilities.TrimSeparator(value), true) == 0)
 				{
 					targetCatalog = null;
 					return;
@@ -90,9 +92,9 @@ namespace WelviZa.Cleaner
 					{
 						// The setting is cleared before the new value is written, so a failure
 						// while writing does not leave the previous folder stored.
-						Host.AppSettings.SetValue("lastTargetCatalog", "");
+						AppSettings.SetValue("lastTargetCatalog", "");
 						targetCatalogYa = value;
-						Host.AppSettings.SetValue("lastTargetCatalog", value);
+						AppSettings.SetValue("lastTargetCatalog", value);
 					}
 					catch
 					{
@@ -126,7 +128,7 @@ namespace WelviZa.Cleaner
 		public long exportedSizeZip { get { return exportedSizeZipYa; } set { exportedSizeZipYa = value; OnChanged(nameof(exportedSizeZip)); } }
 		private string totalExportSizeStrYa;
 		public string totalExportSizeStr { get { return totalExportSizeStrYa; } set { totalExportSizeStrYa = value; } }
-		public string exportSizeStr => PathHelper.sizeToStringConvert(exportedSizeZip, true);
+		public string exportSizeStr => AppUtilities.sizeToStringConvert(exportedSizeZip, true);
 
 		private ProcessStatus statusYa;
 		public ProcessStatus status { get { return statusYa; } set { statusYa = value; OnChanged(nameof(status)); } }
@@ -143,7 +145,7 @@ namespace WelviZa.Cleaner
 
 		private void selectTarget()
 		{
-			string defpath = Host.AppSettings.GetValue("lastTargetCatalog");
+			string defpath = AppSettings.GetValue("lastTargetCatalog");
 			if (!Directory.Exists(defpath)) defpath = sync.Catalog;
 
 			FolderBrowserDialog dlg = new FolderBrowserDialog
@@ -154,14 +156,14 @@ namespace WelviZa.Cleaner
 
 			if (dlg.ShowDialog() == DialogResult.OK && Directory.Exists(dlg.SelectedPath))
 			{
-				if (string.Compare(PathHelper.TrimSeparator(sync.Catalog), PathHelper.TrimSeparator(dlg.SelectedPath), true) == 0)
+				if (string.Compare(AppUtilities.TrimSeparator(sync.Catalog), AppUtilities.TrimSeparator(dlg.SelectedPath), true) == 0)
 				{
-					Host.AppSettings.SetValue("lastTargetCatalog", "");
+					AppSettings.SetValue("lastTargetCatalog", "");
 					this.targetCatalog = null;
 				}
 				else
 				{
-					Host.AppSettings.SetValue("lastTargetCatalog", dlg.SelectedPath);
+					AppSettings.SetValue("lastTargetCatalog", dlg.SelectedPath);
 					this.targetCatalog = dlg.SelectedPath;
 				}
 			}
@@ -171,7 +173,7 @@ namespace WelviZa.Cleaner
 		{
 			// The setter recalculates while the list is still empty, so recalcTargetSize is called
 			// again once the rows exist.
-			this.targetCatalog = Host.AppSettings.GetValue("lastTargetCatalog");
+			this.targetCatalog = AppSettings.GetValue("lastTargetCatalog");
 
 			int total = 0;
 			int exportCount = 0;
@@ -193,13 +195,13 @@ namespace WelviZa.Cleaner
 			}
 			outPut = new ExportCatalog("Всего")
 			{
-				total = total, exportCount = exportCount, targetFileSize = PathHelper.sizeToStringConvert(totalSyncSize, true),
+				total = total, exportCount = exportCount, targetFileSize = AppUtilities.sizeToStringConvert(totalSyncSize, true),
 				zipSize = totalSize, zipExportSize = totalSyncSize, exportTime = exportTime,
 				IsBold = true , IsCompleted = true, IsTargetExists = true
 			};
 			catalogsList.Insert(0, outPut);
 
-			totalExportSizeStr = PathHelper.sizeToStringConvert(totalSyncSize, true);
+			totalExportSizeStr = AppUtilities.sizeToStringConvert(totalSyncSize, true);
 			recalcTargetSize();
 			return true;
 		}
@@ -325,9 +327,9 @@ namespace WelviZa.Cleaner
 		public long totalSize { get; set; }
 		public long zipSize { get; set; }
 		public string booksStr { get { return total.ToString() + " / " + exportCount.ToString(); } }
-		public string zipSizeStr { get { return PathHelper.sizeToStringConvert(zipSize, false); } }
+		public string zipSizeStr { get { return AppUtilities.sizeToStringConvert(zipSize, false); } }
 		public long zipExportSize { get; set; }
-		public string zipExportSizeStr { get { return PathHelper.sizeToStringConvert(zipExportSize, true); } }
+		public string zipExportSizeStr { get { return AppUtilities.sizeToStringConvert(zipExportSize, true); } }
 
 		private bool IsTargetExistsYa;
 		public bool IsTargetExists { get { return IsTargetExistsYa; } set { IsTargetExistsYa = value; OnChanged(nameof(IsTargetExists)); } }
@@ -416,17 +418,17 @@ namespace WelviZa.Cleaner
 				return;
 			}
 
-			bool c = string.Compare(PathHelper.TrimSeparator(targetCatalog), PathHelper.TrimSeparator(newTarget), true) != 0;
+			bool c = string.Compare(AppUtilities.TrimSeparator(targetCatalog), AppUtilities.TrimSeparator(newTarget), true) != 0;
 
 			targetCatalog = newTarget;
 			targetFile = Path.Combine(targetCatalog, entryname);
 			try
 			{
-				if (FileHelper.FileExists(targetFile))
+				if (IO.Exists(targetFile))
 				{
 					FileInfo fi = new FileInfo(targetFile);
 					IsTargetExists = true;
-					targetFileSize = PathHelper.sizeToStringConvert(fi.Length, true);
+					targetFileSize = AppUtilities.sizeToStringConvert(fi.Length, true);
 					// The estimate is 20 seconds per 2^30 bytes, counting the existing target file
 					// as well. It is recomputed only when the target folder changes, so reinit
 					// keeps the old estimate.

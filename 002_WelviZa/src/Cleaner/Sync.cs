@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -427,11 +428,26 @@ namespace WelviZa.Cleaner
         }
 
 
+        /// <summary>
+        /// Rewrites the inpx so that each .inp keeps only the records whose books were found. Its
+        /// other entries stay as they are. Returns null, or the error's text.
+        /// </summary>
         public string save()
         {
-            Stopwatch sw = Stopwatch.StartNew();
-
-            return null;
+            try
+            {
+                using var zip = Ionic.Zip.ZipFile.Read(Inpx);
+                foreach (var inp in entriesDict.Where(e => e.Key.EndsWith(".inp", StringComparison.OrdinalIgnoreCase)))
+                {
+                    zip.UpdateEntry(inp.Key, string.Concat(inp.Value.Where(it => it.HasBook).Select(it => it.line + "\r\n")), new UTF8Encoding(false));
+                }
+                zip.Save();
+                return null;
+            }
+            catch (Exception e)
+            {
+                return e.Message;
+            }
         }
 
 
@@ -465,6 +481,7 @@ namespace WelviZa.Cleaner
                 // file throws here and is reported through error.
                 FileInfo info = new FileInfo(inpx) { IsReadOnly = false };
                 zz = new PackageReader(info.FullName);
+                if (!zz.IsOk) throw new Exception(zz.Error);
             }
             catch(Exception ex)
             {

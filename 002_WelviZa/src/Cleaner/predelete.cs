@@ -113,7 +113,7 @@ namespace WelviZa.Cleaner
             foreach (var groups in sGenres.titleList)
             {
                 var title = new List<ViewItem>();
-                title.Add(new ViewItem { Caption = groups.ru, IsGroup = true });
+                title.Add(new ViewItem { Caption = groups.NameRu, IsGroup = true });
                 foreach(var gin in groups.genresList)
                 {
                     ViewItem res;

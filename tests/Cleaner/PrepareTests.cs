@@ -1,0 +1,86 @@
+using AppConfigStore;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using WelviZa.Cleaner;
+using Xunit;
+
+namespace Tests.Cleaner;
+
+public class PrepareTests
+{
+    static PreDelete Prepare(Sync sync)
+    {
+        var pre = new PreDelete(sync);
+        Assert.True(pre.prepare().Result);
+        return pre;
+    }
+
+    static void Click(PreDelete pre, ViewItem view)
+    {
+        view.IsSelected = !view.IsSelected;
+        pre.click(view);
+        pre.reCalc();
+    }
+
+    [Fact]
+    public void PrepareGroupsCopiesLanguagesAndGenresUnderTheirSections()
+    {
+        using var lib = new CleanerLibrary();
+        var pre = Prepare(lib.Standard(out _));
+
+        Assert.Equal(new[] { "2.fb2" }, pre.copiesView.Items.Select(i => i.file));
+        Assert.Equal(new[] { "en", "ru" }, pre.langsList.Select(v => v.original));
+        Assert.Equal(new[] { "Фантастика", "Научная фантастика", "Детективы и триллеры", "Классический детектив" }, pre.genresList.Select(v => v.Caption));
+        Assert.True(pre.genresList[0].IsGroup);
+        Assert.Equal(4, pre.infoList[0].books);
+    }
+
+    [Fact]
+    public void SelectionsAndExclusionsAreSavedAndReadBackAtTheNextPreparation()
+    {
+        using var lib = new CleanerLibrary();
+        var sync = lib.Standard(out _);
+        var pre = Prepare(sync);
+        Click(pre, pre.langsList.Single(v => v.original == "en"));
+        var two = sync.Items.Single(i => i.file == "2.fb2");
+        two.IsExclude = true;
+        pre.excludeClick(two);
+        pre.reCalc();
+        pre.SaveChanges();
+
+        string dir = AppSettings.GetSettingsDirectory();
+        Assert.Equal("en", XDocument.Load(Path.Combine(dir, "lang.xml")).Root.Value.Trim());
+        Assert.Equal(two.fullname, XDocument.Load(Path.Combine(dir, "exclude.xml")).Root.Value.Trim());
+
+        var again = Prepare(lib.Sync(out _));
+        Assert.True(again.langsList.Single(v => v.original == "en").IsSelected);
+        Assert.False(again.langsList.Single(v => v.original == "ru").IsSelected);
+        Assert.Equal(2, again.infoList[1].books);
+        Assert.Equal(1, again.excludeView.Exclude);
+    }
+
+    [Fact]
+    public void ABookFitsByCopyLanguageOrGenre_AnExcludedOneIsSelectedButNotCounted()
+    {
+        using var lib = new CleanerLibrary();
+        var sync = lib.Standard(out _);
+        var pre = Prepare(sync);
+
+        Click(pre, pre.copiesView);
+        Assert.Equal(new[] { "2.fb2" }, sync.Items.Where(i => i.IsSelected).Select(i => i.file));
+
+        Click(pre, pre.genresList.Single(v => v.original == "sf"));
+        Assert.Equal(4, pre.infoList[1].books);
+
+        var one = sync.Items.Single(i => i.file == "1.fb2");
+        one.IsExclude = true;
+        pre.reCalc();
+        Assert.True(one.IsSelected);
+        Assert.Equal(3, pre.infoList[1].books);
+
+        Click(pre, pre.copiesView);
+        Click(pre, pre.genresList.Single(v => v.original == "sf"));
+        Assert.DoesNotContain(sync.Items, i => i.IsSelected);
+    }
+}

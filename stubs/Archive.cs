@@ -1,6 +1,8 @@
-// Stand-in for the ZipStorer-like zip reader that the parts call as WelviZa.Archives.Archive
-// (the Cleaner), ZipSimple (Base) and Zip.ZipArchive (FParser). No registry serves it; it hands
-// the work on to System.IO.Compression and has only the members that its callers call.
+// Stand-in for the ZipStorer-like zip reader and writer that the parts call as
+// WelviZa.Archives.Archive (the Cleaner), ZipSimple (Base) and Zip.ZipArchive (FParser). No
+// registry serves it; it hands the work on to System.IO.Compression and has only the members
+// that its callers call.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -8,11 +10,20 @@ using System.Linq;
 
 namespace WelviZa.Archives;
 
-public class Archive
+public class Archive : IDisposable
 {
 	readonly ZipArchive zip;
+	readonly Stream target;
+	readonly bool leaveOpen;
+	readonly List<(string name, byte[] data, DateTime time, CompressionLevel level)> added = new();
 
 	Archive(ZipArchive zip) => this.zip = zip;
+
+	Archive(Stream target, bool leaveOpen)
+	{
+		this.target = target;
+		this.leaveOpen = leaveOpen;
+	}
 
 	/// <summary>One entry of the archive, named by its path inside it.</summary>
 	public class ArchiveEntry
@@ -20,6 +31,8 @@ public class Archive
 		internal ZipArchiveEntry entry;
 		public string FilePath => entry.FullName;
 	}
+
+	public enum ZipCompression { Store, Deflate }
 
 	/// <summary>Opens a zip file to read it.</summary>
 	public static Archive Open(string path, FileAccess access)
@@ -36,6 +49,12 @@ public class Archive
 		}
 	}
 
+	/// <summary>Starts a new archive that is written into the stream when it is disposed.</summary>
+	public static Archive Create(Stream stream, string comment, bool leaveOpen) => new(stream, leaveOpen);
+
+	/// <summary>Names are written in UTF-8, flagged as such where they are not plain ASCII.</summary>
+	public bool EncodeUTF8 { get; set; }
+
 	/// <summary>The file entries, without the folder entries.</summary>
 	public IEnumerable<ArchiveEntry> EntryInfoFiles =>
 		zip.Entries.Where(e => !e.FullName.EndsWith("/")).Select(e => new ArchiveEntry { entry = e });
@@ -47,6 +66,38 @@ public class Archive
 		source.CopyTo(target);
 	}
 
-	/// <summary>Closes the archive and its file. It is only read, so there are no changes to keep.</summary>
-	public void Close(bool keepChanges) => zip.Dispose();
+	/// <summary>Adds the rest of the stream as an entry of a created archive.</summary>
+	public void AddStream(ZipCompression method, string name, Stream source, DateTime modified, string comment)
+	{
+		var data = new MemoryStream();
+		source.CopyTo(data);
+		added.Add((name, data.ToArray(), modified, method == ZipCompression.Store ? CompressionLevel.NoCompression : CompressionLevel.Optimal));
+	}
+
+	/// <summary>Writes a created archive, with the entries added so far, to a file.</summary>
+	public void Save(string path)
+	{
+		using var file = File.Create(path);
+		Write(file, false);
+	}
+
+	void Write(Stream stream, bool leaveStreamOpen)
+	{
+		using var archive = new ZipArchive(stream, ZipArchiveMode.Create, leaveStreamOpen);
+		foreach (var (name, data, time, level) in added)
+		{
+			var entry = archive.CreateEntry(name, level);
+			entry.LastWriteTime = time;
+			using var output = entry.Open();
+			output.Write(data, 0, data.Length);
+		}
+	}
+
+	/// <summary>Closes a read archive and its file, or writes a created one into its stream.</summary>
+	public void Dispose()
+	{
+		zip?.Dispose();
+		if (target != null)
+			Write(target, leaveOpen);
+	}
 }

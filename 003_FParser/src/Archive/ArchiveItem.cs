@@ -1,5 +1,5 @@
 using FParser;
-using BookCatalog;
+using Data2;
 
 namespace Archive
 {

@@ -4,12 +4,12 @@ namespace AuthorBooks
     using System.Xml.Linq;
     using BookPositions;
     using Resources;
-    using TuCM5EEfvoEhv1V7QI6;
+    using Tabs;
 
     /// <summary>
     /// Tab for the author-to-book position table, grouping rows by book id.
     /// </summary>
-    internal class AuthorBooksTab : TabPage
+    internal class AuthorBooksTab : SqlDumpTab
     {
         private SortedDictionary<int, List<BookPosition>> bookPositions;
 
@@ -18,15 +18,15 @@ namespace AuthorBooks
         {
             // Column order fixes the indexes BookPosition reads: 0 book id, 1 author id, 2
             // position.
-            _ = GetParseState().AddIntColumn("BookId", 10, true)
-            .AddIntColumn("AvtorId", 10, true).AddIntColumn("PosId", 4, true);
+            _ = GetParseState().AddDescending("BookId", 10, true)
+            .AddDescending("AvtorId", 10, true).AddDescending("PosId", 4, true);
             TabHeader = StringResolver.GetString(-1307488731 >> 3 ^ -163433426);
         }
 
         /// <summary>
         /// Only the grouping is reset; the list is filled by ProcessRecord.
         /// </summary>
-        internal override void InitializeData() => SetBookPositions(new ());
+        internal override void OnReset() => SetBookPositions(new ());
 
         internal SortedDictionary<int, List<BookPosition>> GetBookPositions() => bookPositions;
 

@@ -3,12 +3,12 @@ namespace AuthorList
     using System.Collections.Generic;
     using System.Xml.Linq;
     using Authors;
-    using TuCM5EEfvoEhv1V7QI6;
+    using Tabs;
 
     /// <summary>
     /// Tab for the author table, keyed by author id.
     /// </summary>
-    internal class AuthorListTab : TabPage
+    internal class AuthorListTab : SqlDumpTab
     {
         internal SortedDictionary<int, Author> AuthorsById;
 
@@ -17,20 +17,20 @@ namespace AuthorList
         {
             // Only the first column, the author id, is read here; the rest are handed to Author.
             _ = GetParseState()
-                .AddIntColumn("AvtorId", 10, true)
-                .AddStringColumn("Com", 99, true)
-                .AddStringColumn("Item", 99, true)
-                .AddStringColumn("Rights", 99, true)
-                .AddStringColumn("Hide", 33, false)
-                .AddIntColumn("Val", 11, false)
-                .AddStringColumn("CityV", 255, false)
-                .AddStringColumn("WasAssoc", 255, false)
-                .AddStringColumn("Geroy", 1, false)
-                .AddIntColumn("Museum", 10, false);
+                .AddDescending("AvtorId", 10, true)
+                .AddAscending("Com", 99, true)
+                .AddAscending("Item", 99, true)
+                .AddAscending("Rights", 99, true)
+                .AddAscending("Hide", 33, false)
+                .AddDescending("Val", 11, false)
+                .AddAscending("CityV", 255, false)
+                .AddAscending("WasAssoc", 255, false)
+                .AddAscending("Geroy", 1, false)
+                .AddDescending("Museum", 10, false);
             TabHeader = "Авторы\t";
         }
 
-        internal override void InitializeData() => AuthorsById = new ();
+        internal override void OnReset() => AuthorsById = new ();
 
         /// <summary>
         /// Dictionary.Add throws when the same author id appears twice, stopping the parse of this

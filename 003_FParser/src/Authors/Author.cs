@@ -17,7 +17,7 @@ namespace Authors
         /// </summary>
         public Author(List<string> values)
         {
-            authorId = DateConverter.JLMrwNe465(values[0]);
+            authorId = DateConverter.ParseInt(values[0]);
             firstName = values[1]?.Replace(StringResolver.MffXXl85AT(7862), "");
             middleName = values[2]?.Replace(StringResolver.MffXXl85AT(7862), "");
             lastName = values[3]?.Replace(StringResolver.MffXXl85AT(7862), "");

@@ -1,12 +1,12 @@
 using FParser;
 using FlibustaConfig;
 using Resources;
-using BRruEa7YSAlvVh54Bi;
+using FileOptions;
 using Archive;
 using PageGroups;
 using Converters;
-using km60i3o1UHTtITY8hXO;
-using BookCatalog;
+using Base;
+using ZipArchive = WelviZa.Archives.Archive;
 using InpxFormats;
 using System;
 using System.Collections.Generic;
@@ -101,17 +101,17 @@ namespace BookExport
                     // Add throws on a duplicate InpFileName; the exception is swallowed, so only
                     // the first record with a given name is kept for matching, while every record
                     // still has its flags reset below.
-                    booksByName.Add(book.item.InpFileName, book);
+                    booksByName.Add(book.Item.InpFileName, book);
                 }catch(Exception) { }
                 book.HasArchive = new bool?(false);
                 book.Title = null;
-                book.item.SetCustomFileName(null);
+                book.Item.SetCustomFileName(null);
             }
             if (booksByName.Count() > 0) {
                 // Extension stripping is decided once from the first record only: if it is zipped,
                 // every scanned name is cut at its first dot before lookup, so "123.fb2.zip" looks
                 // up "123".
-                SetStripExtensions(booksByName.First().Value.item.Context.mark.file.State == FileState.Zipped);
+                SetStripExtensions(booksByName.First().Value.Item.Context.mark.File.State == FileState.Zipped);
             }
             sw.Stop();
             StatusMessage = StringResolver.MffXXl85AT(4248);
@@ -140,7 +140,7 @@ namespace BookExport
 
         void ScanFolder(string folder) {
             if (GetCancelRequested()) return;
-            string name = DateConverter.tyuru0o8yT(folder);
+            string name = AppUtilities.GetFileName(folder);
             // The output folder and the data file are skipped so the exporter does not index its
             // own results.
             if (name == SettingsStore.GetRootElementName()) { return; }
@@ -172,13 +172,13 @@ namespace BookExport
         }
         void AddGroup(bool inArchive,string file, List<ArchiveItem> books) {
             if(books==null || books.Count == 0) return;
-            var path = DateConverter.aaDrxSvG4a(file.Substring(GetRootPath().Length));
+            var path = AppUtilities.TrimSeparator(file.Substring(GetRootPath().Length));
             string outPath = null;
             if (inArchive) {
-                outPath = DateConverter.kSHrUnEZIn(path);
+                outPath = AppUtilities.GetFileName(path);
             }
             else {
-                outPath = DateConverter.aaDrxSvG4a(path).Replace(StringResolver.MffXXl85AT(262), StringResolver.MffXXl85AT(4316));
+                outPath = AppUtilities.TrimSeparator(path).Replace(StringResolver.MffXXl85AT(262), StringResolver.MffXXl85AT(4316));
             }
             // Zip sources have their extension swapped for the index extension; other names get a
             // suffix appended.
@@ -214,7 +214,7 @@ namespace BookExport
             List<string> unMatchedFiles = new List<string>(7000);
             for (int j = 0; j < lines.Count; j++) {
                 var name = lines[j];
-                string name1 = GetMode()==InpVersion.Folder? name: DateConverter.tyuru0o8yT(name);
+                string name1 = GetMode()==InpVersion.Folder? name: AppUtilities.GetFileName(name);
                 if (string.IsNullOrWhiteSpace(name1)) continue;
                 var fileName = name1;
                 ArchiveItem book;
@@ -228,12 +228,12 @@ namespace BookExport
                 }
                 if (booksByName.TryGetValue(name1, out book)) {
                     if (GetStripExtensions()) {
-                        book.item.SetCustomFileName(fileName);
+                        book.Item.SetCustomFileName(fileName);
                     }
                     if (inArchive) {
                         // Inside an archive the sequence number is the entry's position in the
                         // listing passed in, counting skipped blank entries too.
-                        book.item.SetCustomSeqNum(new int?(j));
+                        book.Item.SetCustomSeqNum(new int?(j));
                     }
                     else {
                         ResolveSeqNum(name, book);
@@ -241,7 +241,7 @@ namespace BookExport
                     items.Add(book);
                     book.ArchiveFlag = new bool?(true);
                     if (inArchive) {
-                        book.Title = DateConverter.Cikr6xXVx7(name)?.Replace('/', '\\');
+                        book.Title = AppUtilities.GetDirectoryName(name)?.Replace('/', '\\');
                     }
                     // A matched record is removed so a second file with the same name is reported
                     // as missing rather than matched twice, and so later folders cannot reclaim
@@ -251,7 +251,7 @@ namespace BookExport
                 else {
                     unMatchedFiles.Add(name);
                     var relname = inArchive ? name : name.Substring(GetRootPath().Length + 1);
-                    GetMissedNames().Add(DateConverter.aaDrxSvG4a(network) + StringResolver.MffXXl85AT(262) + DateConverter.aaDrxSvG4a(relname.Replace(StringResolver.MffXXl85AT(256), StringResolver.MffXXl85AT(262))));
+                    GetMissedNames().Add(AppUtilities.TrimSeparator(network) + StringResolver.MffXXl85AT(262) + AppUtilities.TrimSeparator(relname.Replace(StringResolver.MffXXl85AT(256), StringResolver.MffXXl85AT(262))));
                 }
             }
             lines.Clear();
@@ -266,7 +266,7 @@ namespace BookExport
 
         void ResolveSeqNum(string name, ArchiveItem book) {
             if (GetMode() == InpVersion.Folder) return;
-            var info = book.item; 
+            var info = book.Item; 
             // Reset to 0 before any zip inspection, so a failed or non-matching archive still
             // leaves a defined sequence number.
             info.SetCustomSeqNum(new int?(0));
@@ -287,7 +287,7 @@ namespace BookExport
                     }
                 }
                 try {
-                    var fsfiles = ZipArchive.ExafIbCaL(name, FileAccess.Read).CJf3HyDWf().Select(en => DateConverter.KEtr1K9Byo(DateConverter.FnNrKmI86h(en.oMLfCngTHf)).ToLower()).ToList();
+                    var fsfiles = ZipArchive.Open(name, FileAccess.Read).EntryInfoFiles.Select(en => AppUtilities.GetExtension(AppUtilities.GetFileName(en.FilePath)).TrimPoint().ToLower()).ToList();
                     // The archive's entry names, transformed the same way, are searched first for
                     // the record's file type, then for its file name; the first hit becomes the
                     // sequence number.
@@ -296,7 +296,7 @@ namespace BookExport
                         info.SetCustomSeqNum( new int?(i));
                         return;
                     }
-                    i = fsfiles.IndexOf(DateConverter.KEtr1K9Byo(DateConverter.FnNrKmI86h(info.FileName)).ToLower());
+                    i = fsfiles.IndexOf(AppUtilities.GetExtension(AppUtilities.GetFileName(info.FileName)).TrimPoint().ToLower());
                     if (i >= 0) {
                         info.SetCustomSeqNum( new int?(i));
                         return;
@@ -317,8 +317,8 @@ namespace BookExport
             List<string> items = new List<string>();
             try {
                 if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
-                    var f = ZipArchive.ExafIbCaL(name, FileAccess.Read);
-                    items = f.CJf3HyDWf().Select(en => en.oMLfCngTHf).ToList();
+                    var f = ZipArchive.Open(name, FileAccess.Read);
+                    items = f.EntryInfoFiles.Select(en => en.FilePath).ToList();
                     f.Dispose();
                     return items;
                 }
@@ -333,8 +333,8 @@ namespace BookExport
                 
             try {
                 if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
-                    var f = ZipArchive.ExafIbCaL(name, FileAccess.Read);
-                    var all = f.CJf3HyDWf().Select(en => en.oMLfCngTHf).ToList();
+                    var f = ZipArchive.Open(name, FileAccess.Read);
+                    var all = f.EntryInfoFiles.Select(en => en.FilePath).ToList();
                     f.Dispose();
                     var root = all.Where(en => !en.Contains(StringResolver.MffXXl85AT(262))).ToList();
 
@@ -346,7 +346,7 @@ namespace BookExport
                         all.Remove(xtop);
                         // Entries under a folder are grouped by prefix; each entry is removed from
                         // "all" once grouped so nested folder prefixes do not claim it again.
-                        var collection = all.Where(en => en.StartsWith(xtop) && !DateConverter.D9OrblVjJo(en, xtop.Length, '\\')).ToList();
+                        var collection = all.Where(en => en.StartsWith(xtop) && en.IndexOf('\\', xtop.Length) < 0).ToList();
                         if (collection.Count > 0) {
                             items.Add(xtop, collection);
                             collection.ForEach(en => all.Remove(en));
@@ -366,7 +366,7 @@ namespace BookExport
             sw.WriteLine(StringResolver.MffXXl85AT(4774));
             sw.Flush();
             ms.Position = 0;
-            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(4970), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(4970), ms, DateTime.Now, null);
         }
         void WriteDateEntry(ZipArchive zip) {
             var now = DateTime.Now;
@@ -376,7 +376,7 @@ namespace BookExport
             sw.Write(now_);
             sw.Flush();
             ms.Position = 0;
-            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5022), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5022), ms, DateTime.Now, null);
         }
 
         void WriteInfoEntry(ZipArchive zip) {
@@ -399,7 +399,7 @@ namespace BookExport
             sw.WriteLine(StringResolver.MffXXl85AT(5278));
             sw.Flush();
             ms.Position = 0;
-            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5320), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5320), ms, DateTime.Now, null);
         }
         string savePath;
         public string SavePath {
@@ -429,8 +429,8 @@ namespace BookExport
                 if (!Directory.Exists(OutputFolder)) {
                     Directory.CreateDirectory(OutputFolder);
                 }
-                zip = ZipArchive.WVlA2ft5S(ms, null, false);
-                zip.eDfnxFtyY = true;
+                zip = ZipArchive.Create(ms, null, false);
+                zip.EncodeUTF8 = true;
                 WriteVersionEntry(zip);
                 WriteInfoEntry(zip);
                 WriteDateEntry(zip);
@@ -453,7 +453,7 @@ namespace BookExport
                         if (an.Contains(StringResolver.MffXXl85AT(262))) {
                             an += StringResolver.MffXXl85AT(262);
                         }
-                        a0.AppendLine(card.item.BuildInpLine(an));
+                        a0.AppendLine(card.Item.BuildInpLine(an));
 
                         count++;
                     }
@@ -469,7 +469,7 @@ namespace BookExport
                             sw.Write(a0.ToString());
                             sw.Flush();
                             stream.Position = 0;
-                            zip.KJNXWwgX7(ZipArchive.ZipCompression.Deflate, s, stream, DateTime.Now, null);
+                            zip.AddStream(ZipArchive.ZipCompression.Deflate, s, stream, DateTime.Now, null);
                             written++;
                         });
                     }
@@ -480,8 +480,8 @@ namespace BookExport
                 // Nothing is saved when no group produced lines, so an empty scan leaves no index
                 // or log file.
                 if (written > 0) {
-                    zip.gb3PFKvkN(path);
-                    zip.gb3PFKvkN(LogPath);
+                    zip.Save(path);
+                    zip.Save(LogPath);
                     StatusMessage = StringResolver.MffXXl85AT(4458) + count.ToString() + StringResolver.MffXXl85AT(4482);
                     SavePath = path + StringResolver.MffXXl85AT(4520) + LogPath;
                 

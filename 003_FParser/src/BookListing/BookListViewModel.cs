@@ -66,7 +66,7 @@ namespace BookListing
         internal SortedDictionary<int, List<SeriesBooks.BookEntry>> LanguageItems;
         internal SortedDictionary<int, int> ItemCounts;
         internal SortedDictionary<int, GenreRecord> SeriesGroups;
-        internal SortedDictionary<int, List<v2tmsi7fSZLpeDDLLIX>> TitleItems;
+        internal SortedDictionary<int, List<BookGenre>> TitleItems;
         internal SortedDictionary<int, BookRating> DateGroups;
         internal SortedDictionary<int, BookRecord> SizeGroups;
 
@@ -237,7 +237,7 @@ namespace BookListing
             for (int x = 0; x < fitBooks.Count; x++)
             {
                 var it = fitBooks[x];
-                var archiveItem = new ArchiveItem { item = it, index = x + 1 };
+                var archiveItem = new ArchiveItem { Item = it, index = x + 1 };
                 ret.Add(archiveItem);
             }
 

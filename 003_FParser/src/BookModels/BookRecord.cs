@@ -16,7 +16,7 @@ namespace BookModels
         /// </summary>
         internal BookRecord(List<string> item)
         {
-            this.bookId = DateConverter.JLMrwNe465(item[0]);
+            this.bookId = DateConverter.ParseInt(item[0]);
             this.fileName = item[1];
         }
 

@@ -67,11 +67,11 @@ namespace BookSearch
             Store = new XmlSettingsStore.XmlDocumentStore(basePath + Resources.StringResolver.MffXXl85AT(-115834844 ^ -115831052));
             // Each filter is built on its own element of the same settings document, and its
             // choices are read from and written to that element.
-            deleteFilter = new DeletedFiltering.DeletedFilter(Store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(-80150780 ^ -80154130)));
-            timeFilter = new TimeFiltering.TimeFilter(Store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40662250)));
-            bookidFilter = new BookIdFiltering.BookIdFilter(Store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(1348379555 ^ 1348381827)));
-            filetypeFilter = new FileTypeFiltering.FileTypeFilter(Store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815712827)));
-            langFilter = new LanguageFiltering.LanguageFilter(Store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(~-387959970 ^ 387957757)));
+            deleteFilter = new DeletedFiltering.DeletedFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(-80150780 ^ -80154130)));
+            timeFilter = new TimeFiltering.TimeFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40662250)));
+            bookidFilter = new BookIdFiltering.BookIdFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1348379555 ^ 1348381827)));
+            filetypeFilter = new FileTypeFiltering.FileTypeFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815712827)));
+            langFilter = new LanguageFiltering.LanguageFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(~-387959970 ^ 387957757)));
         }
 
         internal void ApplyFilters(IEnumerable<Data2.BookRow> books)
@@ -201,12 +201,12 @@ namespace Filtering
         {
             // This is read from the settings element on each access and is not cached, so
             // ApplyFilters sees the stored value at the moment it is called.
-            get { return GetStore().epSVZEyqjq(Resources.StringResolver.MffXXl85AT(-981185855 ^ -981187327)); }
+            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-981185855 ^ -981187327)); }
             set
             {
                 // The value is written before the notification is raised, so listeners that read
                 // it back get the new value.
-                GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(1083122843 ^ 1083124571), value);
+                GetStore().Set(Resources.StringResolver.MffXXl85AT(1083122843 ^ 1083124571), value);
                 SetProperty(Resources.StringResolver.MffXXl85AT(1919172036 ^ 1919169028));
             }
         }
@@ -236,24 +236,24 @@ namespace TimeFiltering
         {
             get
             {
-                int value = GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(unchecked(780844707 + -521360781) ^ 259483382), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(unchecked(780844707 + -521360781) ^ 259483382), default(int?));
                 // A stored 0 is reported as null, so 0 and an absent value both mean no bound.
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-543106891 ^ -543107243), value); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-543106891 ^ -543107243), value); }
         }
         public int? To
         {
             get
             {
-                int value = GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-887788436 ^ -887790720), value); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-887788436 ^ -887790720), value); }
         }
         internal TimeFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -284,24 +284,24 @@ namespace BookIdFiltering
         {
             get
             {
-                int value = GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990967743), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990967743), default(int?));
                 // As in TimeFilter, a stored 0 is reported as null, meaning no bound.
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-1186726761 ^ -1186729097), value); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1186726761 ^ -1186729097), value); }
         }
         public int? To
         {
             get
             {
-                int value = GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-1578481713 ^ -1578481629), value); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1578481713 ^ -1578481629), value); }
         }
         internal BookIdFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -329,13 +329,13 @@ namespace FileTypeFiltering
         }
         public bool Fb2
         {
-            get { return GetStore().epSVZEyqjq(Resources.StringResolver.MffXXl85AT(-1343186096 ^ -1343190184)); }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(384766514 ^ 384762426), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-1343186096 ^ -1343190184)); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(384766514 ^ 384762426), value); }
         }
         public bool NonFb2
         {
-            get { return GetStore().epSVZEyqjq(Resources.StringResolver.MffXXl85AT(970593979 ^ 1856431837 ^ 1467801716)); }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(unchecked(1180761737 - -250284586) ^ 1431050401), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(970593979 ^ 1856431837 ^ 1467801716)); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(unchecked(1180761737 - -250284586) ^ 1431050401), value); }
         }
         internal FileTypeFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -363,13 +363,13 @@ namespace LanguageFiltering
         }
         public bool Russian
         {
-            get { return GetStore().epSVZEyqjq(Resources.StringResolver.MffXXl85AT(-1351861061 ^ -1351865213)); }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(901137643 ^ 901141715), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-1351861061 ^ -1351865213)); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(901137643 ^ 901141715), value); }
         }
         public bool English
         {
-            get { return GetStore().epSVZEyqjq(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40659874)); }
-            set { GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700527894), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40659874)); }
+            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700527894), value); }
         }
         internal LanguageFilter(System.Xml.Linq.XElement element) : base(element)
         {

@@ -4,13 +4,13 @@ namespace BookSeries
     using System.Xml.Linq;
     using SeriesBooks;
     using SeriesModels;
-    using TuCM5EEfvoEhv1V7QI6;
+    using Tabs;
 
     /// <summary>
     /// Tab for the book-to-series link table; entries are kept only for series known in SeriesById
     /// and are grouped by book id.
     /// </summary>
-    internal class BookSeriesTab : TabPage
+    internal class BookSeriesTab : SqlDumpTab
     {
         internal SortedDictionary<int, Series> SeriesById;
         internal SortedDictionary<int, int> BookCounts;
@@ -22,11 +22,11 @@ namespace BookSeries
             // Column order sets the positions ProcessRecord reads: BookEntry takes indexes 0, 1, 2
             // and 4, so HideX at index 4 becomes Rank.
             _ = GetParseState()
-            .AddIntColumn("BookA", 11, true)
-            .AddIntColumn("BookW", 11, true)
-            .AddIntColumn("BookG", 11, true)
-            .AddIntColumn("SeqShow", 4, false)
-            .AddIntColumn("HideX", 1, true);
+            .AddDescending("BookA", 11, true)
+            .AddDescending("BookW", 11, true)
+            .AddDescending("BookG", 11, true)
+            .AddDescending("SeqShow", 4, false)
+            .AddDescending("HideX", 1, true);
             TabHeader = "Алтарь\t";
         }
 
@@ -34,7 +34,7 @@ namespace BookSeries
         /// Resets the per-book lists and the per-series counts before a parse; SeriesById is not
         /// created here and must be assigned before records arrive.
         /// </summary>
-        internal override void InitializeData()
+        internal override void OnReset()
         {
             SetBookLists(new ());
             BookCounts = new ();

@@ -6,7 +6,7 @@ using Tabs;
 
 namespace BookTabs
 {
-    class BookListTab : LrfG7ZEAU8e0OucoTul
+    class BookListTab : SqlDumpTab
     {
         SortedDictionary<int, BookRecord> records;
 
@@ -14,8 +14,8 @@ namespace BookTabs
             : base(name, element)
         {
             GetParseState()
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700521308), 11, true)
-                .j4btc2PbO7(Resources.StringResolver.MffXXl85AT(-305131421 ^ -305133973), 255, true);
+                .AddDescending(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700521308), 11, true)
+                .AddAscending(Resources.StringResolver.MffXXl85AT(-305131421 ^ -305133973), 255, true);
 
             TabHeader = Resources.StringResolver.MffXXl85AT(unchecked(780844707 + -521360781) ^ 259489566);
         }
@@ -23,7 +23,7 @@ namespace BookTabs
         /// <summary>
         /// Replaces the records with an empty collection, dropping any read before.
         /// </summary>
-        internal override void Av5RxpadTN()
+        internal override void OnReset()
         {
             SetBookRecords(new SortedDictionary<int, BookRecord>());
         }

@@ -19,7 +19,7 @@ internal class BookEntry : IComparable
     /// </summary>
     public BookEntry(List<string> values)
     {
-        bookId = DateConverter.JLMrwNe465(values[0]);
+        bookId = DateConverter.ParseInt(values[0]);
         if (long.TryParse(values[1], out long res)) fileSize = res;
         title = values[3];
         lang = values[5];
@@ -33,7 +33,7 @@ internal class BookEntry : IComparable
         {
             // Only the first ten characters of the date column are used, so a shorter value falls
             // into the catch.
-            timeInt = DateConverter.ud5r3birvv(values[2].Substring(0, 10));
+            timeInt = DateConverter.ToInt32(values[2].Substring(0, 10));
         }
         catch
         {

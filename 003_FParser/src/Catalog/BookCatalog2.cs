@@ -5,11 +5,11 @@ using Authors;
 using Books;
 using FParser.Model;
 using Resources;
-using TuCM5EEfvoEhv1V7QI6;
+using Tabs;
 
 namespace Catalog
 {
-    internal class BookCatalog2 : LrfG7ZEAU8e0OucoTul
+    internal class BookCatalog2 : SqlDumpTab
     {
         internal List<BookEntry> books;
 
@@ -28,34 +28,34 @@ namespace Catalog
             // Declares the export columns in record order; ProcessRecord reads values by position,
             // so reordering these entries shifts every field BookEntry picks out.
             GetParseState()
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(2574), 10, true)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(7876), 10, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(4052), 25, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(7896), 254, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(7910), 254, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(4140), 3, true)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(7926), 6, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(7942), 3, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(4084), 4, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(7960), 32, false)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(7980), 6, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(4184), 1, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(7992), 8, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(8002), 64, false)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(8026), 10, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(8032), 255, true)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(8052), 32, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(8062), 25, false)
-                .j4btc2PbO7(StringResolver.MffXXl85AT(8082), 32, false)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(8094), 3, false)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(8114), 10, false)
-                .Y2stRZ4huL(StringResolver.MffXXl85AT(8128), 10, false);
+                .AddDescending(StringResolver.MffXXl85AT(2574), 10, true)
+                .AddDescending(StringResolver.MffXXl85AT(7876), 10, true)
+                .AddAscending(StringResolver.MffXXl85AT(4052), 25, true)
+                .AddAscending(StringResolver.MffXXl85AT(7896), 254, true)
+                .AddAscending(StringResolver.MffXXl85AT(7910), 254, false)
+                .AddAscending(StringResolver.MffXXl85AT(4140), 3, true)
+                .AddDescending(StringResolver.MffXXl85AT(7926), 6, false)
+                .AddAscending(StringResolver.MffXXl85AT(7942), 3, true)
+                .AddAscending(StringResolver.MffXXl85AT(4084), 4, true)
+                .AddAscending(StringResolver.MffXXl85AT(7960), 32, false)
+                .AddDescending(StringResolver.MffXXl85AT(7980), 6, false)
+                .AddAscending(StringResolver.MffXXl85AT(4184), 1, true)
+                .AddAscending(StringResolver.MffXXl85AT(7992), 8, false)
+                .AddAscending(StringResolver.MffXXl85AT(8002), 64, false)
+                .AddDescending(StringResolver.MffXXl85AT(8026), 10, false)
+                .AddAscending(StringResolver.MffXXl85AT(8032), 255, true)
+                .AddAscending(StringResolver.MffXXl85AT(8052), 32, false)
+                .AddAscending(StringResolver.MffXXl85AT(8062), 25, false)
+                .AddAscending(StringResolver.MffXXl85AT(8082), 32, false)
+                .AddDescending(StringResolver.MffXXl85AT(8094), 3, false)
+                .AddDescending(StringResolver.MffXXl85AT(8114), 10, false)
+                .AddDescending(StringResolver.MffXXl85AT(8128), 10, false);
 
             // Caption of the tab that shows this catalogue.
             TabHeader = StringResolver.MffXXl85AT(8142);
         }
 
-        internal override void Av5RxpadTN()
+        internal override void OnReset()
         {
             // Preallocates for a large export so the list grows less often while rows are added.
             books = new List<BookEntry>(800000);

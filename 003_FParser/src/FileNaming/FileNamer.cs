@@ -35,9 +35,9 @@ namespace FileNaming
           // All settings come from one XML document under the base path; the three sections below
           // are read from it in turn, so the store must exist before any of them.
           this.store = new XmlSettingsStore.XmlDocumentStore(this.basePath + Resources.StringResolver.MffXXl85AT(-543106891 ^ -543109687));
-          this.File = new FileOptions.FileSettings(this.store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(1395720845 ^ 1395726111)));
-          this.folder = new FolderOptions.FolderSettings(this.store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554562087)));
-          this.sequence = new SequenceOptions.SequenceSettings(this.store.z7rVpOK9g0(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763788)));
+          this.File = new FileOptions.FileSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1395720845 ^ 1395726111)));
+          this.folder = new FolderOptions.FolderSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554562087)));
+          this.sequence = new SequenceOptions.SequenceSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763788)));
         }
 
         /// <summary>

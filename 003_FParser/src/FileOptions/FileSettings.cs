@@ -24,11 +24,11 @@ namespace FileOptions
       {
         // The stored integer is cast straight to the enum, so a stored value outside FileState
         // still yields a value that matches none of the flags.
-        return (FileState) this.GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990974373), default(int?));
+        return (FileState) this.GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990974373), default(int?));
       }
       set
       {
-        this.GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(-1888367993 ^ -1888362627), (object) (int) value);
+        this.GetStore().Set(Resources.StringResolver.MffXXl85AT(-1888367993 ^ -1888362627), (object) (int) value);
         // Change notifications are raised after the new value is written, so bound controls read
         // the updated state.
         this.SetProperty(Resources.StringResolver.MffXXl85AT(-1832529145 ^ -1832527607), Resources.StringResolver.MffXXl85AT(-463749492 >> 6 ^ -7243534), Resources.StringResolver.MffXXl85AT(unchecked (-1681701091 + -741599224) ^ 1871663345));

@@ -56,11 +56,12 @@ namespace FlibustaConfig
 
         /// <summary>
         /// This runs once, before any member is used. At that point initialized is still false, so
-        /// SaveEnabled starts out true.
+        /// SaveEnabled starts out true, and the first construction of the view model and its tabs
+        /// sets up the data folder, the settings, the cache info and the watcher.
         /// </summary>
         static SettingsStore()
         {
-            SaveEnabled = !initialized; initialized = true;
+            SaveEnabled = !initialized;
             doc = new XmlDocument();
         }
 

@@ -17,7 +17,7 @@ namespace GenreModels
         /// </summary>
         public GenreRecord(List<string> item)
         {
-            this.genreId = DateConverter.JLMrwNe465(item[0]);
+            this.genreId = DateConverter.ParseInt(item[0]);
             this.genreCode = item[1];
             this.genreDesc = item[2];
             this.genreMeta = item[3];

@@ -6,7 +6,7 @@ using Tabs;
 
 namespace GenreTabs
 {
-    class GenreTab : LrfG7ZEAU8e0OucoTul
+    class GenreTab : SqlDumpTab
     {
         internal SortedDictionary<int, GenreRecord> genres;
 
@@ -19,13 +19,13 @@ namespace GenreTabs
             : base(name, element)
         {
             GetParseState()
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40658700), 10, true)
-                .j4btc2PbO7(Resources.StringResolver.MffXXl85AT(-803091096 ^ -1016452450 ^ 323746514), 45, true)
-                .j4btc2PbO7(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815709245), 99, true)
-                .j4btc2PbO7(Resources.StringResolver.MffXXl85AT(-431572721 ^ -431578017), 45, true);
+                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40658700), 10, true)
+                .AddAscending(Resources.StringResolver.MffXXl85AT(-803091096 ^ -1016452450 ^ 323746514), 45, true)
+                .AddAscending(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815709245), 99, true)
+                .AddAscending(Resources.StringResolver.MffXXl85AT(-431572721 ^ -431578017), 45, true);
         }
 
-        internal override void Av5RxpadTN()
+        internal override void OnReset()
         {
             // Must run before any record is processed, since ProcessRecord adds to genres without
             // a null check.

@@ -7,7 +7,7 @@ using Tabs;
 
 namespace GroupedBooks
 {
-    class GroupedBooksTab : LrfG7ZEAU8e0OucoTul
+    class GroupedBooksTab : SqlDumpTab
     {
         SortedDictionary<int, List<BookGenre>> groups;
 
@@ -15,16 +15,16 @@ namespace GroupedBooks
             : base(name, element)
         {
             GetParseState()
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(685477708 ^ 685478826), 10, false)
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(139141425 >> 2 ^ 34783810), 10, true)
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(unchecked(-(219085825)) ^ -219078895), 10, true);
+                .AddDescending(Resources.StringResolver.MffXXl85AT(685477708 ^ 685478826), 10, false)
+                .AddDescending(Resources.StringResolver.MffXXl85AT(139141425 >> 2 ^ 34783810), 10, true)
+                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-(219085825)) ^ -219078895), 10, true);
             TabHeader = Resources.StringResolver.MffXXl85AT(-1790698311 ^ -1790705223);
         }
 
         /// <summary>
         /// Starts from an empty grouping, dropping links read before.
         /// </summary>
-        internal override void Av5RxpadTN()
+        internal override void OnReset()
         {
             SetGroups(new SortedDictionary<int, List<BookGenre>>());
         }

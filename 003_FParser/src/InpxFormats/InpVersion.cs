@@ -11,5 +11,7 @@ namespace InpxFormats
     {
         Inp15 = 0,
         Inp17 = 1,
+        /// <summary>The books' own files in a folder, listed by their paths.</summary>
+        Folder = 2,
     }
 }

@@ -8,7 +8,7 @@ using Tabs;
 
 namespace RatingTabs
 {
-    class RatingTab : LrfG7ZEAU8e0OucoTul
+    class RatingTab : SqlDumpTab
     {
         SortedDictionary<int, BookRating> ratings;
 
@@ -16,14 +16,14 @@ namespace RatingTabs
             : base(name, element)
         {
             GetParseState()
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(9815970 ^ 9820996), 11, false)
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(-26460559 ^ -26463105), 11, true)
-                .Y2stRZ4huL(Resources.StringResolver.MffXXl85AT(unchecked(-(1351861061)) ^ -1351867939), 11, false)
-                .j4btc2PbO7(Resources.StringResolver.MffXXl85AT(1393255992 ^ 1393261390), 1, true);
+                .AddDescending(Resources.StringResolver.MffXXl85AT(9815970 ^ 9820996), 11, false)
+                .AddDescending(Resources.StringResolver.MffXXl85AT(-26460559 ^ -26463105), 11, true)
+                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-(1351861061)) ^ -1351867939), 11, false)
+                .AddAscending(Resources.StringResolver.MffXXl85AT(1393255992 ^ 1393261390), 1, true);
             TabHeader = Resources.StringResolver.MffXXl85AT(1054649153 ^ 1054651959);
         }
 
-        internal override void Av5RxpadTN()
+        internal override void OnReset()
         {
             SetRatings(new SortedDictionary<int, BookRating>());
         }
@@ -46,7 +46,7 @@ namespace RatingTabs
         /// </summary>
         internal override void ProcessRecord(List<string> item)
         {
-            var bookId = DateConverter.JLMrwNe465(item[1]);
+            var bookId = DateConverter.ParseInt(item[1]);
 
             BookRating source;
             if (GetRatings().TryGetValue(bookId, out source))

@@ -22,11 +22,11 @@ namespace SequenceOptions
     {
       get
       {
-        return (SequenceMode) this.GetStore().SFxVlYK5wt(Resources.StringResolver.MffXXl85AT(576124733 ^ 576119495), default(int?));
+        return (SequenceMode) this.GetStore().GetInt(Resources.StringResolver.MffXXl85AT(576124733 ^ 576119495), default(int?));
       }
       set
       {
-        this.GetStore().rUurB4KI6r(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763848), (object) (int) value);
+        this.GetStore().Set(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763848), (object) (int) value);
         // Both flag names are notified because changing the one stored mode flips both flags at
         // once.
         this.SetProperty(Resources.StringResolver.MffXXl85AT(unchecked (970134272 + 2009123606) ^ -1315714876));

@@ -3,12 +3,12 @@ namespace SeriesList
     using System.Collections.Generic;
     using System.Xml.Linq;
     using SeriesModels;
-    using TuCM5EEfvoEhv1V7QI6;
+    using Tabs;
 
     /// <summary>
     /// Tab for the series table, keyed by series id.
     /// </summary>
-    internal class SeriesListTab : TabPage
+    internal class SeriesListTab : SqlDumpTab
     {
         internal SortedDictionary<int, Series> SeriesById;
 
@@ -18,11 +18,11 @@ namespace SeriesList
             : base(name, element)
         {
             _ = GetParseState()
-            .AddIntColumn("SeqId", 10, true)
-            .AddStringColumn("SeqName", 254, true);
+            .AddDescending("SeqId", 10, true)
+            .AddAscending("SeqName", 254, true);
         }
 
-        internal override void InitializeData() => SeriesById = new ();
+        internal override void OnReset() => SeriesById = new ();
 
         /// <summary>
         /// Dictionary.Add throws on a repeated series id, so each id may appear only once in the

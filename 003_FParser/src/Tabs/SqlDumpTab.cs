@@ -76,8 +76,8 @@ namespace Tabs
 		}
 
 		/// <summary>
-		/// The initialized check returns before cache info and the watcher are set up, so Url reads
-		/// as empty and no file events arrive for that instance.
+		/// Sets up the cache info from the tab's settings element, and the watcher that keeps
+		/// HasSql and HasPart current, unless SettingsStore is initialized.
 		/// </summary>
 		internal SqlDumpTab(string folder, XElement element)
 		{
@@ -307,7 +307,7 @@ namespace Tabs
 			parseTime = 0.0;
 			SetReader(new SqlDumpParsing.SqlDumpReader(GetSqlPath(), GetParseState()));
 			SetParseResults(new ParseResults.ParseResultList(this));
-			bool flag = GetReader().FoutGaUEBI(GetParseResults());
+			bool flag = GetReader().Parse(GetParseResults());
 			if (flag)
 			{
 				ApplyParseResults();
@@ -571,8 +571,8 @@ namespace Tabs
 		{
 			get
 			{
-				// After SettingsStore is initialized this always returns a fixed resource string
-				// instead of the stored value.
+				// Reads the stored value while SettingsStore is not initialized, as from the
+				// program's start.
 				if (!FlibustaConfig.SettingsStore.initialized)
 				{
 					return GetCacheInfo()?.LastModified;

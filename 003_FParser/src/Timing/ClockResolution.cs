@@ -5,10 +5,13 @@ using System.Windows.Controls;
 namespace Timing
 {
     /// <summary>
-    /// Only member is time, set explicitly to 1, so zero matches no member.
+    /// The folder-name modes: the full dates, the book id range, the short dates. They start at 1,
+    /// so zero matches no member.
     /// </summary>
     internal enum ClockResolution
     {
         time = 1,
+        NamePageId = 2,
+        ShortTime = 3,
     }
 }

@@ -17,15 +17,21 @@ namespace XmlSettingsStore
         private string Path;
         internal XmlDocumentStore(string path) : base(null) {
             Path = path;
+            Load();
+        }
+
+        /// <summary>Reads the file again, dropping what is held in memory.</summary>
+        internal void Load()
+        {
             try
             {
-                _Xd = XDocument.Load(path);
+                _Xd = XDocument.Load(Path);
             }
             catch { 
 
                 try
                 {
-                    File.Delete(path);
+                    File.Delete(Path);
                     _Xd = XDocument.Parse($"<{GetType().Name}></{GetType().Name}>");
                     Save();
                 }

@@ -15,8 +15,8 @@ namespace tkPnmg7aLsebHa1SM4u
         /// </summary>
         internal BookGenre(List<string> item)
         {
-            this.bookId = DateConverter.JLMrwNe465(item[1]);
-            this.genreId = DateConverter.JLMrwNe465(item[2]);
+            this.bookId = DateConverter.ParseInt(item[1]);
+            this.genreId = DateConverter.ParseInt(item[2]);
         }
 
         [DisplayStyle(Align = HorizontalAlignment.Right)]

@@ -1,7 +1,7 @@
 using ItemRows;
 using Priorities;
 using SeriesModels;
-using Converters;
+using Base;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -333,7 +333,7 @@ namespace FParser.View
                 if (dgrid.SelectedItem != null)
                 {
                     dgrid.ScrollIntoView(dgrid.SelectedItem);
-                    DateConverter.FocusRow(dgrid, dgrid.SelectedItem);
+                    AppUtilities.SetFocusRowItem(dgrid, dgrid.SelectedItem);
 
                 }
 

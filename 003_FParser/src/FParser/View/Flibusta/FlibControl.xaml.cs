@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using BookCatalog;
+using Data2;
 using Converters;
 using FlibustaConfig;
 using FParser.Model;
@@ -14,7 +14,8 @@ using FParser.Model.Flibusta;
 using InpxFormats;
 using Parser.Library.Ui;
 using Resources;
-using TuCM5EEfvoEhv1V7QI6;
+using Tabs;
+using Base;
 using XmlElementModel;
 
 namespace FParser.View.Flibusta {
@@ -65,7 +66,7 @@ namespace FParser.View.Flibusta {
         /// column auto-sized.
         /// </summary>
         private void SaveColumnLayout() {
-            XmlElementBase appSettings = new(GetViewModel().GetSettings().GetElement(StringResolver.Get(1186553962 ^ 1186556262)));
+            XmlElementBase appSettings = new(GetViewModel().GetSettings().GetOrCreateElement(StringResolver.Get(1186553962 ^ 1186556262)));
             foreach (System.Windows.Controls.DataGridColumn column in commonDG.Columns)
             {
                 string membernamr = column.SortMemberPath;
@@ -74,15 +75,15 @@ namespace FParser.View.Flibusta {
                     continue;
                 }
 
-                XmlElementBase section = new(appSettings.GetElement(membernamr));
-                section.SetValue(StringResolver.Get(932730341 << 6 ^ -434802592), column.DisplayIndex);
+                XmlElementBase section = new(appSettings.GetOrCreateElement(membernamr));
+                section.Set(StringResolver.Get(932730341 << 6 ^ -434802592), column.DisplayIndex);
                 if (column.Width.IsAuto)
                 {
-                    section.SetValue(StringResolver.Get(-1925731827 ^ -1925730491), "");
+                    section.Set(StringResolver.Get(-1925731827 ^ -1925730491), "");
                 }
                 else
                 {
-                    section.SetValue(StringResolver.Get(2139708352 ^ 2139709064), column.ActualWidth);
+                    section.Set(StringResolver.Get(2139708352 ^ 2139709064), column.ActualWidth);
                 }
             }
 
@@ -111,17 +112,17 @@ namespace FParser.View.Flibusta {
                 }
 
                 if (e.Key == Key.Delete) {
-                    GetViewModel().Common.MarkBooks(selectedBooks, false);
+                    GetViewModel().Common.SetFitState(selectedBooks, false);
                 }
                 if (e.Key == Key.Insert) {
-                    GetViewModel().Common.MarkBooks(selectedBooks, true);
+                    GetViewModel().Common.SetFitState(selectedBooks, true);
                 }
                 // With several rows, Return and Space always mark (true) rather than toggle, since
                 // the rows may disagree in their current state. Delete and Insert were already
                 // handled above for any count.
                 if (selectedBooksCount > 1) {
                     if (e.Key == Key.Return || e.Key == Key.Space) {
-                        GetViewModel().Common.MarkBooks(selectedBooks, true);
+                        GetViewModel().Common.SetFitState(selectedBooks, true);
                     }
 
                     break;
@@ -131,7 +132,7 @@ namespace FParser.View.Flibusta {
                 // that book's mark.
                 if (selectedBooksCount == 1) {
                     if (e.Key == Key.Space || e.Key == Key.Return) {
-                        GetViewModel().Common.MarkBooks(selectedBooks, null);
+                        GetViewModel().Common.SetFitState(selectedBooks, null);
                     }
 
                     break;
@@ -165,7 +166,7 @@ namespace FParser.View.Flibusta {
 
         private void sequence() {
             SeqManager seq = new();
-            seq.SetDocument(GetViewModel().Common.GetSequences());
+            seq.SetDocument(GetViewModel().Common.GetResultSet());
             SeqManager seqManager = seq;
             BookRow selectedBook = commonDG?.SelectedItem as BookRow;
             // Preselects the series of the selected book; with no selection or no series list this
@@ -174,7 +175,7 @@ namespace FParser.View.Flibusta {
             seq.ShowDialog();
             // The dialog may have changed series data that the rows show, so the grid is redrawn
             // afterwards.
-            GetViewModel().Common.RefreshItems();
+            GetViewModel().Common.Refreshed();
         }
 
         /// <summary>
@@ -192,11 +193,11 @@ namespace FParser.View.Flibusta {
 
             Inp inp = new() {
                 status = status,
-                Items = GetViewModel().Common.GetInpItems(format, status)
+                Items = GetViewModel().Common.BuildNumberedBooks(format, status)
             };
             inp.SetInfo(format);
-            inp.DefaultFileName = GetViewModel().Common.GetFileName();
-            inp.SetSettings(new XmlElementBase(GetViewModel().GetSettings().GetElement(StringResolver.Get(1673953857 >> 3 ^ 209246580))));
+            inp.DefaultFileName = GetViewModel().Common.FormatTimeFilter();
+            inp.SetSettings(new XmlElementBase(GetViewModel().GetSettings().GetOrCreateElement(StringResolver.Get(1673953857 >> 3 ^ 209246580))));
             inp.ShowDialog();
         }
 
@@ -237,7 +238,7 @@ namespace FParser.View.Flibusta {
         }
 
         private void CancelFilter() {
-            GetViewModel()?.Common?.CancelFilter();
+            GetViewModel()?.Common?.ResetFilter();
             if (lastSortedColumn != null) {
                 lastSortedColumn.SortDirection = null;
             }
@@ -245,7 +246,7 @@ namespace FParser.View.Flibusta {
 
         private bool CanEditSequences() {
             if (IsNotParsing()) {
-                return GetViewModel()?.Common?.GetSequences() != null;
+                return GetViewModel()?.Common?.GetResultSet() != null;
             }
 
             return false;
@@ -309,17 +310,17 @@ namespace FParser.View.Flibusta {
         /// model.
         /// </summary>
         private void OnControlLoaded(object c, RoutedEventArgs e) {
-            List<TabModel> filterList = [];
+            List<SqlDumpTab> filterList = [];
             foreach (TabItem tabItem in tabs.Items) {
-                filterList.Add(tabItem.DataContext as TabModel);
+                filterList.Add(tabItem.DataContext as SqlDumpTab);
             }
 
-            GetViewModel().SetTabs([.. filterList.Where((TabModel t) => t != null)]);
+            GetViewModel().SetTabs([.. filterList.Where((SqlDumpTab t) => t != null)]);
             GetViewModel().RefreshTabs(false);
             Focus();
             // From here on the view model can redraw this grid after in-place changes that raise
             // no collection notifications.
-            GetViewModel().Common.RefreshItems = RefreshGrid;
+            GetViewModel().Common.Refreshed = RefreshGrid;
         }
 
         private void RefreshGrid() {
@@ -338,15 +339,15 @@ namespace FParser.View.Flibusta {
             Dispatcher.BeginInvoke(CommandManager.InvalidateRequerySuggested, null);
         }
 
-        private TabModel GetSelectedTab() {
-            return (tabs.SelectedItem as FrameworkElement).DataContext as TabModel;
+        private SqlDumpTab GetSelectedTab() {
+            return (tabs.SelectedItem as FrameworkElement).DataContext as SqlDumpTab;
         }
 
         private void OnTabSelectionChanged(object c, SelectionChangedEventArgs e) {
             // Deferred so the newly selected tab's content has been built before its DataGrid is
             // searched for.
             Dispatcher.BeginInvoke(new Action(delegate {
-                currentDataGrid = DateConverter.FindChild<DataGrid>(c as FrameworkElement);
+                currentDataGrid = AppUtilities.FindChild<DataGrid>(c as FrameworkElement);
             }));
         }
 
@@ -433,7 +434,7 @@ namespace FParser.View.Flibusta {
         /// leaves the width alone.
         /// </summary>
         private void OnAutoGeneratedColumns(object c, EventArgs e) {
-            XmlElementBase columnsSettings = new XmlElementBase(GetViewModel().GetSettings().GetElement(StringResolver.Get(-1832529145 ^ -1832527349)));
+            XmlElementBase columnsSettings = new XmlElementBase(GetViewModel().GetSettings().GetOrCreateElement(StringResolver.Get(-1832529145 ^ -1832527349)));
             foreach (System.Windows.Controls.DataGridColumn column in commonDG.Columns) {
                 string membernamr = column.SortMemberPath;
                 if (string.IsNullOrWhiteSpace(membernamr))
@@ -441,7 +442,7 @@ namespace FParser.View.Flibusta {
                     continue;
                 }
 
-                XmlElementBase columnSettings = new(columnsSettings.GetElement(membernamr));
+                XmlElementBase columnSettings = new(columnsSettings.GetOrCreateElement(membernamr));
                 column.DisplayIndex = columnSettings.GetInt(StringResolver.Get(1182768307 ^ -139672181 ^ -1311551464), column.DisplayIndex);
                 double num = columnSettings.GetDouble(StringResolver.Get(unchecked(-(80150780)) ^ -80151988));
                 if (num > 0.0) {
@@ -542,7 +543,7 @@ namespace FParser.View.Flibusta {
         /// The tooltip is built each time it opens, so it shows the current file name.
         /// </summary>
         private void OnInpxToolTipOpening(object c, ToolTipEventArgs e) {
-            (c as MenuItem).ToolTip = StringResolver.Get(524461250 ^ 524463836) + GetViewModel().Common.GetFileName() + StringResolver.Get(unchecked(970134272 + 2009123606) ^ -1315711930);
+            (c as MenuItem).ToolTip = StringResolver.Get(524461250 ^ 524463836) + GetViewModel().Common.FormatTimeFilter() + StringResolver.Get(unchecked(970134272 + 2009123606) ^ -1315711930);
         }
 
         private void ShowAbout(object c, RoutedEventArgs e) {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
-using DateConverter = Converters.DateConverter;
+using Base;
 using StringResolver = Resources.StringResolver;
 
 namespace FParser.View.Flibusta {
@@ -44,7 +44,7 @@ namespace FParser.View.Flibusta {
             exporter.SetCancelRequested(true);
         }
         private void open_dir(object sender, RoutedEventArgs e) {
-            Process.Start(DateConverter.GetDirectoryName(exporter.LogPath));
+            Process.Start(AppUtilities.GetDirectoryName(exporter.LogPath));
         }
         private void LogClick(object sender, RoutedEventArgs e) {
             string fileName = StringResolver.Resolve(-1307488731 >> 3 ^ -163437774);

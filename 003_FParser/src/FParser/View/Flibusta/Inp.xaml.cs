@@ -1,5 +1,5 @@
 using Archive;
-using BookCatalog;
+using Data2;
 using BookExport;
 using FParser.Model.Flibusta;
 using FParser.View.Flibusta;
@@ -16,8 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using XmlElementModel;
-using Zip;
-using DateConverter = Converters.DateConverter;
+using Base;
 using StringResolver = Resources.StringResolver;
 
 namespace FParser.View.Flibusta {
@@ -79,7 +78,7 @@ namespace FParser.View.Flibusta {
             // Lookup keys ignore case and the first item wins for a duplicate file name, so later
             // duplicates are never marked by a sync.
             foreach (var It in Items) {
-                var key = It.item.InpFileName;
+                var key = It.Item.InpFileName;
                 if (!itemsByFileName.ContainsKey(key)) {
                     itemsByFileName.Add(key, It);
                 }
@@ -97,23 +96,23 @@ namespace FParser.View.Flibusta {
             Task.Factory.StartNew(() => {
                 try {
                     if (iszip) {
-                        var temp = ZipArchive.Open(zip, FileAccess.Read).GetEntries()
-                        .Select(en => en.FileName).ToList();
+                        var temp = WelviZa.Archives.Archive.Open(zip, FileAccess.Read).EntryInfoFiles
+                        .Select(en => en.FilePath).ToList();
 
-                        string nzip = DateConverter.GetFileName(zip);
+                        string nzip = AppUtilities.GetFileName(zip);
                         foreach (var s in temp) {
                             ArchiveItem k;
                             // Only the last path segment of an entry is matched, so entries with
                             // the same name in different subfolders map to the same item.
-                            if (itemsByFileName.TryGetValue(DateConverter.GetFileName(s), out k)) {
+                            if (itemsByFileName.TryGetValue(AppUtilities.GetFileName(s), out k)) {
                                 k.HasArchive = true;
                                 // For a zip, the item records the archive name plus the entry's
                                 // inner folder, with leading and trailing slashes trimmed from the
                                 // folder part.
-                                k.item.CustomFolder = nzip;
-                                string tail = DateConverter.GetDirectoryName(s);
+                                k.Item.CustomFolder = nzip;
+                                string tail = AppUtilities.GetDirectoryName(s);
                                 if (!string.IsNullOrWhiteSpace(tail)) {
-                                    k.item.CustomFolder += StringResolver.Resolve(1622201535 ^ 1622201785) + tail.Trim(new char[] { '\\', '/' });
+                                    k.Item.CustomFolder += StringResolver.Resolve(1622201535 ^ 1622201785) + tail.Trim(new char[] { '\\', '/' });
                                 }
                             }
                         }
@@ -152,12 +151,12 @@ namespace FParser.View.Flibusta {
             var fd = new Microsoft.Win32.SaveFileDialog();
             fd.DefaultExt = StringResolver.Resolve(~1614915080 ^ -1614916697);
             fd.Title = StringResolver.Resolve(-659176211 ^ -659173547);
-            fd.InitialDirectory = GetSettings().GetValue(StringResolver.Resolve(-1578481713 ^ -1578480597));
+            fd.InitialDirectory = GetSettings().GetStringElement(StringResolver.Resolve(-1578481713 ^ -1578480597));
             fd.FileName = DefaultFileName + StringResolver.Resolve(9815970 ^ 9817586);
             fd.Filter = StringResolver.Resolve(1083122843 ^ 1083125615);
             var Result = fd.ShowDialog();
             if (Result.Value) {
-                GetSettings().SetValue(StringResolver.Resolve(-2067615322 ^ -2067613118), Path.GetDirectoryName(fd.FileName));
+                GetSettings().Set(StringResolver.Resolve(-2067615322 ^ -2067613118), Path.GetDirectoryName(fd.FileName));
                 var stw = Stopwatch.StartNew();
 
                 StreamWriter sw = null;
@@ -167,7 +166,7 @@ namespace FParser.View.Flibusta {
                         // Both unknown and found items are written, so before any sync the whole
                         // list is saved.
                         if (it.HasArchive != false) {
-                            sw.WriteLine(it.item.BuildInpLine(StringResolver.Resolve(-981185855 ^ -981186829)));
+                            sw.WriteLine(it.Item.BuildInpLine(StringResolver.Resolve(-981185855 ^ -981186829)));
                         }
                     }
                 } catch (Exception exc) {
@@ -191,18 +190,18 @@ namespace FParser.View.Flibusta {
             var fd = new Microsoft.Win32.SaveFileDialog();
             fd.DefaultExt = StringResolver.Resolve(unchecked(659667109 + -225805492) ^ 433864493);
             fd.Title = StringResolver.Resolve(-1697529519 ^ -1697526343);
-            fd.InitialDirectory = GetSettings().GetValue(StringResolver.Resolve(1644458604 << 1 ^ -1006048830));
+            fd.InitialDirectory = GetSettings().GetStringElement(StringResolver.Resolve(1644458604 << 1 ^ -1006048830));
             fd.FileName = DefaultFileName + StringResolver.Resolve(-1554557313 ^ -1554556253);
             fd.Filter = StringResolver.Resolve(139141425 >> 2 ^ 34784608);
             var Result = fd.ShowDialog();
             if (Result.Value) {
-                GetSettings().SetValue(StringResolver.Resolve(1644458604 << 1 ^ -1006048830), Path.GetDirectoryName(fd.FileName));
+                GetSettings().Set(StringResolver.Resolve(1644458604 << 1 ^ -1006048830), Path.GetDirectoryName(fd.FileName));
                 StreamWriter sw = null;
                 try {
                     sw = File.CreateText(fd.FileName);
                     foreach (var it in Items) {
                         if (it.HasArchive != false) {
-                            sw.WriteLine(it.item.InpFileName);
+                            sw.WriteLine(it.Item.InpFileName);
                         }
                     }
                 } catch (Exception exc) {
@@ -219,10 +218,10 @@ namespace FParser.View.Flibusta {
             var dlg = new Microsoft.Win32.OpenFileDialog {
                 Title = StringResolver.Resolve(unchecked(473107326 - -1900415067) ^ -1921442117),
                 Filter = StringResolver.Resolve(~271524359 ^ -271527826),
-                InitialDirectory = GetSettings().GetValue(StringResolver.Resolve(384766514 ^ 384770026))
+                InitialDirectory = GetSettings().GetStringElement(StringResolver.Resolve(384766514 ^ 384770026))
             };
             if (dlg.ShowDialog().Value) {
-                GetSettings().SetValue(StringResolver.Resolve(149045815 ^ 149049327), Path.GetDirectoryName(dlg.FileName));
+                GetSettings().Set(StringResolver.Resolve(149045815 ^ 149049327), Path.GetDirectoryName(dlg.FileName));
                 sync(dlg.FileName, true);
             }
         }
@@ -230,9 +229,9 @@ namespace FParser.View.Flibusta {
         private void OnSyncDirectory(object sender, RoutedEventArgs e) {
             var Dlg = new System.Windows.Forms.FolderBrowserDialog();
             Dlg.Description = StringResolver.Resolve(-343413860 ^ -343415178);
-            Dlg.SelectedPath = GetSettings().GetValue(StringResolver.Resolve(-1700523862 ^ -1700520590));
+            Dlg.SelectedPath = GetSettings().GetStringElement(StringResolver.Resolve(-1700523862 ^ -1700520590));
             if (Dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                GetSettings().SetValue(StringResolver.Resolve(-887788436 ^ -887791180), Dlg.SelectedPath);
+                GetSettings().Set(StringResolver.Resolve(-887788436 ^ -887791180), Dlg.SelectedPath);
                 sync(Dlg.SelectedPath, false);
             }
         }
@@ -302,11 +301,11 @@ namespace FParser.View.Flibusta {
 
             var Dlg = new System.Windows.Forms.FolderBrowserDialog();
             Dlg.Description = StringResolver.Resolve(1800311066 ^ 1800314096);
-            Dlg.SelectedPath = GetSettings().GetValue(StringResolver.Resolve(~1552830707 ^ -1552833836));
+            Dlg.SelectedPath = GetSettings().GetStringElement(StringResolver.Resolve(~1552830707 ^ -1552833836));
             if (Dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
                 return;
             }
-            GetSettings().SetValue(StringResolver.Resolve(-1925731827 ^ -1925732395), Dlg.SelectedPath);
+            GetSettings().Set(StringResolver.Resolve(-1925731827 ^ -1925732395), Dlg.SelectedPath);
             var exporter = new BookExporter(GetInfo(), Items, Dlg.SelectedPath);
             var vm = new FullInpx {
                 DataContext = exporter

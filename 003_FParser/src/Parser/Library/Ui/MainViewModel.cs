@@ -59,13 +59,13 @@ namespace Parser.Library.Ui
             errors = c;
         }
 
-        private List<TabItemCustomization> tabs;
-        internal List<TabItemCustomization> GetTabs()
+        private List<SqlDumpTab> tabs;
+        internal List<SqlDumpTab> GetTabs()
         {
             return tabs;
         }
 
-        internal void SetTabs(List<TabItemCustomization> c)
+        internal void SetTabs(List<SqlDumpTab> c)
         {
             tabs = c;
         }
@@ -86,40 +86,39 @@ namespace Parser.Library.Ui
 
         public MainViewModel()
         {
-            // The folder and settings are set only on the first construction; otherwise the tabs
-            // below get whatever path and settings the fields already hold, and a null settings
-            // store passes null file names.
+            // The folder and the settings are set up while SettingsStore is not initialized,
+            // which holds from the program's start; the tabs below get their settings elements
+            // from them.
             if (!SettingsStore.initialized)
             {
                 SetDataFolderPath(SettingsStore.FlibustaDir);
                 SetSettings(new XmlDocumentStore(Path.Combine(GetDataFolderPath(), "parameters.json")));
             }
 
-            Common = new BookListViewModel(GetDataFolderPath(), GetSettings()?.GetValue("CommonFileName"));
-            Books = new BookCatalog2(GetDataFolderPath(), GetSettings()?.GetValue("BooksFileName"));
-            AvtorName = new AuthorListTab(GetDataFolderPath(), GetSettings()?.GetValue("AvtorNameFileName"));
-            Avtor = new AuthorBooksTab(GetDataFolderPath(), GetSettings()?.GetValue("AvtorFileName"));
-            SeqName = new SeriesListTab(GetDataFolderPath(), GetSettings()?.GetValue("SeqNameFileName"));
-            Seq = new BookSeriesTab(GetDataFolderPath(), GetSettings()?.GetValue("SeqFileName"));
-            GenreName = new GenreTab(GetDataFolderPath(), GetSettings()?.GetValue("GenreNameFileName"));
-            Genre = new GroupedBooksTab(GetDataFolderPath(), GetSettings()?.GetValue("GenreFileName"));
-            Rate = new RatingTab(GetDataFolderPath(), GetSettings()?.GetValue("RateFileName"));
-            FileName = new BookListTab(GetDataFolderPath(), GetSettings()?.GetValue("FileNameFileName"));
+            Common = new BookListViewModel(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("CommonFileName"));
+            Books = new BookCatalog2(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("BooksFileName"));
+            AvtorName = new AuthorListTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("AvtorNameFileName"));
+            Avtor = new AuthorBooksTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("AvtorFileName"));
+            SeqName = new SeriesListTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("SeqNameFileName"));
+            Seq = new BookSeriesTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("SeqFileName"));
+            GenreName = new GenreTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("GenreNameFileName"));
+            Genre = new GroupedBooksTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("GenreFileName"));
+            Rate = new RatingTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("RateFileName"));
+            FileName = new BookListTab(GetDataFolderPath(), GetSettings()?.GetOrCreateElement("FileNameFileName"));
 
-            // Only the first instance subscribes to InternetStatus and triggers an immediate
-            // check.
+            // Subscribes to InternetStatus and triggers an immediate check.
             if (SettingsStore.initialized)
                 return;
 
-            InternetStatus.StateChange += CheckInternet;
+            InternetStatus.InternetChanged += CheckInternet;
 
-            InternetStatus.Update();
+            InternetStatus.InitInternetStatus();
         }
 
 
         internal void Reload()
         {
-            InternetStatus.Reset();
+            InternetStatus.StopInternetStatus();
 
             // Pending downloads are cancelled before the result set and settings are reloaded, so
             // no download finishes against the reloaded state.
@@ -150,7 +149,7 @@ namespace Parser.Library.Ui
                 Task.Factory.StartNew(new Action(EndUpdate));
             else
                 foreach (var tab in GetTabs())
-                    tab.Down();
+                    tab.StopUpdate();
         }
 
 
@@ -263,8 +262,8 @@ namespace Parser.Library.Ui
             }
         }
 
-        private TabItemCustomization currentTab;
-        public TabItemCustomization currentUpdating
+        private SqlDumpTab currentTab;
+        public SqlDumpTab currentUpdating
         {
             get => currentTab;
             set
@@ -309,7 +308,7 @@ namespace Parser.Library.Ui
             // Every tab is initialised, and Common reset, before any parse task starts, so no task
             // reads state left over from an earlier run.
             foreach (var tab in GetTabs())
-                tab.Init();
+                tab.OnReset();
             Common.Reset();
 
             // The book file is parsed alone on a long-running thread, while the other two tasks
@@ -377,7 +376,7 @@ namespace Parser.Library.Ui
             Seq.ParseFile();
         }
 
-        void CollectError(TabItemCustomization t)
+        void CollectError(SqlDumpTab t)
         {
             if (t.HasError)
                 GetErrors().Add(t.Error);

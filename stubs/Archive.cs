@@ -59,6 +59,25 @@ public class Archive : IDisposable
 	public IEnumerable<ArchiveEntry> EntryInfoFiles =>
 		zip.Entries.Where(e => !e.FullName.EndsWith("/")).Select(e => new ArchiveEntry { entry = e });
 
+	/// <summary>
+	/// The file names of the entries by their folder inside the archive, both with backslashes;
+	/// the root is "". The values are left empty.
+	/// </summary>
+	public Dictionary<string, Dictionary<string, int?>> CreateCatalog()
+	{
+		var catalog = new Dictionary<string, Dictionary<string, int?>>(StringComparer.OrdinalIgnoreCase);
+		foreach (var entry in EntryInfoFiles)
+		{
+			string path = entry.FilePath.Replace('/', '\\');
+			int slash = path.LastIndexOf('\\');
+			string folder = slash < 0 ? "" : path.Substring(0, slash);
+			if (!catalog.TryGetValue(folder, out var files))
+				catalog.Add(folder, files = new Dictionary<string, int?>(StringComparer.OrdinalIgnoreCase));
+			files[path.Substring(slash + 1)] = null;
+		}
+		return catalog;
+	}
+
 	/// <summary>Writes the entry's unpacked bytes into the stream.</summary>
 	public void WriteEntryToStream(ArchiveEntry entry, Stream target)
 	{

@@ -3,6 +3,8 @@ using Ionic.Zip;
 using System;
 using System.IO;
 using System.IO.Compression;
+using RtfReading;
+using TextReader = TextReading.TextReader;
 
 namespace Base {
     public class Adapter {

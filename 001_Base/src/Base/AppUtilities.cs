@@ -235,7 +235,7 @@ namespace Base
             else
             { double size2 = (double)size / (1024 * 1024 * 1024); return size2.ToString("### ###.##") + " GB"; }
         }
-        public static string GetFileNameWithoutExtension(string fname)
+        public static string GetFileNameWithoutExtension(this string fname)
         {
             string fileName = GetFileName(fname);
             if (string.IsNullOrEmpty(fileName)) return "";
@@ -605,11 +605,14 @@ namespace Base
 
             return result;
         }
+        /// <summary>Opens a file to read it, letting others read and write it meanwhile.</summary>
+        public static FileStream File_OpenRead(string path) => new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+
         /// <summary>
         /// Copies source from its start into a new MemoryStream positioned at 0, then disposes
         /// source. Sources that cannot seek are copied from their current position.
         /// </summary>
-        public static MemoryStream copyFromStream(Stream source)
+        public static MemoryStream copyFromStream(this Stream source)
         {
             try
             {

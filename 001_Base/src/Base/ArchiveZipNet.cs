@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using static Base.DotNutHelpers;
 namespace Base
 {
 	public class ArchiveZipNet : ArchiveBase
@@ -105,7 +106,7 @@ namespace Base
 				// This skips empty entries and any path that contains the index folder name.
 				// IsStopped is checked only after an entry has been added, so the list always
 				// includes that entry.
-				if (en != null && en.GetLength() != 0 && !en.FullName.Contains(config.IndexDirName, StringComparison.OrdinalIgnoreCase))
+				if (en != null && en.GetLength() != 0 && en.FullName.IndexOf(config.IndexDirName, StringComparison.OrdinalIgnoreCase) < 0)
 				{
 					FileRec rec = new FileRec(this, new EntryZipNet { entry = en, Key = archiveFileName });
 					LIST.Add(rec);
@@ -121,7 +122,7 @@ namespace Base
 			{
 				// The query is deferred, so exceptions from GetLength or Name surface when the
 				// caller enumerates, not inside this catch.
-				return handle.Entries.Where(en => en.GetLength() > 0 && !en.Name.Contains(exceptExt, StringComparison.OrdinalIgnoreCase)).Select(en => new EntryZipNet { entry = en });
+				return handle.Entries.Where(en => en.GetLength() > 0 && en.Name.IndexOf(exceptExt, StringComparison.OrdinalIgnoreCase) < 0).Select(en => new EntryZipNet { entry = en });
 			}
 			catch
 			{ }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Base.Const;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
@@ -35,7 +34,7 @@ namespace Base
 			// Normalized here so fullName matches the normalized history paths in processFiles.
 			file = ZipExtensions.CorrectSlash(file);
 			var frec = new FileRec(file, cache);
-			if(sys.IsAnyArchiveExt(file))
+			if(AppUtilities.IsAnyArchiveExt(file))
 			{
 				frec.Init(RecOpt.exists | RecOpt.trynested);
 				if(frec.IsNested)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO;
-using Base.Const;
 namespace Base
 {
 	///<summary>Class of the reading and parsing catalogs</summary>
@@ -89,14 +88,14 @@ namespace Base
 		{
 			if(IsStopped)
 				return;
-			string code = sys.GetFileName(catalog);
+			string code = AppUtilities.GetFileName(catalog);
 			// A skipped folder's whole subtree is skipped too.
 			if(string.Compare(code, "_indexes", true) == 0)//exclude useless indexes
 				return;
 			if(string.Compare(code, "_inpx_", true) == 0)//exclude useless indexes
 				return;
 			string path =
-				sys.TrimSeparator(catalog.Substring(depth));
+				AppUtilities.TrimSeparator(catalog.Substring(depth));
 			var d = new Dictionary<string,int?>(StringComparer.OrdinalIgnoreCase);
 			string[] ffs = null;
 			try
@@ -112,7 +111,7 @@ namespace Base
 			{
 				if(IsStopped)
 					break;
-				var code1 = sys.GetFileName(f);
+				var code1 = AppUtilities.GetFileName(f);
 				// A zip with a book extension inside its name, e.g. "x.fb2.zip", stays a single
 				// file; other zips are opened and each inner folder becomes a key.
 				if(code1.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)
@@ -122,14 +121,14 @@ namespace Base
 					try
 					{
 						Dictionary<string,Dictionary<string,int?>> dz =
-							ZipSimple.Open(f, FileAccess.Read).CreateCatalog();
+							WelviZa.Archives.Archive.Open(f, FileAccess.Read).CreateCatalog();
 						foreach(var dd in dz)
 						{
 							// Empty inner folders get no key.
 							if(dd.Value.Count > 0)
 							{
 								// E.g. "a\b" + "lib.zip" + "sub" gives "a\b\lib.zip\sub".
-								string entry = sys.TrimSeparator($"{path}\\{code1}\\{dd.Key}");
+								string entry = AppUtilities.TrimSeparator($"{path}\\{code1}\\{dd.Key}");
 								Dict.Add(entry, dd.Value);
 								TotalEntries += dd.Value.Count;
 							}
@@ -169,7 +168,7 @@ namespace Base
 		{
 			// Takes the extension before the last one: "book.fb2.zip" gives ".fb2", "lib.zip"
 			// gives "" and false.
-			string ext = sys.GetExtension(sys.GetFileNameWithoutExtension(fileName));
+			string ext = AppUtilities.GetExtension(Path.GetFileNameWithoutExtension(fileName));
 			if(!string.IsNullOrEmpty(ext))
 			{
 				if(string.Equals(ext, ".fb2", StringComparison.OrdinalIgnoreCase))

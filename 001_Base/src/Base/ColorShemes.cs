@@ -32,8 +32,8 @@ namespace Base
 			// With a document, the default scheme takes the page's background and text colours
 			// instead of white on black.
 			if (doc != null) {
-				th = ColorConverter.ConvertFromString(doc.bgColor);
-				tw = ColorConverter.ConvertFromString(doc.fgColor);
+				th = (Color)ColorConverter.ConvertFromString(doc.bgColor);
+				tw = (Color)ColorConverter.ConvertFromString(doc.fgColor);
 			}
 			// Each scheme's index equals its position, because Count is read before Add; the saved
 			// setting relies on this.

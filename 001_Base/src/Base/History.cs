@@ -272,9 +272,9 @@ namespace Base
         public void SortSave(IEnumerable<HistoryItem> vieworder)
         {
             // The order of vieworder becomes the node order in the file; items missing from it are
-            // left to SortNodes.
+            // dropped from it.
             List<XmlElement> items = new List<XmlElement>(vieworder.Select(it => it.node));
-            xml.SortNodes(items);
+            xml.replaceXml(items);
         }
 
         public void unselectAll()

@@ -157,7 +157,7 @@ namespace Base
             var inpnod = doc?.CreateElement(InpElementName);
             if (inpnod == null)
                 return;
-            inpnod.InnerXml = inp;
+            inpnod.InnerText = inp;
             root.AppendChild(inpnod);
         }
 
@@ -201,7 +201,7 @@ namespace Base
 
                 if (newNode != null)
                 {
-                    newNode.InnerXml = inp;
+                    newNode.InnerText = inp;
                     if (idx >= 0)
                         root.InsertBefore(newNode, root.ChildNodes[idx] as XmlElement);
                     else if (idx == -2)
@@ -238,7 +238,7 @@ namespace Base
             try
             {
                 foreach (XmlNode nod in root.ChildNodes)
-                    res.Add(nod.InnerXml);
+                    res.Add(nod.InnerText);
             }
             catch { }
             return (res);
@@ -298,7 +298,7 @@ namespace Base
             // because removing a node while iterating ChildNodes would skip siblings.
             foreach (XmlElement nod in root.ChildNodes)
             {
-                var inp = nod.InnerXml;
+                var inp = nod.InnerText;
                 if (inp != null)
                 {
                     string key = RecordBase.getFullKey(inp);
@@ -349,8 +349,9 @@ namespace Base
                 {
                     var newnod = newdoc.CreateElement(InpElementName);
                     // These elements come from another document, so their content and attributes
-                    // are rebuilt in newdoc rather than appended directly.
-                    newnod.InnerXml = nod.InnerXml;
+                    // are rebuilt in newdoc rather than appended directly. The lines hold '\u0004',
+                    // which XML takes only as a character reference, so they go in as text.
+                    newnod.InnerText = nod.InnerText;
                     foreach (var att in nod.Attributes)
                     {
                         var new_att = newdoc.CreateAttribute(((XmlAttribute)att).Name);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Base.Const;
 using System.Linq;
 using System.IO;
 using System.Windows;
@@ -105,8 +104,8 @@ namespace Base
 		{
 			// A folder named like config.IndexDirName is skipped with its subtree, compared
 			// case-insensitively after trimming separators.
-			if(string.Equals(sys.TrimSeparator(sys.GetFileName(dname)),
-			                 sys.TrimSeparator(config.IndexDirName), StringComparison.OrdinalIgnoreCase))
+			if(string.Equals(AppUtilities.TrimSeparator(AppUtilities.GetFileName(dname)),
+			                 AppUtilities.TrimSeparator(config.IndexDirName), StringComparison.OrdinalIgnoreCase))
 				return;
 			List<string> l = null;
 			try

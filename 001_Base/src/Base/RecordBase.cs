@@ -1,4 +1,4 @@
-using FB2Library;
+using WelviZa.Cleaner;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

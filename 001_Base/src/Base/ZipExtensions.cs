@@ -62,6 +62,24 @@ namespace Base {
             }
             return en;
         }
+        public static long GetLength(this ZipArchiveEntry entry) => entry.Length;
+
+        /// <summary>Reads the entry to its end, which checks that it unpacks, and closes it.</summary>
+        public static void logOutput(this System.IO.Stream stream)
+        {
+            using (stream)
+                System.Diagnostics.Debug.WriteLine("read " + stream.CopyToEnd() + " bytes");
+        }
+
+        static long CopyToEnd(this System.IO.Stream stream)
+        {
+            var buffer = new byte[81920];
+            long total = 0;
+            for (int n; (n = stream.Read(buffer, 0, buffer.Length)) > 0;)
+                total += n;
+            return total;
+        }
+
         public static long SizeFull(this ZipEntry entry) => entry.UncompressedSize;
         public static long SizeArchive(this ZipEntry entry) => entry.CompressedSize;
         /// <summary>The entry's file name, without its folder.</summary>

@@ -19,8 +19,8 @@ namespace Base
 	         return names;
 			try
 			{
-		      var z = ZipSimple.Open(ZipName, FileAccess.Read);
-		      names = z.ReadCentralDir().Select(en=>en.FilenameInZip).ToList();
+		      var z = WelviZa.Archives.Archive.Open(ZipName, FileAccess.Read);
+		      names = z.EntryInfoFiles.Select(en=>en.FilePath).ToList();
 				// Only successful reads are cached, so an unreadable archive is reopened on every
 				// lookup and always yields an empty list.
 				dzips.Add(ZipName, names);

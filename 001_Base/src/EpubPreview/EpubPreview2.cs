@@ -5,6 +5,7 @@ using System.Net;
 
 using Base;
 using Base.EpubSharp;
+using Base.EpubSharp.Readers;
 
 namespace EpubPreview {
    internal class EpubPreview2:PreviewBase {

@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Tools;
 
 namespace ZoomModels
 {

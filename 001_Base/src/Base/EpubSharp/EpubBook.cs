@@ -64,5 +64,10 @@ namespace Base.EpubSharp
         public EpubSpecialResources SpecialResources { get; internal set; }
 
         public SuggestedFilenames SuggestedFilenames { get; internal set; }
+
+        /// <summary>
+        ///     The chapters of the table of contents, with their sub-chapters.
+        /// </summary>
+        public List<EpubChapter> TableOfContents { get; set; } = new List<EpubChapter>();
     }
 }

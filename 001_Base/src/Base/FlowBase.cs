@@ -43,7 +43,7 @@ public class FlowBase : UserControl, IReader
     /// <summary>The elements of the book by their FB2 ids, which links point at.</summary>
     protected Dictionary<string, object> IDs { get; } = new();
     /// <summary>The book's images by their references.</summary>
-    public Dictionary<string, UIElement> ImagesDict { get; } = new();
+    public Dictionary<string, object> ImagesDict { get; } = new();
     public bool IsParsing { get; protected set; }
     /// <summary>Whether a tool of the reader is open, which keeps Escape and Ctrl+Enter for it.</summary>
     public bool IsToolOpen { get; set; }

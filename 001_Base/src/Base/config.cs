@@ -35,9 +35,9 @@ namespace Base
 			genresListCool = System.IO.Path.Combine(ConfigDir, "genresListCool.txt");
 			genresExtra = System.IO.Path.Combine(ConfigDir, "genresExtra.txt");
 
-			// Reads a non-public field of Path by reflection; this throws at class load if the
-			// field is not found.
-			Max_Path = (int)typeof(Path).GetField("MaxPath", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.GetField).GetValue(null);
+			// Reads a non-public field of Path by reflection. Where the field is absent, as under
+			// Mono, the value it holds on Windows is taken.
+			Max_Path = (int?)typeof(Path).GetField("MaxPath", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.GetField)?.GetValue(null) ?? 260;
 		}
 
 		public static Action DoEvents { get; set; }

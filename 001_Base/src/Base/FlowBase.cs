@@ -20,7 +20,7 @@ public interface IReader { }
 /// </summary>
 public class FlowBase : UserControl, IReader
 {
-    protected readonly FlowDocumentReader reader = new();
+    public readonly FlowDocumentReader reader = new();
     protected readonly TextBlock busyFlash = new() { Text = "...", HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Visibility = Visibility.Collapsed };
     /// <summary>Where a note is shown when its link's pop-up opens.</summary>
     protected readonly FlowDocument noteViewer = new();

@@ -129,7 +129,7 @@ namespace Base
             // IsRuntimeMode.
             config.IsRuntimeMode = !DesignerProperties.GetIsInDesignMode(this);
             InitializeComponent();
-            infoPanel = this.FindName("infoPanel") as FrameworkElement;
+            infoPanel = this.FindResource("infoPanel") as FrameworkElement;
             // This is the font size at construction time. It is the baseline that later font sizes
             // are divided by, so a font size equal to it maps to 100% times the registry multiple.
             zoomValue = (double)GetValue(FontSizeProperty);

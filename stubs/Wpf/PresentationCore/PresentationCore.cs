@@ -4,3 +4,8 @@ namespace System.Windows.Input
 {
 	public class MouseButtonEventArgs { }
 }
+
+namespace System.Windows.Media.Imaging
+{
+	public class BitmapImage { }
+}

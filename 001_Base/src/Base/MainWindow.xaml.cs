@@ -1,8 +1,8 @@
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Input;
-using System.Windows.Media;
+using System.Windows.Controls;
+using System.Windows.Data;
 using WelviZa.Cleaner;
 using System.Windows.Threading;
 using System.Security.Permissions;
@@ -74,23 +74,38 @@ namespace Base
             bookWindow ??= new BookInWindow { config = settings, Owner = this };
             bookWindow.Content = reader;
             bookWindow.hitem = item;
-            bookWindow.F5Action = (window, key) => ReaderSettings(reader, key);
+            reader.reader.ContextMenu = ReaderMenu(reader);
             bookWindow.ShowToFront();
             var info = new ReaderInfo { file = item.filePath, config = settings, history = item };
             if (!reader.Load(info))
                 MessageBox.Show(info.error, item.filePath);
         }
 
-        /// <summary>F5 sets the reader's font, Ctrl+S its colours, Ctrl+Shift+S its zoom.</summary>
-        void ReaderSettings(FlowBase reader, Key key)
+        /// <summary>
+        /// The reader's menu of its settings: the fonts that FontMenuBuilder offers, the zoom
+        /// steps of ZoomViewModel, and the colours of ColorsDialog, each kept in the settings.
+        /// </summary>
+        ContextMenu ReaderMenu(FlowBase reader)
         {
-            if (key == Key.F5)
-            {
-                var fonts = new FontDialog { extReader = reader.reader, setCurrentFont = reader.Flow.FontFamily, Owner = bookWindow };
-                if (fonts.ShowDialog() == true)
-                    reader.Flow.FontFamily = fonts.setCurrentFont;
-            }
-            else if (key == Key.S)
+            var initial = reader.Flow.FontFamily;
+            var fonts = new FontSettings.FontMenuBuilder(reader.reader, settings);
+            fonts.SetFontChangedCallback(family => reader.Flow.FontFamily = family ?? initial);
+            reader.Flow.FontFamily = fonts.GetInitialFontFamily() ?? initial;
+            var fontMenu = new MenuItem { Header = "Font", ItemsSource = fonts.Items, ItemContainerStyle = new Style(typeof(MenuItem)) };
+            fontMenu.ItemContainerStyle.Setters.Add(new Setter(MenuItem.HeaderProperty, new Binding("Header")));
+            fontMenu.ItemContainerStyle.Setters.Add(new Setter(MenuItem.CommandProperty, new Binding()));
+            fontMenu.ItemContainerStyle.Setters.Add(new Setter(MenuItem.IsCheckedProperty, new Binding("IsChecked")));
+
+            var zoom = new ZoomModels.ZoomViewModel(settings);
+            zoom.SetFlowReader(reader.reader);
+            zoom.SetDispatcher(Dispatcher);
+            zoom.SetZoomChanged(value => reader.reader.Zoom = value);
+            _ = zoom.Selected;
+            var zoomMenu = new MenuItem { Header = "Zoom", ItemsSource = zoom.Items, DisplayMemberPath = "Display" };
+            zoomMenu.Click += (s, e) => { if ((e.OriginalSource as MenuItem)?.DataContext is PercentModels.PercentValueModel step) zoom.Selected = step; };
+
+            var colorMenu = new MenuItem { Header = "Colours" };
+            colorMenu.Click += (s, e) =>
             {
                 var colors = new ColorsDialog(reader.Flow.Background, reader.Flow.Foreground) { Owner = bookWindow };
                 if (colors.ShowDialog() == true)
@@ -98,13 +113,8 @@ namespace Base
                     reader.Flow.Background = colors.resultBackground;
                     reader.Flow.Foreground = colors.resultForeground;
                 }
-            }
-            else if (key == Key.A)
-            {
-                var zoom = new ZoomWindow { Bkg = reader.Flow.Background, Frg = reader.Flow.Foreground, FontName = reader.Flow.FontFamily.Source, Zoom = reader.reader.Zoom, Owner = bookWindow };
-                if (zoom.ShowDialog() == true)
-                    reader.reader.Zoom = zoom.Zoom;
-            }
+            };
+            return new ContextMenu { ItemsSource = new[] { fontMenu, zoomMenu, colorMenu } };
         }
 
         [SecurityPermission(SecurityAction.Demand, Flags = SecurityPermissionFlag.UnmanagedCode)]

@@ -10,18 +10,15 @@ public partial class FlowFb2
     /// <summary>
     /// Fills the record from the FB2's description: authors, title, genres, series and number,
     /// language, date, publisher and size. With fbd, the description comes from the .fbd file
-    /// beside the book in its zip. On failure the record keeps its file name as its title.
+    /// beside the book in its zip.
     /// </summary>
-    public static RecordInfo setRecord(RecordInfo info, bool fbd)
-    {
-        try
+    public static RecordInfo setRecord(RecordInfo info, bool fbd) =>
+        info.Fill(fbd ? RecOpt.preview | RecOpt.trynested : RecOpt.book | RecOpt.trynested, (frec, record) =>
         {
-            var frec = new FileRec(info.file, fbd ? RecOpt.preview | RecOpt.trynested : RecOpt.book | RecOpt.trynested);
             using Stream stream = fbd ? frec.previewStream : frec.bookStream;
             var book = new FB2File();
             book.Load(XDocument.Load(stream), true);
             var title = book.TitleInfo;
-            var record = info.record;
             record.bookWriter(RecordProperty.author, string.Concat(title.BookAuthors.Select(a => $"{a.LastName},{a.FirstName},{a.MiddleName}:")));
             record.bookWriter(RecordProperty.title, title.BookTitle?.Text);
             record.bookWriter(RecordProperty.genre, string.Concat(title.Genres.Select(g => g + ":")));
@@ -33,15 +30,5 @@ public partial class FlowFb2
             var publish = book.PublishInfo;
             if (publish != null)
                 record.bookWriter(RecordProperty.publisher, $"{publish.Publisher};{publish.City};{publish.Year}");
-            record.Size = frec.Size;
-            info.status = LOADSTATUS.ok;
-        }
-        catch (System.Exception e)
-        {
-            info.setDefault();
-            info.error = e.Message;
-            info.status = LOADSTATUS.load_error;
-        }
-        return info;
-    }
+        });
 }

@@ -51,6 +51,28 @@ namespace Base
             return IsOk = stream != null;
         }
 
+        /// <summary>
+        /// Fills the record from the book's own metadata, read from the file opened with opt. On
+        /// failure the record keeps its file name as its title, and the error is kept.
+        /// </summary>
+        internal RecordInfo Fill(RecOpt opt, Action<FileRec, RecordBase> read)
+        {
+            try
+            {
+                var frec = new FileRec(file, opt);
+                read(frec, record);
+                record.Size = frec.Size;
+                status = LOADSTATUS.ok;
+            }
+            catch (Exception e)
+            {
+                setDefault();
+                error = e.Message;
+                status = LOADSTATUS.load_error;
+            }
+            return this;
+        }
+
         public bool setDefault()        // для записи без потока с именем как у файла и расширением как у файла
         {
             // The title falls back to config.UnknownTitle when the book name has no part before

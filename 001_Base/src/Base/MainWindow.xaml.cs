@@ -30,7 +30,9 @@ namespace Base
             history = new History(config.historyFile);
             historyList.ItemsSource = history.Items;
             history.Verify();
-            Closed += (a, b) => { history.CloseProgramm = true; history.Save(); bookWindow?.Close(); };
+            // The book window only hides when it is closed, unless the program closes.
+            Closing += (a, b) => { if (bookWindow != null) bookWindow.IsClosing = true; };
+            Closed += (a, b) => { history.CloseProgramm = true; history.Save(); };
 
 #pragma warning disable IDE0039
             Loaded += (a, b) =>

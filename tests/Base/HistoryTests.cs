@@ -21,7 +21,8 @@ public class HistoryTests
         // As BaseLoader: archives are listed entry by entry, each file gets its record, and its
         // line goes into the history, which is then saved.
         using var cache = new ArcCacheHandle();
-        var records = new[] { new FileRec(txt, cache) }.Concat(ArchiveBase.OpenArchive(zip, cache).ListFiles(ref loaded_stopped)).ToList();
+        bool stopped = false;
+        var records = new[] { new FileRec(txt, cache) }.Concat(ArchiveBase.OpenArchive(zip, cache).ListFiles(ref stopped)).ToList();
         foreach (var rec in records)
         {
             var info = Adapter.getRecord(rec);
@@ -39,8 +40,6 @@ public class HistoryTests
         Assert.Equal("a", loaded.firstSelected.bookReader(RecordProperty.title));
         Assert.Same(again.Items[1], again.findByPath(again.Items[1].filePath.ToUpper()));
     }
-
-    static bool loaded_stopped;
 
     [Fact]
     public void ANewBookGoesOnTopAndRemovingAndReorderingAreSaved()

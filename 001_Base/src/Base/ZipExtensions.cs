@@ -68,16 +68,7 @@ namespace Base {
         public static void logOutput(this System.IO.Stream stream)
         {
             using (stream)
-                System.Diagnostics.Debug.WriteLine("read " + stream.CopyToEnd() + " bytes");
-        }
-
-        static long CopyToEnd(this System.IO.Stream stream)
-        {
-            var buffer = new byte[81920];
-            long total = 0;
-            for (int n; (n = stream.Read(buffer, 0, buffer.Length)) > 0;)
-                total += n;
-            return total;
+                stream.CopyTo(System.IO.Stream.Null);
         }
 
         public static long SizeFull(this ZipEntry entry) => entry.UncompressedSize;

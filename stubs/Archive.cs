@@ -112,6 +112,9 @@ public class Archive : IDisposable
 		}
 	}
 
+	/// <summary>Closes the archive as Dispose does; its one caller closes a read archive with false.</summary>
+	public void Close(bool flush) => Dispose();
+
 	/// <summary>Closes a read archive and its file, or writes a created one into its stream.</summary>
 	public void Dispose()
 	{

@@ -83,4 +83,20 @@ public class PrepareTests
         Click(pre, pre.genresList.Single(v => v.original == "sf"));
         Assert.DoesNotContain(sync.Items, i => i.IsSelected);
     }
+
+    [Fact]
+    public void ABookWithAnEmptyGenreFieldIsSelectedByItsGenreGroup()
+    {
+        using var lib = new CleanerLibrary();
+        lib.Zip(Path.Combine(lib.Catalog, "a.zip"), "1.fb2", "2.fb2");
+        lib.Index(("a.inp", new[] { CleanerLibrary.Line15("1", "", "ru"), CleanerLibrary.Line15("2", "sf", "ru") }));
+        var sync = lib.Sync(out _);
+        var pre = Prepare(sync);
+
+        var other = pre.genresList.Single(v => v.original == "Other");
+        Assert.True(pre.genresList[pre.genresList.IndexOf(other) - 1].IsGroup);
+        Click(pre, other);
+        Assert.Equal(new[] { "1.fb2" }, sync.Items.Where(i => i.IsSelected).Select(i => i.file));
+        Assert.Equal(1, pre.infoList[1].books);
+    }
 }

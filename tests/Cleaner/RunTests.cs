@@ -106,6 +106,25 @@ public class RunTests
     }
 
     [Fact]
+    public void ExportWithNoTargetChosenWritesIntoTheLibrarysCleanerFolder()
+    {
+        using var lib = new CleanerLibrary();
+        var sync = SelectEnglish(lib);
+        AppSettings.SetValue("lastTargetCatalog", "");
+        var run = new RunExport(sync) { processEvent = c => { } };
+        run.prepare();
+
+        run.exportRun();
+        WaitWhileRunning(() => run.status);
+
+        string target = Path.Combine(lib.Catalog, "cleaner.bat");
+        Assert.Equal(target, run.targetCatalog);
+        Assert.DoesNotContain(run.catalogsList, c => c.HasError);
+        Assert.Equal(new[] { "2.fb2" }, Entries(Path.Combine(target, "a.zip")));
+        Assert.Equal(new[] { "3.fb2" }, Entries(Path.Combine(target, "b.zip")));
+    }
+
+    [Fact]
     public void AnExportThatFailsReportsItsErrorOnTheRow()
     {
         using var lib = new CleanerLibrary();

@@ -67,7 +67,7 @@ namespace WelviZa.Archives
         {
             // Loader is set only when opening succeeded, so closing is skipped otherwise.
             if (IsOk)
-                Loader.Dispose();
+                Loader.Close(false);
         }
     }
 }

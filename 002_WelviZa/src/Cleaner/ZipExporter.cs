@@ -7,7 +7,7 @@ namespace WelviZa.Cleaner;
 
 /// <summary>
 /// Copies the named entries of a library zip into the zip of the same name in a target folder,
-/// adding to it when it is there already.
+/// adding to it when it is there already. The folder is made when it is missing.
 /// </summary>
 public class ZipExporter
 {
@@ -30,6 +30,7 @@ public class ZipExporter
 	{
 		try
 		{
+			Directory.CreateDirectory(targetDir);
 			string target = Path.Combine(targetDir, Path.GetFileName(srcZip));
 			using var source = ZipFile.Read(srcZip);
 			using var zip = File.Exists(target) ? ZipFile.Read(target) : new ZipFile(target);

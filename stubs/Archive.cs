@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 
 namespace WelviZa.Archives;
 
@@ -25,22 +26,22 @@ public class Archive : IDisposable
 		this.leaveOpen = leaveOpen;
 	}
 
-	/// <summary>One entry of the archive, named by its path inside it.</summary>
+	/// <summary>One entry of the archive, named by its path inside it, with backslashes.</summary>
 	public class ArchiveEntry
 	{
 		internal ZipArchiveEntry entry;
-		public string FilePath => entry.FullName;
+		public string FilePath => entry.FullName.Replace('/', '\\');
 	}
 
 	public enum ZipCompression { Store, Deflate }
 
-	/// <summary>Opens a zip file to read it.</summary>
+	/// <summary>Opens a zip file to read it; names not flagged as UTF-8 are read as CP866.</summary>
 	public static Archive Open(string path, FileAccess access)
 	{
 		var stream = new FileStream(path, FileMode.Open, access);
 		try
 		{
-			return new Archive(new ZipArchive(stream, ZipArchiveMode.Read));
+			return new Archive(new ZipArchive(stream, ZipArchiveMode.Read, false, Encoding.GetEncoding("CP866")));
 		}
 		catch
 		{
@@ -68,7 +69,7 @@ public class Archive : IDisposable
 		var catalog = new Dictionary<string, Dictionary<string, int?>>(StringComparer.OrdinalIgnoreCase);
 		foreach (var entry in EntryInfoFiles)
 		{
-			string path = entry.FilePath.Replace('/', '\\');
+			string path = entry.FilePath;
 			int slash = path.LastIndexOf('\\');
 			string folder = slash < 0 ? "" : path.Substring(0, slash);
 			if (!catalog.TryGetValue(folder, out var files))

@@ -71,6 +71,7 @@ public class ArchiveTests
 
         Assert.Equal("tar book", Read(ArchiveBase.OpenArchive(tar).FindEntry("t.fb2")));
         Assert.Equal("ru book", Read(ArchiveBase.OpenArchive(cp866).FindEntry("Книга.fb2")));
+        Assert.True(new ZipSimpleCache().CheckExists(cp866 + @"\Книга.fb2"));
     }
 
     [Fact]
@@ -108,6 +109,7 @@ public class ArchiveTests
         Assert.False(missing.Exists);
         Assert.Equal("file not found", missing.ErrorMsg);
         Assert.True(new ZipSimpleCache().CheckExists(zip + @"\a.fb2"));
+        Assert.True(new ZipSimpleCache().CheckExists(zip + @"\dir\b.txt"));
         Assert.Equal(files.Root + @"\lib.zip\a.fb2", FileRec.findFileRec(files.Root, @"lib.zip\a.fb2").fullName);
     }
 

@@ -35,6 +35,7 @@ public class FormatTests
             (record.bookReader(RecordProperty.author), record.bookReader(RecordProperty.genre), record.bookReader(RecordProperty.title), record.bookReader(RecordProperty.seria),
              record.bookReader(RecordProperty.serianum), record.bookReader(RecordProperty.lang), record.bookReader(RecordProperty.date), record.bookReader(RecordProperty.publisher)));
         Assert.Equal(new FileInfo(fb2).Length, record.Size);
+        Assert.Equal(LOADSTATUS.ok, preview.status);
         Assert.Contains("About it", preview.Anno);
         // A body of one section lists that section's own sections.
         Assert.Equal(new[] { "Chapter 1.1" }, preview.ContentList.Select(c => c.Title));
@@ -110,6 +111,10 @@ public class FormatTests
         Assert.Equal(new[] { "Part 1" }, preview.ContentList.Select(c => c.Title));
         Assert.Equal("Chapter 1", preview.ContentList[0].Items[0].Title);
         Assert.Equal(2, preview.Images.Count);
+        // The preview control tells a missing book from one that fails to load.
+        string missing = files.Path_("none.epub"), broken = files.File("bad.epub", "no zip");
+        Assert.Equal(LOADSTATUS.file_not_found, Epub.getPreview(ref missing, null).status);
+        Assert.Equal(LOADSTATUS.load_error, Adapter.getPreview(ref broken).status);
     }
 
     [Fact]

@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using Base;
+using SharpCompress.Common;
+using SharpCompress.Writers;
 using Xunit;
 
 namespace Tests.Base;
@@ -99,5 +102,61 @@ public class HistoryTests
         history.Verify().Wait();
 
         Assert.Equal(new[] { true, false }, history.Items.Select(i => i.IsExists));
+    }
+
+    [Fact]
+    public void AOneBookArchiveIsKeptUnderItsOwnPathAndReadAndPreviewedAsItsBook()
+    {
+        using var files = new BaseFiles();
+        string zip = files.Zip("single.fb2.zip", ("single.fb2", BaseFiles.Fb2("Zipped")));
+        string tar = files.Path_("s.fb2.tar");
+        using (var stream = File.Create(tar))
+        using (var writer = WriterFactory.Open(stream, ArchiveType.Tar, new WriterOptions(CompressionType.None)))
+            writer.Write("s.fb2", new MemoryStream(Encoding.UTF8.GetBytes(BaseFiles.Fb2("Tarred"))));
+        var history = new History(files.Path_("history.xml"));
+
+        // As BaseLoader.addOneFile: an archive of one book is added as one nested record.
+        foreach (string archive in new[] { zip, tar })
+        {
+            var rec = new FileRec(archive);
+            rec.Init(RecOpt.exists | RecOpt.trynested);
+            history.xml.addinp(Adapter.getRecord(rec).record.bookLine);
+        }
+        history.Save();
+
+        var items = new History(files.Path_("history.xml")).Items;
+        Assert.Equal(new[] { zip, tar }.Select(p => p.Replace('/', '\\')), items.Select(i => i.filePath.Replace('/', '\\')));
+        foreach (var item in items)
+        {
+            // As MainWindow.Read picks the reader, and OnSelected the preview.
+            Assert.Equal(BookType.fb2, Adapter.getBookType(new FileRec(item.filePath, RecOpt.trynested).bookName));
+            string file = item.filePath;
+            Assert.Equal(LOADSTATUS.ok, Adapter.getPreview(ref file).status);
+        }
+    }
+
+    [Fact]
+    public void AddingBooksKeepsThePagesReadAndTheOpenBookSavesItsPage()
+    {
+        using var files = new BaseFiles();
+        string historyFile = files.Path_("history.xml");
+        var history = new History(historyFile);
+        var open = history.getItem(files.File("a.txt", "a"));
+        open.Page = 42;
+
+        // As MainWindow.Add: the history is saved, a loader adds to the file through its own
+        // History, the list is read again and the open book takes its reloaded item.
+        history.Save();
+        var loader = new History(historyFile);
+        loader.xml.addinp(Adapter.getRecord(files.File("b.txt", "b")).record.bookLine);
+        loader.Save();
+        history.loadItems();
+        open = history.findByPath(open.filePath);
+        open.Page = 43;
+        history.Save();
+
+        var again = new History(historyFile);
+        Assert.Equal(2, again.Items.Count);
+        Assert.Equal(43, again.findByPath(open.filePath).Page);
     }
 }

@@ -23,5 +23,8 @@ public enum RecOpt { none = 0, exists = 1, trynested = 2, book = 4, preview = 8,
 
 public enum BookType { none, fb2, fbd, rtf, txt, image, epub }
 
-/// <summary>The result of opening a file, an entry or an archive.</summary>
-public enum LOADSTATUS { undef, ok, file_not_found, load_error }
+/// <summary>
+/// The result of opening a file, an entry or an archive. A status left at its start value counts
+/// as ok; the names stand in the order of their values, as EpubPreview2 reads them by index.
+/// </summary>
+public enum LOADSTATUS { undef, ok = undef, file_not_found = 2, load_error }

@@ -51,11 +51,15 @@ namespace Base
         /// <summary>Adds books through a loader, which keeps them in the history file; the list reads it again.</summary>
         void Add(BaseLoader loader)
         {
+            // The pages read so far go into the file first, and the open book reads on in its reloaded item.
+            history.Save();
             var loaded = loader.Load(null);
             if (loaded == null)
                 return;
             settings.SetData("lastdir", loaded.inidir);
             history.loadItems();
+            if (bookWindow?.Content is FlowBase { readerInfo.history: HistoryItem open } reader)
+                bookWindow.hitem = reader.readerInfo.history = history.findByPath(open.filePath);
         }
 
         private void OpenFile(object sender, RoutedEventArgs e) => Add(new FileLoader(config.historyFile, settings.GetString("lastdir"), true));
@@ -64,14 +68,16 @@ namespace Base
 
         private void OnSelected(object sender, RoutedEventArgs e)
         {
-            string file = (historyList.SelectedItem as HistoryItem)?.filePath;
-            preview.Preview = Adapter.getPreview(ref file);
+            string path = (historyList.SelectedItem as HistoryItem)?.filePath, file = path;
+            // Without a preview, getPreview hands back its message in file: the error box shows it.
+            preview.Preview = Adapter.getPreview(ref file) ?? (path == null ? null : new PreviewBase { filePath = path, Anno = file, status = LOADSTATUS.load_error });
         }
 
         /// <summary>Opens the selected book in the book window with its reader, at the page it was left on.</summary>
         private void Read(object sender, RoutedEventArgs e)
         {
-            if (historyList.SelectedItem is not HistoryItem item || Adapter.getReader(item.filePath) is not FlowBase reader)
+            // A book kept in a one-book archive is read by its own name; a missing one by its path.
+            if (historyList.SelectedItem is not HistoryItem item || Adapter.getReader(new FileRec(item.filePath, RecOpt.trynested).bookName ?? item.filePath) is not FlowBase reader)
                 return;
             bookWindow ??= new BookInWindow { config = settings, Owner = this };
             bookWindow.Content = reader;
@@ -84,8 +90,9 @@ namespace Base
         }
 
         /// <summary>
-        /// The reader's menu of its settings: the fonts that FontMenuBuilder offers, the zoom
-        /// steps of ZoomViewModel, and the colours of ColorsDialog, each kept in the settings.
+        /// The reader's menu of its settings: the fonts that FontMenuBuilder offers and the zoom
+        /// steps of ZoomViewModel, both kept in the settings, and the colours of ColorsDialog,
+        /// which last while the reader is open.
         /// </summary>
         ContextMenu ReaderMenu(FlowBase reader)
         {

@@ -142,7 +142,7 @@ namespace Base
                 // A record is nested when the file field carries an archive extension that
                 // differs, ignoring case, from the ext field. Nested records then treat the file
                 // field as the whole name, with no ext appended.
-                if (AppUtilities.HasZipExt(ExtFN) && String.Compare(ext, AppUtilities.TrimPoint(ExtFN), true) != 0)
+                if (AppUtilities.IsAnyArchiveExt(ExtFN) && String.Compare(ext, AppUtilities.TrimPoint(ExtFN), true) != 0)
                 {
                     this.IsNested = true;
                 }

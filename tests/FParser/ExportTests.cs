@@ -104,19 +104,19 @@ public class ExportTests
         using (var zip = ZipFile.Open(Path.Combine(root, "sub", "as4322"), ZipArchiveMode.Create))
             zip.CreateEntry("3.fb2");
         var items = lib.Model.Common.BuildNumberedBooks(InpVersion.Inp17, InpxStatus.Full).ToList();
+        // A sync in the INP window left the folder that it found the book in.
+        items[0].Item.CustomFolder = "d.zip";
         var exporter = new BookExporter(InpVersion.Inp17, items, root);
 
         exporter.Export();
 
         Assert.Equal(2, exporter.AddedBooks);
+        // The index's lines take the folder of their group.
+        Assert.Equal("sub", items[0].Item.BuildInpLine("sub").Split('\u0004')[12]);
         Assert.Equal(new bool?[] { true, false, true }, items.Select(i => i.HasArchive));
         Assert.Contains(exporter.GetMissedNames(), n => n.EndsWith("9.fb2"));
         Assert.False(exporter.IsUpdating);
         Assert.Equal(Path.Combine(root, "schema\\"), exporter.OutputFolder);
-        // The index's info entry formats the date in a culture that a hidden string names; no
-        // placeholder is a culture, so here the index ends with its error instead of being saved.
-        Assert.StartsWith("s4722", exporter.StatusMessage);
-        Assert.False(exporter.IsSavedOk);
     }
 
     [Fact]

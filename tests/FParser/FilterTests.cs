@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BookSearch;
+using Converters;
 using FlibustaConfig;
 using Xunit;
 
@@ -106,5 +110,41 @@ public class FilterTests
         common.SetFitState(rows, null);
         Assert.Equal(new[] { false, true, false }, rows.Select(r => r.IsFit));
         Assert.Equal(2000, common.FitSize);
+    }
+
+    [Fact]
+    public void TheWindowsBindingsSetEachFilterAndOptionTheDateRangeAndTheFolderMode()
+    {
+        using var lib = new FParserLibrary();
+        lib.Dump(lib.Model.Books, FParserLibrary.Insert(
+            FParserLibrary.Book(1, 10, "2020-01-15", "A", "s4168", "s4130"),
+            FParserLibrary.Book(2, 10, "2020-03-01", "B", "s4176", "pdf", '1'),
+            FParserLibrary.Book(3, 10, "2021-06-30", "C", "de", "s4130")));
+        lib.Parse();
+        // The paths that FlibControl.xaml binds, each set as its control sets it.
+        var bound = Regex.Matches(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FlibControl.xaml")), @"\{Binding (Common\.[\w.]+)")
+            .Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+        void Set(string path, object value)
+        {
+            Assert.Contains(path, bound);
+            object owner = lib.Model;
+            var names = path.Split('.');
+            foreach (var name in names.Take(names.Length - 1))
+                owner = owner.GetType().GetProperty(name).GetValue(owner);
+            owner.GetType().GetProperty(names.Last()).SetValue(owner, value);
+        }
+
+        foreach (var filter in new[] { "deleteFilter", "timeFilter", "bookidFilter", "filetypeFilter", "langFilter" })
+            Set($"Common.filter.{filter}.IsMarked", true);
+        foreach (var option in new[] { "filetypeFilter.Fb2", "filetypeFilter.NonFb2", "langFilter.Russian", "langFilter.English" })
+            Set("Common.filter." + option, true);
+        // The date boxes take their text back through ConverterLibrary.IntToDate.
+        Set("Common.filter.timeFilter.From", (int?)DateConverter.ToInt32("2020-01-01"));
+        Set("Common.filter.timeFilter.To", (int?)DateConverter.ToInt32("2020-12-31"));
+        Set("Common.mark.folder.Time", true);
+
+        lib.Model.Common.ApplyFilter();
+        Assert.Equal(new[] { 1 }, lib.Model.Common.Items.Where(r => r.IsFit).Select(r => r.BookId));
+        Assert.Equal("2020-01-01s14502020-12-31", lib.Model.Common.FormatTimeFilter());
     }
 }

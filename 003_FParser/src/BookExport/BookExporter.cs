@@ -106,6 +106,7 @@ namespace BookExport
                 book.HasArchive = new bool?(false);
                 book.Title = null;
                 book.Item.SetCustomFileName(null);
+                book.Item.CustomFolder = null;
             }
             if (booksByName.Count() > 0) {
                 // Extension stripping is decided once from the first record only: if it is zipped,

@@ -90,7 +90,7 @@ namespace Tabs
 			SetCacheInfo(new CacheInfo.CacheInfoItem(element));
 			RefreshStatus();
 			// The watcher filters on the single dump file name; every event just reruns
-			// RefreshStatus, which may run on a watcher thread.
+			// RefreshStatus, on the UI context.
 			SetWatcher(new FileSystemWatcher(Path.GetDirectoryName(GetSqlPath())));
 			GetWatcher().Filter = Path.GetFileName(GetSqlPath());
 			GetWatcher().NotifyFilter = (NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime);
@@ -255,10 +255,10 @@ namespace Tabs
 				catch
 				{
 				}
-				// The move runs later on the UI context, so the success flags below are set before
-				// the file is actually in place, and an exception from File.Move is not caught
-				// here.
-				FlibustaConfig.SettingsStore.UiSyncContext.Post(MovePartToSql, null);
+				// The move runs on the UI context and is done before the date is stored below, so
+				// the watcher's refresh, run on the same context, finds the dump in place; an
+				// exception from File.Move is caught here.
+				FlibustaConfig.SettingsStore.UiSyncContext.Send(MovePartToSql, null);
 			}
 			catch (Exception ex)
 			{
@@ -503,22 +503,22 @@ namespace Tabs
 
 		private void OnSqlFileDeleted(object sender, FileSystemEventArgs e)
 		{
-			RefreshStatus();
+			FlibustaConfig.SettingsStore.UiSyncContext.Post(state => RefreshStatus(), null);
 		}
 
 		private void OnSqlFileCreated(object sender, FileSystemEventArgs e)
 		{
-			RefreshStatus();
+			FlibustaConfig.SettingsStore.UiSyncContext.Post(state => RefreshStatus(), null);
 		}
 
 		private void OnSqlFileRenamed(object sender, RenamedEventArgs e)
 		{
-			RefreshStatus();
+			FlibustaConfig.SettingsStore.UiSyncContext.Post(state => RefreshStatus(), null);
 		}
 
 		private void OnSqlFileChanged(object sender, FileSystemEventArgs e)
 		{
-			RefreshStatus();
+			FlibustaConfig.SettingsStore.UiSyncContext.Post(state => RefreshStatus(), null);
 		}
 
 		private void MovePartToSql(object state)

@@ -16,7 +16,7 @@ public class Archive : IDisposable
 	readonly ZipArchive zip;
 	readonly Stream target;
 	readonly bool leaveOpen;
-	readonly List<(string name, byte[] data, DateTime time, CompressionLevel level)> added = new();
+	readonly List<(string name, byte[] data, DateTime time)> added = new();
 
 	Archive(ZipArchive zip) => this.zip = zip;
 
@@ -33,7 +33,7 @@ public class Archive : IDisposable
 		public string FilePath => entry.FullName.Replace('/', '\\');
 	}
 
-	public enum ZipCompression { Store, Deflate }
+	public enum ZipCompression { Deflate }
 
 	/// <summary>Opens a zip file to read it; names not flagged as UTF-8 are read as CP866.</summary>
 	public static Archive Open(string path, FileAccess access)
@@ -91,7 +91,7 @@ public class Archive : IDisposable
 	{
 		var data = new MemoryStream();
 		source.CopyTo(data);
-		added.Add((name, data.ToArray(), modified, method == ZipCompression.Store ? CompressionLevel.NoCompression : CompressionLevel.Optimal));
+		added.Add((name, data.ToArray(), modified));
 	}
 
 	/// <summary>Writes a created archive, with the entries added so far, to a file.</summary>
@@ -104,9 +104,9 @@ public class Archive : IDisposable
 	void Write(Stream stream, bool leaveStreamOpen)
 	{
 		using var archive = new ZipArchive(stream, ZipArchiveMode.Create, leaveStreamOpen);
-		foreach (var (name, data, time, level) in added)
+		foreach (var (name, data, time) in added)
 		{
-			var entry = archive.CreateEntry(name, level);
+			var entry = archive.CreateEntry(name, CompressionLevel.Optimal);
 			entry.LastWriteTime = time;
 			using var output = entry.Open();
 			output.Write(data, 0, data.Length);

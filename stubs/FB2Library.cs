@@ -344,7 +344,6 @@ namespace Base.FB2Library.HeaderItems
         public string FirstName { get; set; }
         public string MiddleName { get; set; }
         public string LastName { get; set; }
-        public string NickName { get; set; }
     }
 
     public class SequenceInfoItem
@@ -389,7 +388,6 @@ namespace Base.FB2Library.HeaderItems
                 FirstName = a.Text("first-name"),
                 MiddleName = a.Text("middle-name"),
                 LastName = a.Text("last-name"),
-                NickName = a.Text("nickname"),
             }).ToList(),
             BookTitle = e.Child("book-title") is XElement title ? new TextFieldType { Text = title.Value.Trim() } : null,
             Annotation = e.Child("annotation") is XElement anno ? new AnnotationItem { Content = Elements.Content.Read(anno) } : null,

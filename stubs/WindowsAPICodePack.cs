@@ -1,5 +1,5 @@
 // Stand-in for the Windows API Code Pack's folder picker (CommonOpenFileDialog), which is not
-// served for .NET Framework here: it hands on to the Windows Forms dialogs.
+// served for .NET Framework here: it hands on to the Windows Forms folder dialog.
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs;
@@ -17,18 +17,10 @@ public class CommonOpenFileDialog
 
 	public CommonFileDialogResult ShowDialog()
 	{
-		if (IsFolderPicker)
-		{
-			using var folder = new FolderBrowserDialog { Description = Title, SelectedPath = InitialDirectory };
-			if (folder.ShowDialog() != DialogResult.OK)
-				return CommonFileDialogResult.Cancel;
-			FileName = folder.SelectedPath;
-			return CommonFileDialogResult.Ok;
-		}
-		using var file = new OpenFileDialog { Title = Title, InitialDirectory = InitialDirectory, Multiselect = Multiselect, CheckFileExists = EnsureFileExists };
-		if (file.ShowDialog() != DialogResult.OK)
+		using var folder = new FolderBrowserDialog { Description = Title, SelectedPath = InitialDirectory };
+		if (folder.ShowDialog() != DialogResult.OK)
 			return CommonFileDialogResult.Cancel;
-		FileName = file.FileName;
+		FileName = folder.SelectedPath;
 		return CommonFileDialogResult.Ok;
 	}
 }

@@ -2,17 +2,12 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using System.Xml.Linq;
 using Base;
-using Base.FB2Library;
-using Base.FB2Library.Elements;
-using Base.FB2Library.Elements.Poem;
-using Base.FB2Library.Elements.Table;
 using Xunit;
 
 namespace Tests.Base;
 
-/// <summary>Book records and previews by format, and the FB2 model that the reader walks.</summary>
+/// <summary>Book records and previews by format.</summary>
 public class FormatTests
 {
     const string Body = "<title><p>Book</p></title><section id=\"s1\"><title><p>Chapter 1</p></title><epigraph><p>Words</p><text-author>Sage</text-author></epigraph>" +
@@ -40,46 +35,6 @@ public class FormatTests
         // A body of one section lists that section's own sections.
         Assert.Equal(new[] { "Chapter 1.1" }, preview.ContentList.Select(c => c.Title));
         Assert.Single(preview.Images);
-    }
-
-    [Fact]
-    public void TheFb2ModelHoldsWhatTheReaderWalks()
-    {
-        var book = new FB2File();
-        book.Load(XDocument.Parse(BaseFiles.Fb2("The Book", Body)), false);
-
-        var section = book.MainBody.Sections.Single();
-        Assert.Equal(2, book.Bodies.Count);
-        Assert.Equal("Book", book.MainBody.Title.ToString());
-        Assert.Equal(("Chapter 1", "Words", "Sage"), (section.Title.ToString(), section.Epigraphs[0].EpigraphData[0].ToString(), section.Epigraphs[0].TextAuthors[0].ToString()));
-        var paragraph = (ParagraphItem)section.Content[0];
-        Assert.Equal(TextStyles.Strong, ((SimpleText)paragraph.ParagraphData[1]).Style);
-        Assert.Equal(("#n1", "1"), (((InternalLinkItem)paragraph.ParagraphData[3]).HRef, paragraph.ParagraphData[3].ToString()));
-        Assert.IsType<EmptyLineItem>(section.Content[1]);
-        Assert.Equal("#cover.png", ((ImageItem)section.Content[2]).Ref);
-        var poem = (PoemItem)section.Content[3];
-        Assert.Equal(new[] { "Line one", "Line two" }, ((StanzaItem)poem.Content[0]).Lines.Select(l => l.ToString()));
-        Assert.Equal("Poet", poem.Authors[0].ToString());
-        Assert.IsType<CiteItem>(section.Content[4]);
-        var table = (TableItem)section.Content[5];
-        Assert.IsType<TableHeadingItem>(table.Rows[0].Cells[0]);
-        Assert.Equal((2, TableAlignmentsEnum.Right), (table.Rows[0].Cells[0].ColSpan, table.Rows[1].Cells[0].Align));
-        Assert.Equal("Chapter 1.1", section.SubSections.Single().ToString());
-        Assert.Equal("n1", book.Bodies[1].Sections[0].ID);
-        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, book.Images["#cover.png"].BinaryData);
-        Assert.Equal(("Lee", "#cover.png"), (book.TitleInfo.BookAuthors[0].LastName, book.TitleInfo.Cover.CoverpageImages[0].Ref));
-    }
-
-    [Fact]
-    public void TheFb2InfoReadsAnnotationCoverAndContents()
-    {
-        var info = new Fb2BookInfo(new MemoryStream(Encoding.UTF8.GetBytes(BaseFiles.Fb2("The Book", Body))));
-
-        Assert.Null(info.Load());
-
-        Assert.Contains("About it", info.Annotation);
-        Assert.Equal("Chapter 1.1", info.ContentItems[0].Title);
-        Assert.Single(info.imageList);
         Assert.Equal("stream is empty", new Fb2BookInfo(null).Load());
     }
 

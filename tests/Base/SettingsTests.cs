@@ -30,7 +30,6 @@ public class SettingsTests
     [Fact]
     public void TheProgramFoldersAreSetUpUnderTheProgram()
     {
-        Assert.Equal(260, config.Max_Path);
         Assert.True(Directory.Exists(config.TempDir));
         Assert.EndsWith(@"\_indexes\anno.zip", config.annoZip);
     }

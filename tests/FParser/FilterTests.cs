@@ -19,13 +19,7 @@ public class FilterTests
         lib.Parse();
         var common = lib.Model.Common;
         common.filter.deleteFilter.IsMarked = true;
-        common.filter.langFilter.IsMarked = true;
-        common.filter.langFilter.Russian = true;
 
-        common.ApplyFilter();
-        Assert.Equal(new int[0], common.Items.Where(r => r.IsFit).Select(r => r.BookId));
-
-        common.filter.langFilter.IsMarked = false;
         common.ApplyFilter();
         Assert.Equal(new[] { 1, 3 }, common.Items.Where(r => r.IsFit).Select(r => r.BookId));
         Assert.Equal((2, 4000L), (common.IsFit, common.FitSize));

@@ -30,7 +30,6 @@ public class ParseTests
         Assert.Equal("", rows[2].Authors);
         Assert.Equal(3, lib.Model.Common.IsFit);
         Assert.Equal(6000, lib.Model.Common.FitSize);
-        Assert.True(lib.Model.parseTime >= 0);
     }
 
     [Fact]

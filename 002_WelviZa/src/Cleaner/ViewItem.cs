@@ -1,6 +1,6 @@
-using Base;
 namespace WelviZa.Cleaner
 {
+using Base;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,5 @@
-namespace FileOptions;
-
-/// <summary>How an exported book's file is named, stored as one integer.</summary>
-public enum FileState { BookId, FileName, Time, Zipped }
+namespace FileOptions
+{
+    /// <summary>How an exported book's file is named, stored as one integer.</summary>
+    public enum FileState { BookId, FileName, Time, Zipped }
+}

@@ -1,4 +1,5 @@
-namespace SequenceOptions;
-
-/// <summary>Which series of a book count: all of them, or the first only.</summary>
-public enum SequenceMode { All, First }
+namespace SequenceOptions
+{
+    /// <summary>Which series of a book count: all of them, or the first only.</summary>
+    public enum SequenceMode { All, First }
+}

@@ -29,15 +29,25 @@ public class FilterTests
         Assert.Equal(3, common.IsFit);
     }
 
+    /// <summary>
+    /// Three parsed books, their languages and types the placeholders that the filters compare:
+    /// 1 in Russian, 2 a deleted English pdf, 3 in German.
+    /// </summary>
+    static FParserLibrary ThreeBooks()
+    {
+        var lib = new FParserLibrary();
+        lib.Dump(lib.Model.Books, FParserLibrary.Insert(
+            FParserLibrary.Book(1, 10, "2020-01-15", "A", "s4168", "s4130"),
+            FParserLibrary.Book(2, 10, "2020-03-01", "B", "s4176", "pdf", '1'),
+            FParserLibrary.Book(3, 10, "2021-06-30", "C", "de", "s4130")));
+        lib.Parse();
+        return lib;
+    }
+
     [Fact]
     public void DatesIdsFileTypesAndLanguagesFilterTheBooks()
     {
-        using var lib = new FParserLibrary();
-        lib.Dump(lib.Model.Books, FParserLibrary.Insert(
-            FParserLibrary.Book(1, 10, "2020-01-15", "A", "s4168", "s4130"),
-            FParserLibrary.Book(2, 10, "2020-03-01", "B", "s4176", "pdf"),
-            FParserLibrary.Book(3, 10, "2021-06-30", "C", "de", "s4130")));
-        lib.Parse();
+        using var lib = ThreeBooks();
         var common = lib.Model.Common;
         var filter = common.filter;
         int[] Fit() { common.ApplyFilter(); return common.Items.Where(r => r.IsFit).Select(r => r.BookId).ToArray(); }
@@ -109,12 +119,7 @@ public class FilterTests
     [Fact]
     public void TheWindowsBindingsSetEachFilterAndOptionTheDateRangeAndTheFolderMode()
     {
-        using var lib = new FParserLibrary();
-        lib.Dump(lib.Model.Books, FParserLibrary.Insert(
-            FParserLibrary.Book(1, 10, "2020-01-15", "A", "s4168", "s4130"),
-            FParserLibrary.Book(2, 10, "2020-03-01", "B", "s4176", "pdf", '1'),
-            FParserLibrary.Book(3, 10, "2021-06-30", "C", "de", "s4130")));
-        lib.Parse();
+        using var lib = ThreeBooks();
         // The paths that FlibControl.xaml binds, each set as its control sets it.
         var bound = Regex.Matches(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FlibControl.xaml")), @"\{Binding (Common\.[\w.]+)")
             .Cast<Match>().Select(m => m.Groups[1].Value).ToList();

@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using Base;
 using Xunit;
 
@@ -70,6 +71,41 @@ public class FormatTests
         string missing = files.Path_("none.epub"), broken = files.File("bad.epub", "no zip");
         Assert.Equal(LOADSTATUS.file_not_found, Epub.getPreview(ref missing, null).status);
         Assert.Equal(LOADSTATUS.load_error, Adapter.getPreview(ref broken).status);
+    }
+
+    [Fact]
+    public void AnEpubInAZipOpensInItsReaderAsOnePageInSpineOrder()
+    {
+        using var files = new BaseFiles();
+        string Chapter(string text) => "<html xmlns=\"http://www.w3.org/1999/xhtml\"><head><link rel=\"stylesheet\" href=\"../style.css\"/></head>" +
+            $"<body><a id=\"{text}\"/><p>{text}</p><img src=\"../img/pic.png\"/></body></html>";
+        byte[] epub = BaseFiles.ZipBytes(
+            ("META-INF/container.xml", "<container><rootfiles><rootfile full-path=\"OEBPS/content.opf\"/></rootfiles></container>"),
+            ("OEBPS/content.opf", "<package xmlns=\"http://www.idpf.org/2007/opf\"><metadata/><manifest><item id=\"one\" href=\"text/one.xhtml\" media-type=\"application/xhtml+xml\"/>" +
+                "<item id=\"two\" href=\"text/two.xhtml\" media-type=\"application/xhtml+xml\"/></manifest><spine><itemref idref=\"two\"/><itemref idref=\"one\"/></spine></package>"),
+            ("OEBPS/text/one.xhtml", Chapter("First")), ("OEBPS/text/two.xhtml", Chapter("Second")), ("OEBPS/img/pic.png", "pic"), ("OEBPS/style.css", "p { }"));
+        string zip = files.Path_("book.zip");
+        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+        using (var entry = archive.CreateEntry("book.epub").Open())
+            entry.Write(epub, 0, epub.Length);
+
+        // As Read opens it: the reader of the book in the zip, loaded from the zip's path.
+        var reader = Adapter.getReader(new FileRec(zip, RecOpt.trynested).bookName ?? zip);
+        var info = new ReaderInfo { file = zip };
+        Assert.True(reader.Load(info), info.error);
+
+        string page = ((Epub)reader).page, text = File.ReadAllText(page);
+        var html = XDocument.Parse(text).Root;
+        Assert.Equal(new[] { "Second", "First" }, html.Descendants().Where(e => e.Name.LocalName == "p").Select(e => e.Value));
+        Assert.All(html.Descendants().Where(e => e.Name.LocalName == "img"), img => Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(page), (string)img.Attribute("src")))));
+        Assert.Single(html.Descendants().Where(e => e.Name.LocalName == "link"));
+        // An empty anchor is closed, as an HTML parser needs it.
+        Assert.Contains("<a id=\"Second\"></a>", text);
+
+        string broken = files.File("bad.epub", "no zip");
+        info = new ReaderInfo { file = broken };
+        Assert.False(Adapter.getReader(broken).Load(info));
+        Assert.NotNull(info.error);
     }
 
     [Fact]

@@ -10,8 +10,14 @@ using Base.FB2Library.HeaderItems;
 
 namespace Base
 {
-    /// <summary>What Adapter.getReader gives for a book that has a reader.</summary>
-    public interface IReader { }
+    /// <summary>What Adapter.getReader gives for a book that has a reader, which the book window shows.</summary>
+    public interface IReader
+    {
+        ReaderInfo readerInfo { get; }
+
+        /// <summary>Opens the book; on failure it gives false with info.error set.</summary>
+        bool Load(ReaderInfo info);
+    }
 
     /// <summary>
     /// The reader of FB2, RTF and TXT books, shown in BookInWindow: a FlowDocumentReader over the

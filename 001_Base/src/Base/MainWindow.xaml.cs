@@ -58,7 +58,7 @@ namespace Base
                 return;
             settings.SetData("lastdir", loaded.inidir);
             history.loadItems();
-            if (bookWindow?.Content is FlowBase { readerInfo.history: HistoryItem open } reader)
+            if (bookWindow?.Content is IReader { readerInfo.history: HistoryItem open } reader)
                 bookWindow.hitem = reader.readerInfo.history = history.findByPath(open.filePath);
         }
 
@@ -77,12 +77,13 @@ namespace Base
         private void Read(object sender, RoutedEventArgs e)
         {
             // A book kept in a one-book archive is read by its own name; a missing one by its path.
-            if (historyList.SelectedItem is not HistoryItem item || Adapter.getReader(new FileRec(item.filePath, RecOpt.trynested).bookName ?? item.filePath) is not FlowBase reader)
+            if (historyList.SelectedItem is not HistoryItem item || Adapter.getReader(new FileRec(item.filePath, RecOpt.trynested).bookName ?? item.filePath) is not IReader reader)
                 return;
             bookWindow ??= new BookInWindow { config = settings, Owner = this };
             bookWindow.Content = reader;
             bookWindow.hitem = item;
-            reader.reader.ContextMenu = ReaderMenu(reader);
+            if (reader is FlowBase flow)
+                flow.reader.ContextMenu = ReaderMenu(flow);
             bookWindow.ShowToFront();
             var info = new ReaderInfo { file = item.filePath, config = settings, history = item };
             if (!reader.Load(info))

@@ -25,7 +25,8 @@ namespace Base.EpubSharp.Prototype
         public List<EpubByteFile> Images { get; set; } = new List<EpubByteFile>();
     }
 
-    public class EpubContent { }
+    /// <summary>The spine: the paths of the book's documents inside the zip, in reading order.</summary>
+    public class EpubContent : List<string> { }
 
     public class EpubSpecialResources { }
 

@@ -13,7 +13,7 @@ namespace Base.EpubSharp.Readers
     /// </summary>
     public static class EpubReader
     {
-        /// <summary>The title, authors and OPF metadata.</summary>
+        /// <summary>The title, authors, OPF metadata and spine.</summary>
         public static EpubBook ReadBookMeta(Stream stream)
         {
             using var zip = new ZipArchive(stream, ZipArchiveMode.Read, true);
@@ -103,6 +103,8 @@ namespace Base.EpubSharp.Readers
                         ?? items.FirstOrDefault(i => (string)i.Attribute("id") == coverId);
             if (cover != null)
                 book.Format.Opf.CoverPath = Resolve(folder, (string)cover.Attribute("href"));
+            book.Content.AddRange(opf.Descendants().Where(e => e.Name.LocalName == "itemref")
+                .Join(items, r => (string)r.Attribute("idref"), i => (string)i.Attribute("id"), (r, i) => Resolve(folder, (string)i.Attribute("href"))));
             if (!preview)
                 return book;
 

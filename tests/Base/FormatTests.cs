@@ -15,7 +15,7 @@ public class FormatTests
         "<p>Some <strong>bold</strong> text<a l:href=\"#n1\" type=\"note\">1</a></p><empty-line/><image l:href=\"#cover.png\"/>" +
         "<poem><stanza><v>Line one</v><v>Line two</v></stanza><text-author>Poet</text-author></poem><cite><p>Quote</p></cite>" +
         "<table><tr><th colspan=\"2\">Head</th></tr><tr><td align=\"right\">A</td><td>B</td></tr></table>" +
-        "<section><title><p>Chapter 1.1</p></title><p>Deeper</p></section></section>";
+        "<section><title><p>Chapter 1.1</p></title><poem><title><p>Poem</p></title><stanza><v>Verse</v></stanza></poem><p>Deeper</p></section></section>";
 
     [Fact]
     public void AnFb2GivesItsRecordAndItsPreview()
@@ -33,7 +33,7 @@ public class FormatTests
         Assert.Equal(new FileInfo(fb2).Length, record.Size);
         Assert.Equal(LOADSTATUS.ok, preview.status);
         Assert.Contains("About it", preview.Anno);
-        // A body of one section lists that section's own sections.
+        // A body of one section lists that section's own sections, each by its own title, not its poem's.
         Assert.Equal(new[] { "Chapter 1.1" }, preview.ContentList.Select(c => c.Title));
         Assert.Single(preview.Images);
         Assert.Equal("stream is empty", new Fb2BookInfo(null).Load());

@@ -232,7 +232,8 @@ namespace Base {
 				while (body.Read()) {
 					if (body.NodeType == XmlNodeType.Element) {
 						switch (body.Name) {
-							case "title":
+							// Only the section's own title, not one of its poems.
+							case "title" when body.Depth == 1:
 								item.Title = fillInnerText(body.ReadSubtree()).Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
 								break;
 							case "section":

@@ -92,6 +92,9 @@ namespace Base
             return true;
         }
 
+        /// <summary>The HTML elements that have no end tag.</summary>
+        static readonly string[] voidElements = { "area", "base", "br", "col", "hr", "img", "input", "link", "meta", "param" };
+
         /// <summary>
         /// The spine's documents one after another as one page: their styles in its head and their
         /// bodies in its body, their paths made relative to the book's folder. The page tells
@@ -116,7 +119,7 @@ namespace Base
             }
             var document = new XElement(xhtml + "html", head, body);
             // An HTML parser reads <div/> as an open tag: only void elements stay empty.
-            foreach (var empty in document.Descendants().Where(e => e.IsEmpty && !new[] { "area", "base", "br", "col", "hr", "img", "input", "link", "meta", "param" }.Contains(e.Name.LocalName)).ToList())
+            foreach (var empty in document.Descendants().Where(e => e.IsEmpty && !voidElements.Contains(e.Name.LocalName)).ToList())
                 empty.Value = "";
             return document;
         }

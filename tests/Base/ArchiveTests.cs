@@ -13,6 +13,9 @@ public class ArchiveTests
 {
     static string Read(EntryBase entry) => new StreamReader(entry.GetMemStream()).ReadToEnd();
 
+    /// <summary>Throws while any handle on the file is still open.</summary>
+    static void OpenAlone(string path) => File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
     [Fact]
     public void AZipOpensWithItsEntriesAndANestedZipThroughItsEntry()
     {
@@ -40,8 +43,13 @@ public class ArchiveTests
     public void AZipWithABrokenDirectoryIsReadByDotNetZip()
     {
         using var files = new BaseFiles();
-        string path = files.Zip("broken.zip", ("b.fb2", "book"));
-        // The end of the central directory counts 5 entries where it holds 1.
+        string path = files.Zip("broken.zip", ("b.fb2", "book"), (@"_indexes/anno.zip", "index"));
+        ArchiveBase.OpenZipArchive(path, false).Dispose();
+        OpenAlone(path);
+        string nozip = files.File("no.zip", "not a zip");
+        Assert.Null(ArchiveBase.OpenZipArchive(nozip, false));
+        OpenAlone(nozip);
+        // The end of the central directory counts 5 entries where it holds 2.
         var bytes = File.ReadAllBytes(path);
         bytes[bytes.Length - 14] = bytes[bytes.Length - 12] = 5;
         File.WriteAllBytes(path, bytes);
@@ -50,6 +58,10 @@ public class ArchiveTests
 
         Assert.IsType<ArchiveZipIonic>(arc);
         Assert.Equal("book", Read(arc.FindEntry("b.fb2")));
+        bool stopped = false;
+        Assert.Equal(new[] { "b.fb2" }, arc.ListFiles(ref stopped).Select(f => Path.GetFileName(f.fullName)));
+        arc.Dispose();
+        OpenAlone(path);
     }
 
     [Fact]
@@ -92,6 +104,9 @@ public class ArchiveTests
         Assert.Equal(4, size);
         Assert.IsType<ZipIonic>(ZipAlt.getZipAlt(path, true));
         held.Dispose();
+        string other = files.Zip("other.zip", ("d.txt", "other"));
+        Assert.Null(ZipAlt.getZip(other, "none.txt", ref stream, ref size));
+        OpenAlone(other);
     }
 
     [Fact]
@@ -128,6 +143,7 @@ public class ArchiveTests
         Assert.Equal("the description", new StreamReader(rec.previewStream).ReadToEnd());
         Assert.True(entry.IsZipRev2);
         Assert.Equal("x.fbd", entry.PreviewName);
+        Assert.False(new FileEntry(zip + @"\none.zip").IsZipRev2);
     }
 
     [Fact]

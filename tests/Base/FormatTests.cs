@@ -37,6 +37,9 @@ public class FormatTests
         Assert.Equal(new[] { "Chapter 1.1" }, preview.ContentList.Select(c => c.Title));
         Assert.Single(preview.Images);
         Assert.Equal("stream is empty", new Fb2BookInfo(null).Load());
+        // A first body that is an annotation gives the contents; the notes body after it does not.
+        file = files.File("anno.fb2", BaseFiles.Fb2("Anno", "").Replace("<body>", "<body anno=\"true\">Part 1\n Chapter 1\n").Replace("</body><body", "</body>\n<body"));
+        Assert.Equal(new[] { "Part 1" }, Adapter.getPreview(ref file).ContentList.Select(c => c.Title));
     }
 
     [Fact]

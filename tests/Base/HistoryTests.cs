@@ -62,6 +62,8 @@ public class HistoryTests
 
         history.SortSave(history.Items);
         Assert.Equal(new[] { "c.txt", "a.txt" }, new History(historyFile).Items.Select(i => Path.GetFileName(i.filePath)));
+        history.xml.Clear();
+        Assert.True(history.xml.IsEmpty);
     }
 
     [Fact]

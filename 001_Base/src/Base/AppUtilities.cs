@@ -290,7 +290,7 @@ namespace Base
                         //now try to bring into view and retreive the cell
                         if (dataGrid.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                         {
-                            dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column]);
+                            dataGrid.ScrollIntoView(rowContainer.Item, dataGrid.Columns[column]);
                         }
 
                         cell = presenter.ItemContainerGenerator.ContainerFromIndex(column) as DataGridCell;

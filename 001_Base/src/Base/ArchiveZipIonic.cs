@@ -102,9 +102,9 @@ namespace Base
             foreach (var en in zip.Entries)
             {
                 if (en is null || en.IsDirectory) continue;
-                // Entries ending in the index folder name are skipped so the index does not show
-                // up as a user file.
-                if (en.FileName.EndsWith(config.IndexDirName, StringComparison.OrdinalIgnoreCase)) continue;
+                // Entries in the index folder are skipped so the index does not show up as a user
+                // file.
+                if (en.FileName.StartsWith(config.IndexDirName, StringComparison.OrdinalIgnoreCase)) continue;
                 FileRec rec = new FileRec(this, new EntryIonic { entry = en });
                 result.Add(rec);
                 // The stop flag is checked after the add, so the current entry stays in the list.

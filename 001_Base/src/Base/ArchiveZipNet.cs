@@ -14,19 +14,23 @@ namespace Base
 		public ArchiveZipNet(string filename, bool iscached) : base(filename)
 		{
 			IsCached = iscached;
+			Stream fs = null;
 			try
 			{
-				var fs = AppUtilities.File_OpenRead(filename);
-				// Passing true for leaveOpen keeps the file stream open after the ZipArchive is
+				fs = AppUtilities.File_OpenRead(filename);
+				// Passing false for leaveOpen closes the file stream when the ZipArchive is
 				// disposed. CP866 is used to decode entry names that are not flagged as UTF-8.
-				handle = new ZipArchive(fs, ZipArchiveMode.Read, true, Encoding.GetEncoding("CP866"));
+				handle = new ZipArchive(fs, ZipArchiveMode.Read, false, Encoding.GetEncoding("CP866"));
 				Enumerate();
 				IsOk = true;
 			}
 			catch (Exception e)
 			{
 				Error = e.PrintError();
+				// An archive that failed to open is never cached, so it releases its file.
+				IsCached = false;
 				Dispose(false);
+				fs?.Dispose();
 			}
 		}
 		public ArchiveZipNet(Stream stream)
@@ -57,7 +61,7 @@ namespace Base
 
 				Key = null;
 			}
-			handle.Entries[0].Open().logOutput();
+			handle.Entries.FirstOrDefault()?.Open().logOutput();
 			StopWatch_Stop(sw);
 		}
 

@@ -142,45 +142,51 @@ namespace Base
 			Task extracttask = Task.Factory.StartNew(()=>
 			{
 				cache = new ArcCacheHandle();
-				// History paths are gathered alongside extractFiles; hth.Wait ensures the set is
-				// complete before lookups.
-				Task hth = Task.Factory.StartNew(()=>
+				try
 				{
-					foreach(var h in history.Items)
-						processedPaths.Add(ZipExtensions.CorrectSlash(h.filePath));
-				});
-				extractFiles();
-				hth.Wait();
-				int _cnt = 0;
-				for(int i = 0; i < frecList.Count; i++)
-				{
-					// Releases the previous record so the list holds only the current one.
-					if(i > 0)
-						frecList[i-1] = null;//uncache prev item
-					var frec = frecList[i];
-					if(IsStopped || progressWin.IsStopped)
-						break;
-					if(!processedPaths.Contains(ZipExtensions.CorrectSlash(frec.fullName)))
+					// History paths are gathered alongside extractFiles; hth.Wait ensures the set is
+					// complete before lookups.
+					Task hth = Task.Factory.StartNew(()=>
 					{
-						RecordInfo rinfo = Adapter.getRecord(frec);
-						if(!rinfo.HasError && rinfo.record != null)
+						foreach(var h in history.Items)
+							processedPaths.Add(ZipExtensions.CorrectSlash(h.filePath));
+					});
+					extractFiles();
+					hth.Wait();
+					int _cnt = 0;
+					for(int i = 0; i < frecList.Count; i++)
+					{
+						// Releases the previous record so the list holds only the current one.
+						if(i > 0)
+							frecList[i-1] = null;//uncache prev item
+						var frec = frecList[i];
+						if(IsStopped || progressWin.IsStopped)
+							break;
+						if(!processedPaths.Contains(ZipExtensions.CorrectSlash(frec.fullName)))
 						{
-							// The first record added wins; if none is added, Load returns null.
-							if(loadinfo.firstSelected == null)
-								loadinfo.firstSelected = rinfo.record;
-							history.xml.addinp(rinfo.record.bookLine);
-							rinfo.Dispose();
-							progressWin.ProgressCount = ++_cnt;
+							RecordInfo rinfo = Adapter.getRecord(frec);
+							if(!rinfo.HasError && rinfo.record != null)
+							{
+								// The first record added wins; if none is added, Load returns null.
+								if(loadinfo.firstSelected == null)
+									loadinfo.firstSelected = rinfo.record;
+								history.xml.addinp(rinfo.record.bookLine);
+								rinfo.Dispose();
+								progressWin.ProgressCount = ++_cnt;
+							}
 						}
 					}
 				}
-				// Runs also after a stop, otherwise ShowDialog would never return.
-				window.Dispatcher.Invoke((Action)(()=>
-				                                  {
-				                                  	progressWin.Close();
-				                                  }));
-				frecList.Clear();
-				cache.Dispose();
+				finally
+				{
+					// Runs also after a stop or an error, otherwise ShowDialog would never return.
+					window.Dispatcher.Invoke((Action)(()=>
+					                                  {
+					                                  	progressWin.Close();
+					                                  }));
+					frecList.Clear();
+					cache.Dispose();
+				}
 			});
 			progressWin.ShowDialog();
 			extracttask.Wait();

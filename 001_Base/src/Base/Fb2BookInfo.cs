@@ -69,6 +69,7 @@ namespace Base {
 									if (reader.GetAttribute("anno") == "true") {
 										string rrrr = reader.ReadInnerXml();
 										ContentItems = readAnnoContent(rrrr);
+										bodyCnt++;
 										break;
 									} else {
 										if (reader.NodeType == XmlNodeType.Element) {

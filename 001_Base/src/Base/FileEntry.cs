@@ -48,7 +48,7 @@ namespace Base {
                     return;
                     }
                 }
-            catch (Exception ex) { Error = ex.Message; }
+            catch (Exception ex) { Error = ex.Message; return; }
             file = filedir; Exists = true;
             // The +1 skips the separator. For example, "a.zip\\dir\\b.fb2" with file "a.zip" gives
             // the entry "dir\\b.fb2".

@@ -108,9 +108,9 @@ namespace Base {
             var subdirs=Directory.GetDirectories( subcat );
             nextSubcats.AddRange( subdirs );
           } catch {
-            // A folder that cannot be listed ends the scan of the current level, so later folders
-            // on that level are skipped.
-            break;
+            // A folder that cannot be listed is passed over, and the later folders on that level
+            // are still scanned.
+            continue;
           }
         }
         subcats=nextSubcats.ToArray();
@@ -308,6 +308,8 @@ namespace Base {
           arc.Dispose( false );
           if( !IsNested ) {
             previewName=bookName=fullName;
+            // Size is read from disk whether the book or only its preview was requested.
+            Size=fullSize( fullName );
             if( opt.HasFlag( RecOpt.book ) ) {
               try {
                 if( opt.HasFlag( RecOpt.nativestream ) ) {
@@ -318,9 +320,6 @@ namespace Base {
               } catch {
 
               }
-              // Size is read from disk only when the book was requested; otherwise the return
-              // below leaves it unset.
-              Size=fullSize( fullName );
               return;
             }
 

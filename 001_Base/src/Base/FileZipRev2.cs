@@ -62,7 +62,8 @@ namespace Base {
                     zip = new ZipArchive(ms, ZipArchiveMode.Read, false,System.Text.Encoding.GetEncoding("CP866"));
                     }
                 }
-            catch { }
+            // A nested entry that is missing or no zip gives no archive, not the outer one.
+            catch { zip?.Dispose(); zip = null; }
             return zip;
             }
         }

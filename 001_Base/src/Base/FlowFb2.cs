@@ -494,8 +494,8 @@ public partial class FlowFb2 : FlowBase
 			}
 			RegisterID(item.ID, section2);
 			// IndexOf finds the first equal item, so reference equality is assumed for the spacing
-			// between epigraphs. Every epigraph after the first gets one line of top margin.
-			if (el.IndexOf(item) > 0)
+			// between epigraphs. Every epigraph after the first that has text gets one line of top margin.
+			if (el.IndexOf(item) > 0 && section2 != null)
 			{
 				section2.Margin = new Thickness(0.0, Flow.FontSize, 0.0, 0.0);
 			}

@@ -158,18 +158,19 @@ namespace Base
                 if (!rec.IsOk)
                 {
                     LastError = rec.error;
+                    rec.Dispose();
                     return null;
                 }
                 // A new entry is inserted at position 0 so the most recent file appears first.
                 XmlElement newnode = xml.addInp(rec.record.bookLine, false);
                 if (newnode == null)
                 {
+                    rec.Dispose();
                     return null;
                 }
                 item = new HistoryItem(newnode);
                 item.IsExists = rec.FileRecord.ExistsOnDisk;
                 Items.Insert(0, item);
-                // rec is disposed only on the success path; the early returns leave it undisposed.
                 rec.Dispose();
             }
             item.positionChanged = addItemWithSave;

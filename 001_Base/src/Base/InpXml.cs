@@ -267,9 +267,9 @@ namespace Base
         /// </summary>
         public void Clear()
         {
-            // Setting InnerText drops every child node and keeps the root attributes such as id
+            // Making the root empty drops every child node and keeps the root attributes such as id
             // and caption.
-            root.InnerText = null;
+            root.IsEmpty = true;
         }
         /// <summary>
         /// Determines whether this instance is empty.

@@ -44,9 +44,9 @@ namespace Base
             Dispatcher.Invoke(() =>
             {
                 files.Text = current + " из " + total;
-                // Integer division is avoided by the 100d factor; a total of 0 yields NaN or
-                // infinity rather than an exception.
-                progress.Value = 100d * current / total;
+                // Integer division is avoided by the 100d factor; a total of 0 shows 0, since the
+                // bar rejects NaN and infinity.
+                progress.Value = total == 0 ? 0 : 100d * current / total;
                 persent.Text = (int)progress.Value + " %";
             });
         }

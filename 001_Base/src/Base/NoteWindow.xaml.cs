@@ -30,9 +30,6 @@ namespace Base
         public NoteWindow()
         {
             this.InitializeComponent();
-            // Sets an explicit width one unit above the box's measured width at this point, right
-            // after InitializeComponent.
-            noteBox.Width = noteBox.ActualWidth + 1;
             Loaded += NoteWindow_Loaded;
             noteBox.Loaded += NoteBox_Loaded;
             noteBox.LostKeyboardFocus += NoteBox_LostKeyboardFocus;
@@ -41,6 +38,9 @@ namespace Base
 
         void NoteWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Sets an explicit width one unit above the box's width as laid out in the window,
+            // before the note goes in.
+            noteBox.Width = noteBox.ActualWidth + 1;
             // The note block is added only once the window loads, so NoteBlock must be set before
             // the window is shown.
             noteBox.Document.Blocks.Add(NoteBlock);

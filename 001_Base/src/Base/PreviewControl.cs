@@ -66,7 +66,7 @@ namespace Base
                         DebugText += "keyopen";
                         byte[] size = myKey.GetValue("IEFontSize") as byte[];
                         myKey.Close();
-                        if(size!=null && size[0]>0){
+                        if(size!=null && size.Length>0){
                             DebugText += (" "+size[0].ToString());
 
                             switch(size[0])

@@ -29,15 +29,18 @@ namespace Base {
         }
         public static string getSeria(int num) {
             string s;
-            // Reads take no lock, so a read running alongside getNumber or Clear is not
-            // synchronised.
-            if (dictI.TryGetValue(num, out s))
-                return s;
+            // Reads take the same lock as getNumber and Clear.
+            lock (locker) {
+                if (dictI.TryGetValue(num, out s))
+                    return s;
+            }
             return null;
         }
         public static void Clear() {
-            dictS?.Clear();
-            dictI?.Clear();
+            lock (locker) {
+                dictS?.Clear();
+                dictI?.Clear();
+            }
         }
     }
 

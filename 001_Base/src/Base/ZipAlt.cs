@@ -89,8 +89,9 @@ namespace Base
 				ZipArchiveEntry en = arc.GetEntry(entryname);
 				if (en == null)
 					en = arc.GetEntry(entryname.Replace(@"\", "/"));
-				// If neither lookup finds the entry, en is null here and the exception drops
-				// through to the DotNetZip attempt.
+				// If neither lookup finds the entry, the archive is closed and the DotNetZip attempt
+				// follows.
+				if (en == null) { arc.Dispose(); throw new FileNotFoundException(entryname); }
 				size = en.Length;
 				stream = en.Open();
 				if(stream == null)
@@ -107,6 +108,7 @@ namespace Base
 					Ionic.Zip.ZipEntry en = arc.Entries.FirstOrDefault(en1 => string.Compare(en1.CorrectName(), entryname) == 0);
 					if (en == null)
 						en = arc.Entries.FirstOrDefault(en2 => string.Compare(en2.CorrectName(), entryname.Replace(@"\", "/")) == 0);
+					if (en == null) { arc.Dispose(); return null; }
 					size = en.UncompressedSize;
 					stream = en.OpenReader();
 					if (stream == null)

@@ -19,12 +19,11 @@ namespace Base
 	         return names;
 			try
 			{
-		      var z = WelviZa.Archives.Archive.Open(ZipName, FileAccess.Read);
+		      using var z = WelviZa.Archives.Archive.Open(ZipName, FileAccess.Read);
 		      names = z.EntryInfoFiles.Select(en=>en.FilePath).ToList();
 				// Only successful reads are cached, so an unreadable archive is reopened on every
 				// lookup and always yields an empty list.
 				dzips.Add(ZipName, names);
-				z.Dispose();
 		      return names;
 			}
 			catch

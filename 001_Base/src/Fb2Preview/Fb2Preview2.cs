@@ -32,6 +32,7 @@ namespace Fb2Preview {
 				s.Dispose();
 				return;
 			} catch (Exception e) {
+				s?.Dispose();
 				p=Anno=""+e;
 				status=LOADSTATUS.load_error;
 			} finally {

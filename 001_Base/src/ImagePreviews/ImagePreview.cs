@@ -54,8 +54,8 @@ namespace ImagePreviews
             {
                 try
                 {
-                    // The main window's device transform gives the screen DPI, so the listed size
-                    // matches the image's own DPI; without a source it stays at 96.
+                    // The main window's device transform gives the screen DPI; without a source it
+                    // stays at 96. The listed size below does not depend on it.
                     var source = PresentationSource.FromVisual(Application.Current.MainWindow);
                     double x = 96, y = 96;
                     if (source != null)
@@ -64,10 +64,10 @@ namespace ImagePreviews
                         y = 96.0 * source.CompositionTarget.TransformToDevice.M22;
                     }
 
-                    // Width in pixels is the DIP width scaled by image DPI over screen DPI, e.g.
-                    // 480 DIP at 144 DPI on a 96 DPI screen gives 720.
-                    var sizeText = "Ш х В\t = " + ((int)Math.Round(image.BmpImage.Width * (Math.Round(image.BmpImage.DpiX) / x))).ToString();
-                    sizeText += " x " + ((int)Math.Round(image.BmpImage.Height * (Math.Round(image.BmpImage.DpiY) / y))).ToString();
+                    // Width in pixels is the DIP width scaled by image DPI over the 96 DPI of a DIP,
+                    // whatever the screen's DPI, e.g. 480 DIP at 144 DPI gives 720.
+                    var sizeText = "Ш х В\t = " + ((int)Math.Round(image.BmpImage.Width * (Math.Round(image.BmpImage.DpiX) / 96.0))).ToString();
+                    sizeText += " x " + ((int)Math.Round(image.BmpImage.Height * (Math.Round(image.BmpImage.DpiY) / 96.0))).ToString();
                     Anno += "\r\n" + sizeText;
 
                     var dpiText = "Dpi\t = " + ((int)Math.Round(image.BmpImage.DpiX)).ToString();

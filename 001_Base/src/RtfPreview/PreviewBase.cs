@@ -31,7 +31,7 @@ namespace RtfPreview
                         if (!(rec.stream is MemoryStream))
                         {
                             status = rec.status;
-                            return;
+                            throw new Exception("rtf stream not loaded");
                         }
                         stream = rec.stream;
                         stream.Seek(0, SeekOrigin.Begin);

@@ -74,7 +74,7 @@ namespace Base.EpubSharp
                  
                 // Each date is rewritten in place, so the normalized text also stays in the book's
                 // metadata.
-                foreach(var o in book?.Format.Opf.Metadata.Dates)
+                foreach(var o in book?.Format.Opf.Metadata.Dates ?? new System.Collections.Generic.List<Format.OpfMetadataDate>())
                 {
                     DateTime outDate;
                     if (DateTime.TryParse(o.Text, out outDate))

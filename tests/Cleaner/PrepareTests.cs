@@ -1,6 +1,7 @@
 using AppConfigStore;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using WelviZa.Cleaner;
 using Xunit;
@@ -74,10 +75,13 @@ public class PrepareTests
         Assert.Equal(4, pre.infoList[1].books);
 
         var one = sync.Items.Single(i => i.file == "1.fb2");
+        bool excludeShown = false;
+        pre.excludeView.PropertyChanged += (s, e) => excludeShown |= e.PropertyName == nameof(ViewItem.Exclude);
         one.IsExclude = true;
         pre.reCalc();
         Assert.True(one.IsSelected);
         Assert.Equal(3, pre.infoList[1].books);
+        Assert.True(SpinWait.SpinUntil(() => excludeShown, 5000));
 
         Click(pre, pre.copiesView);
         Click(pre, pre.genresList.Single(v => v.original == "sf"));

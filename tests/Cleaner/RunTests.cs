@@ -46,6 +46,8 @@ public class RunTests
         run.processEvent = rc => Interlocked.Increment(ref events);
         Assert.True(run.prepare());
         Assert.Equal(3, run.catalogsList[0].delete);
+        // b.zip's one entry holds both selected records of 3.fb2, and is deleted once.
+        Assert.Single(((RunCatalog)run.catalogsList.Single(rc => rc.entryname == "b.zip")).deleteEntryList);
 
         run.processRun();
         WaitWhileRunning(() => run.status);
@@ -54,6 +56,7 @@ public class RunTests
         Assert.Equal(new[] { "1.fb2", "9.fb2" }, Entries(Path.Combine(lib.Catalog, "a.zip")));
         Assert.Empty(Entries(Path.Combine(lib.Catalog, "b.zip")));
         Assert.True(run.catalogsList.Skip(1).All(rc => rc.IsCompleted && rc.IsOk));
+        Assert.All(run.catalogsList.OfType<RunCatalog>(), rc => Assert.Empty(rc.deleteEntryList));
         Assert.Equal(3, events);
 
         sync.reCalcAfterDelete();
@@ -61,6 +64,22 @@ public class RunTests
         var inpx = CleanerLibrary.Read(lib.Inpx);
         Assert.Equal(CleanerLibrary.Line15("1", "sf", "ru") + "\r\n", inpx["a.inp"]);
         Assert.Equal("", inpx["b.inp"]);
+    }
+
+    [Fact]
+    public void ADeleteThatFailsReportsItsErrorOnTheRow()
+    {
+        using var lib = new CleanerLibrary();
+        var run = new RunDelete(SelectEnglish(lib)) { processEvent = rc => { } };
+        run.prepare();
+        File.WriteAllText(Path.Combine(lib.Catalog, "b.zip"), "not a zip");
+
+        run.processRun();
+        WaitWhileRunning(() => run.status);
+
+        var b = run.catalogsList.Single(rc => rc.entryname == "b.zip");
+        Assert.False(b.IsOk);
+        Assert.False(string.IsNullOrEmpty(b.ProgressMsg));
     }
 
     [Fact]
@@ -95,6 +114,7 @@ public class RunTests
 
         Assert.True(run.prepare());
         Assert.Equal(target, run.targetCatalog);
+        Assert.Single(run.catalogsList.Single(c => c.entryname == "b.zip").exportEntryList);
         run.exportRun();
         WaitWhileRunning(() => run.status);
 

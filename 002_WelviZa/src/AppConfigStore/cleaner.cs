@@ -437,6 +437,8 @@ namespace WelviZa.Cleaner {
           }
         }
       }
+      // The catalogue's codes were registered above before codeDict held them; they are not unknown.
+      foreach ( string code in codeDict.Keys ) unknownDict.Remove( code );
     }
 
 

@@ -65,8 +65,8 @@ namespace WelviZa.Archives
 
         internal void ReleaseArchive()
         {
-            // Loader is set only when opening succeeded, so closing is skipped otherwise.
-            if (IsOk)
+            // Loader is set once the archive opened, even if listing its entries then failed.
+            if (Loader != null)
                 Loader.Close(false);
         }
     }

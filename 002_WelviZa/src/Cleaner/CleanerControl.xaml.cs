@@ -244,12 +244,13 @@ namespace WelviZa.Cleaner
             {
                 // Runs on a worker task and blocks it until prepare finishes. A null task means no
                 // catalog, and false means preparation failed. Either way the preparation is
-                // discarded.
+                // discarded and the commands are free again.
                 Task<bool>? task = preDelete.prepare();
                 if (task == null)
                 {
                     //нет каталога
                     preDelete = null;
+                    this.Dispatcher.BeginInvoke((Action) (() => { IsFree = true; CommandManager.InvalidateRequerySuggested(); }));
                     return;
                 }
 
@@ -257,6 +258,7 @@ namespace WelviZa.Cleaner
                 if (!task.Result)
                 {
                     preDelete = null;
+                    this.Dispatcher.BeginInvoke((Action) (() => { IsFree = true; CommandManager.InvalidateRequerySuggested(); }));
                     return;
                 }
 
@@ -725,7 +727,7 @@ namespace WelviZa.Cleaner
             curDatagrid = AppUtilities.FindChild<DataGrid>(prepareTabs.SelectedItem as DependencyObject);
             // The copies and exclude grids hold exactly one item, added directly to Items in
             // prepareDelBegin. That item is auto-selected so the book list is filled at once.
-            if (curDatagrid.Items.Count == 1)
+            if (curDatagrid?.Items.Count == 1)
             {
                 curDatagrid.SelectedIndex = 0;
             }
@@ -1160,7 +1162,7 @@ namespace WelviZa.Cleaner
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
             dialog.Multiselect = false;
             dialog.Title = Cst.str76;
-            dialog.InitialDirectory = dir;
+            dialog.InitialDirectory = File.Exists(dir) ? Path.GetDirectoryName(dir) : dir;
             dialog.Filter = Cst.str77 + "(*.inpx)|*.inpx";
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

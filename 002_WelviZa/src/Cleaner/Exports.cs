@@ -223,7 +223,7 @@ namespace WelviZa.Cleaner
 			LoadItems(xml.Root.Element("libignore"), ref excludeSet);
 
 			// Ends up holding the excluded names that matched no book, so save can keep them.
-			uniqExcludeList = new SortedSet<string>(excludeSet);
+			uniqExcludeList = new SortedSet<string>(excludeSet, StringComparer.OrdinalIgnoreCase);
 			if(excludeSet.Count > 0)
 				foreach(var inp in inplist)
 				{

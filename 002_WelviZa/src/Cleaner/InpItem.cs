@@ -14,8 +14,8 @@ namespace WelviZa.Cleaner
             get
             {
                 string[] genr = desc(RecordProperty.genre)?.Split(new char[] { ':' }, System.StringSplitOptions.RemoveEmptyEntries);
-                // An empty genre field yields "Other", the code that sGenres.getIDList gives it.
-                if (genr.Count() == 0)
+                // An empty or missing genre field yields "Other", the code that sGenres.getIDList gives it.
+                if (genr == null || genr.Count() == 0)
                 {
                     Genre def_g = sGenres.GetGenre("Other");
                     genr = new string[] { def_g.code };

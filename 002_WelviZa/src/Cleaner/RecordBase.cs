@@ -449,7 +449,7 @@ namespace WelviZa.Cleaner
             inp = getPublisherIndex(data, 2);
             string s2 = (inp == null) ? "" : inp;
 
-            return (s0 + s1 + s2).Trim(new char[] { ';', ' ' });
+            return (s0 + s1 + s2).Trim(new char[] { ';', ' ', '-', ':' });
            
             
         }

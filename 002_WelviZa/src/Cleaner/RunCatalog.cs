@@ -92,21 +92,26 @@ public class RunCatalog : RunBase {
   public bool init(List<ZipEntryInfo> list) 
   {
     entryList_ = list;
+    // A refresh lists the entries to delete anew.
+    deleteEntryList.Clear();
     total = 0;
     delete = 0;
     zipSize = totalSize = zipDeleteSize = 0;
 
     foreach (ZipEntryInfo zi in list) 
     {
+      // An entry's size is added, and the entry listed, once, however many of its books there are.
+      bool counted = false, listed = false;
       foreach (object x in zi.extList) 
       { InpItem item = x as InpItem;
         if (item != null && item.HasBook) 
         {
-          total += 1; zipSize += zi.arcsize;
+          total += 1; if (!counted) zipSize += zi.arcsize;
+          counted = true;
           if (item.IsSelected && !item.IsExclude) 
           { 
-            delete += 1; zipDeleteSize += zi.arcsize;
-            deleteEntryList.Add(zi);
+            delete += 1; if (!listed) { zipDeleteSize += zi.arcsize; deleteEntryList.Add(zi); }
+            listed = true;
           }
         }
       }

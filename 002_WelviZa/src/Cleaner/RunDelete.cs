@@ -223,6 +223,9 @@ public class RunDelete : INotifyPropertyChanged {
       return true;
     } catch (Exception e)
     {
+      // The row shows why its archive was not changed.
+      rc.ProgressMsg = e.Message;
+      rc.IsOk = false;
     } finally 
     {
       // This runs on success, stop and failure alike.

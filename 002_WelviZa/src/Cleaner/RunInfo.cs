@@ -386,20 +386,25 @@ namespace WelviZa.Cleaner
 			this.totalSize = this.zipSize = this.zipExportSize = 0;
 			foreach (ZipEntryInfo en in list)
 			{
-
+				bool counted = false, listed = false;
 				foreach (object bk in en.extList)
 				{
-					// Each selected book adds its archive's full size and one more list entry. An
-					// archive holding three selected books is therefore counted three times.
+					// Each book is counted, but an entry's size is added, and the entry listed
+					// for export, only once, however many of its books there are.
 					if (bk is InpItem ity && ity.HasBook)
 					{
 						total++;
-						this.zipSize += en.arcsize;
+						if (!counted) this.zipSize += en.arcsize;
+						counted = true;
 						if (ity.IsSelected && !ity.IsExclude)
 						{
 							exportCount++;
-							this.zipExportSize += en.arcsize;
-							this.exportEntryList.Add(en);
+							if (!listed)
+							{
+								this.zipExportSize += en.arcsize;
+								this.exportEntryList.Add(en);
+							}
+							listed = true;
 						}
 					}
 				}

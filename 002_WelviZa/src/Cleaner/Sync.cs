@@ -186,8 +186,8 @@ namespace WelviZa.Cleaner
                     {
 
                         ZipEntryInfo zentry = new ZipEntryInfo() { file = entry.Name, arcsize = entry.CompressedSize, fullsize = entry.Size };
-                        // Add throws if one archive holds two entries with the same name.
-                        currdict.Add(entry.Name, zentry);
+                        // A second entry of the same name in one archive takes the first one's place.
+                        currdict[entry.Name] = zentry;
                     }
 
                     archive.Close();
@@ -214,7 +214,8 @@ namespace WelviZa.Cleaner
         public void readInps(string inpx)
         {
 
-            progressInp = new ProgressMsg("Чтение файла inpx");
+            // It is running before the archive reader can see it, so that reader waits for it.
+            progressInp = new ProgressMsg("Чтение файла inpx") { IsRunning = true };
             addMsg(progressInp);
             progressInp.IsRunning = true;
 
@@ -409,7 +410,7 @@ namespace WelviZa.Cleaner
             progressBook.IsRunning = false;
             progressBook.Timer = sw.ElapsedMilliseconds;
 
-            if (progressBook.progress > 0)
+            if (progressInp.progress - progressBook.progress > 0)
             {
                 // Found equals valid records minus not found: 1000 records with 40 missing report
                 // 960.

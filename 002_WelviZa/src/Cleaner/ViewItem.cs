@@ -115,7 +115,8 @@ public class ViewItem : INotifyPropertyChanged {
 
   internal void NotifyItemsChanged()
   {
-    // Only Delete is re-raised here. Exclude keeps its last value until updateDelete runs.
+    // Delete and the Exclude count that reCalc set are re-raised here.
+    OnPropertyChanged("Exclude");
     OnPropertyChanged("Delete");
   }
 

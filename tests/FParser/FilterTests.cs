@@ -61,8 +61,12 @@ public class FilterTests
 
         filter.bookidFilter.IsMarked = true;
         filter.bookidFilter.From = 2;
-        filter.bookidFilter.To = 3;
+        filter.bookidFilter.To = 5;
         Assert.Equal(new[] { 2, 3 }, Fit());
+        Assert.Equal((2, 5), (filter.MinBookId, filter.MaxBookId));
+        filter.bookidFilter.To = null;
+        Fit();
+        Assert.Equal(3, filter.MaxBookId);
         filter.bookidFilter.IsMarked = false;
 
         filter.filetypeFilter.IsMarked = true;

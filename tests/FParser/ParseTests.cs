@@ -86,10 +86,11 @@ public class ParseTests
     {
         string path = Path.Combine(Path.GetTempPath(), "dump" + System.Guid.NewGuid().ToString("N") + FParserLibrary.GzipSuffix);
         using (var writer = new StreamWriter(new GZipStream(File.Create(path), CompressionMode.Compress)))
-            writer.WriteLine(FParserLibrary.Insert("5,'five'"));
+            writer.WriteLine(FParserLibrary.Insert("5,'five'", "6,NULL"));
         var table = new SqlTableBuilder().AddDescending("n", 1).AddAscending("s", 1);
 
-        Assert.Equal(new[] { "5", "five" }, Read(path, table).Single());
+        // A NULL string ends the line's last record, with no comma after it.
+        Assert.Equal(new[] { "5,five", "6," }, Read(path, table).Select(r => string.Join(",", r)));
 
         File.WriteAllText(path, "not gzip");
         var reader = new SqlDumpReader(path, table);

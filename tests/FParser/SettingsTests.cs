@@ -52,6 +52,10 @@ public class SettingsTests
         Assert.Equal("XmlDocumentStore", store.Element.Name.LocalName);
         store.Set("Key", "value");
         Assert.Equal("value", new XmlDocumentStore(path).GetStringElement("Key"));
+        // A path that cannot be deleted, such as a folder's, still gives a store to work in.
+        var unsaved = new XmlDocumentStore(Directory.CreateDirectory(path + ".dir").FullName);
+        unsaved.Set("Key", "kept");
+        Assert.Equal("kept", unsaved.GetStringElement("Key"));
     }
 
     [Fact]

@@ -318,9 +318,8 @@ namespace BookExport
             List<string> items = new List<string>();
             try {
                 if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
-                    var f = ZipArchive.Open(name, FileAccess.Read);
+                    using var f = ZipArchive.Open(name, FileAccess.Read);
                     items = f.EntryInfoFiles.Select(en => en.FilePath).ToList();
-                    f.Dispose();
                     return items;
                 }
             }

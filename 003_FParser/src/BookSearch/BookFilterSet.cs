@@ -124,10 +124,10 @@ namespace BookSearch
             if (bookidFilter.IsMarked)
             {
                 // When the ID filter is marked, a positive From replaces the lowest ID computed
-                // from the fitting books.
+                // from the fitting books, and a positive To the highest.
                 if (bookidFilter.From.HasValue && bookidFilter.From > 0)
                     MinBookId = bookidFilter.From;
-                if (!bookidFilter.To.HasValue || bookidFilter.To == 0)
+                if (bookidFilter.To.HasValue && bookidFilter.To > 0)
                     MaxBookId = bookidFilter.To;
             }
             // Change notifications are raised only after both MinBookId and MaxBookId hold their

@@ -69,7 +69,7 @@ namespace FParser
 
         private void CopyMail(object sender, RoutedEventArgs e)
         {
-            Clipboard.SetText("mailto:" + mailBlock.Text);
+            Clipboard.SetText(mailBlock.Text);
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)

@@ -42,7 +42,8 @@ namespace RatingModels
         {
             get
             {
-                double nR = (double)GetTotal() / votes;
+                // A book with no vote that counts rates 0.
+                double nR = votes == 0 ? 0 : (double)GetTotal() / votes;
                 // Rounds to one decimal. Example: total 10 over 3 votes gives 3.333, then 33.33
                 // rounds to 33, giving 3.3.
                 nR = System.Math.Round(nR * 10) / 10;
@@ -55,7 +56,7 @@ namespace RatingModels
         {
             // Math.Round's default rounds midpoints to even. Example: total 9 over 2 votes gives
             // 4.5, which becomes 4.
-            return (int)System.Math.Round((double)GetTotal() / votes);
+            return votes == 0 ? 0 : (int)System.Math.Round((double)GetTotal() / votes);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

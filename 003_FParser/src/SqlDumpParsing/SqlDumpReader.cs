@@ -192,12 +192,13 @@ namespace SqlDumpParsing
             var hasLineSeparator = false;
 
             // A value starting with N instead of a quote is treated as NULL: skip past the next
-            // comma and return an empty string.
+            // comma, or the record's closing bracket when it is the last column, and return an
+            // empty string.
             if (this.currentLine[this.position - 1] == 'N')
             {
-                var int32 = currentLine.IndexOf(',', position);
-                // The comma is searched from position, so it is always at least position and never
-                // zero here.
+                var int32 = currentLine.IndexOfAny(new[] { ',', ')' }, position);
+                // The separator is searched from position, so it is always at least position and
+                // never zero here.
                 if (int32 > 0)
                 {
                     this.position = int32 + 1;

@@ -188,6 +188,8 @@ namespace Tabs
 					catch
 					{
 					}
+					// The client of a failed try is released before the next one is made.
+					this.webClient?.Dispose();
 					this.webClient = new WebClient();
 					this.webClient.DownloadFileCompleted += OnDownloadCompleted;
 					this.webClient.DownloadProgressChanged += OnDownloadProgressChanged;
@@ -222,8 +224,8 @@ namespace Tabs
 
 		private void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)
 		{
-			// On error the client is left alone and IsUpdating stays true, so RunUpdate's outer
-			// loop starts a new attempt.
+			// On error the client is left for RunUpdate to release and IsUpdating stays true, so
+			// RunUpdate's outer loop starts a new attempt.
 			if (e.Error != null)
 			{
 				updateMessage = Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554559275) + e.Error.Message;

@@ -29,13 +29,15 @@ namespace XmlSettingsStore
             }
             catch { 
 
+                // The empty root is made even when the old file cannot be deleted, for example
+                // when its folder is missing; saving then fails quietly as it does elsewhere.
                 try
                 {
                     File.Delete(Path);
-                    _Xd = XDocument.Parse($"<{GetType().Name}></{GetType().Name}>");
-                    Save();
                 }
-                catch { return; }
+                catch { }
+                _Xd = XDocument.Parse($"<{GetType().Name}></{GetType().Name}>");
+                Save();
             }
             Element = _Xd.Root;
             _Xd.Changed += Changed;

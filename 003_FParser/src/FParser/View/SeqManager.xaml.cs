@@ -159,9 +159,10 @@ namespace FParser.View
         {
             int count = 0;
 
-            // Each pass moves every selected row at most one place up; a row whose upper neighbour
-            // is also selected stays put, so a selected block keeps its internal order.
-            IEnumerator a = dgrid.SelectedItems.GetEnumerator();
+            // Each pass moves every selected row at most one place up, the top rows first, whatever
+            // order they were selected in; a row whose upper neighbour is also selected stays put,
+            // so a selected block keeps its internal order.
+            IEnumerator a = dgrid.SelectedItems.OfType<object>().OrderBy(Items.IndexOf).GetEnumerator();
             while (a.MoveNext())
             {               
                 object item = a.Current;
@@ -197,9 +198,9 @@ namespace FParser.View
         {
             int count = 0;
 
-            // Selected rows are taken in reverse so the lower rows move first and open space for
-            // the rows above them, mirroring moveUp.
-            foreach (object item in dgrid.SelectedItems.OfType<object>().Reverse())
+            // Selected rows are taken from the bottom up so the lower rows move first and open space
+            // for the rows above them, mirroring moveUp.
+            foreach (object item in dgrid.SelectedItems.OfType<object>().OrderByDescending(Items.IndexOf))
             {
 
 

@@ -96,7 +96,8 @@ namespace FParser.View.Flibusta {
             Task.Factory.StartNew(() => {
                 try {
                     if (iszip) {
-                        var temp = WelviZa.Archives.Archive.Open(zip, FileAccess.Read).EntryInfoFiles
+                        using var archive = WelviZa.Archives.Archive.Open(zip, FileAccess.Read);
+                        var temp = archive.EntryInfoFiles
                         .Select(en => en.FilePath).ToList();
 
                         string nzip = AppUtilities.GetFileName(zip);

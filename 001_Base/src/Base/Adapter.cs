@@ -34,6 +34,8 @@ namespace Base {
                 case BookType.none  :   return false;
                 // Images have a preview but no reader, so they count as unsupported for opening.
                 case BookType.image :   return false;
+                // A description file has no reader either.
+                case BookType.fbd   :   return false;
                 default             :   return true;
                 }
             }

@@ -339,12 +339,12 @@ namespace Base
                     }
                     return;
                 }
+                datagrid.ItemContainerGenerator.StatusChanged -= handler; // remove handler, whether the cell is found or not
                 var cell = AppUtilities.GetCell(datagrid, row, 0);
                 if (cell == null) return;
                 datagrid.SelectedItem = row.Item;
                 cell.Focus();
                 cell.IsSelected = true;
-                datagrid.ItemContainerGenerator.StatusChanged -= handler; // remove handler
             });
 
             datagrid.ItemContainerGenerator.StatusChanged += handler;
@@ -383,6 +383,8 @@ namespace Base
                     fileStream.Close();
                 }
                 Process process = new Process();
+                // Exited is raised only with this set, and it removes the temporary file.
+                process.EnableRaisingEvents = true;
                 process.StartInfo.UseShellExecute = true;
                 process.Exited += new EventHandler(delegate
                 {

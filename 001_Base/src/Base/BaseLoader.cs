@@ -174,6 +174,8 @@ namespace Base
 								rinfo.Dispose();
 								progressWin.ProgressCount = ++_cnt;
 							}
+							else
+								rinfo.Dispose();
 						}
 					}
 				}

@@ -91,6 +91,7 @@ public partial class FlowFb2 : FlowBase
 			}
 			catch (System.Exception ex)
 			{
+				rawdata?.Close();
 				return ex.Message;
 			}
 		}

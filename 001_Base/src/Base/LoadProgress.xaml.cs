@@ -59,6 +59,8 @@ namespace Base
                 IsEnabled = true;
                 Focus();
             };
+            // The timer stops with the window.
+            Closed += (a, b) => timer?.Dispose();
         }
 
         private void stopButton_Click(object a, RoutedEventArgs b)

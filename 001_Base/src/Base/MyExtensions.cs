@@ -28,7 +28,7 @@ namespace Base {
                 try {
                     // If opening the entry fails, the whole archive is scanned with a forward-only
                     // reader until an entry whose normalised name matches is found.
-                    SharpCompress.Readers.IReader rd = entry.Archive.ExtractAllEntries();
+                    using SharpCompress.Readers.IReader rd = entry.Archive.ExtractAllEntries();
                     while (rd.MoveToNextEntry()) {
                         // Names are compared with ordinal-culture CompareTo after slash
                         // normalisation, so case matters here.

@@ -32,6 +32,9 @@ namespace Base
 			cache = null;
 		}
 
+		/// <summary>Whether this reader is held in the cache, so that its Dispose leaves it open.</summary>
+		protected bool IsCached => IsCaching && cache.Contains(this);
+
 		static ZipAlt cacheZip(ZipAlt a)
 		{
 			if (IsCaching)
@@ -66,15 +69,18 @@ namespace Base
 				ZipAlt z = new ZipNet(path);
 				if (z.IsOk)
 					return cacheZip(z);
+				z.Dispose();
 			}
 
 			ZipAlt zz = new ZipIonic(path);
 			if (zz.IsOk)
 				return cacheZip(zz);
+			zz.Dispose();
 
 			ZipAlt a = new SharpCompressArchives.SharpCompressArchive(path);
 			if (a.IsOk)
 				return cacheZip(a);
+			a.Dispose();
 
 			return null;
 		}
@@ -344,9 +350,8 @@ namespace Base
 
 		public override void Dispose()
 		{
-			// While caching is on, the archive stays open for reuse and is released by closeCache
-			// instead.
-			if (IsCaching)
+			// A cached archive stays open for reuse and is released by closeCache instead.
+			if (IsCached)
 				return;
 			map = null;
 			Archive?.Dispose();

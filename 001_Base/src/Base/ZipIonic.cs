@@ -114,8 +114,8 @@ namespace Base
 
         public override void Dispose()
         {
-            // While caching, the open archive is kept alive across Dispose calls.
-            if (IsCaching)
+            // A cached archive is kept alive across Dispose calls.
+            if (IsCached)
                 return;
             arc?.Dispose();
             base.Dispose();

@@ -64,9 +64,9 @@ namespace Base
         {
             if (configName == name)
                 return this;
-            // Returns the direct child whose subtree holds the match, not the matching descendant
-            // itself.
-            return  Items.Cast<colorScheme>().FirstOrDefault(item => item.findconfigName(name) != null);
+            // Returns the matching descendant itself, found through the first child whose subtree
+            // holds it.
+            return  Items.Cast<colorScheme>().Select(item => item.findconfigName(name)).FirstOrDefault(found => found != null);
         }
         /// <summary>
         /// Leaves the current brushes untouched when either string fails to parse or both colours

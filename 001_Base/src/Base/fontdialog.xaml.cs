@@ -66,9 +66,9 @@ namespace Base
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Null when nothing is selected, yet DialogResult is still true.
+            // Null when nothing is selected, and then the dialog reports no choice.
             setCurrentFont = lbox.SelectedItem as FontFamily;
-            this.DialogResult = true;
+            this.DialogResult = setCurrentFont != null;
             this.Close();
         }
         public System.Windows.Media.FontFamily setCurrentFont { get; set; }

@@ -84,9 +84,8 @@ namespace RtfPreview
                             var mst = new MemoryStream();
                             pnge.Save(mst);
                             mst.Seek(0, SeekOrigin.Begin);
-                            // GetBuffer returns the whole internal buffer, which may be longer
-                            // than the encoded PNG.
-                            var imageinfo = new Base.ImageInfo(mst.GetBuffer());
+                            // ToArray holds the encoded PNG alone, without the buffer's unused tail.
+                            var imageinfo = new Base.ImageInfo(mst.ToArray());
                             imageinfo.Text = num + "_";
                             Images.Add(imageinfo);
                         }
@@ -134,6 +133,7 @@ namespace TextPreview
             {
                 // On failure the error message goes both to the summary and to the caller's path
                 // through the ref parameter.
+                stream?.Dispose();
                 Anno = path = ex.Message.ToString();
                 if (status == LOADSTATUS.undef) status = LOADSTATUS.load_error;
             }

@@ -85,6 +85,7 @@ namespace RtfReading
 			}
 			catch (Exception e)
 			{
+				stream.Close();
 				return e.Msg();
 			}
 			Dispatcher.Invoke(new Action(() => focus()), null);

@@ -93,8 +93,8 @@ namespace SharpCompressArchives
 
         public override void Dispose()
         {
-            // While caching, the archive stays open and the base is not disposed.
-            if (IsCaching)
+            // A cached archive stays open and the base is not disposed.
+            if (IsCached)
                 return;
             arc?.Dispose();
             base.Dispose();

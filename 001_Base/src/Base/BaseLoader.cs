@@ -171,11 +171,10 @@ namespace Base
 								if(loadinfo.firstSelected == null)
 									loadinfo.firstSelected = rinfo.record;
 								history.xml.addinp(rinfo.record.bookLine);
-								rinfo.Dispose();
 								progressWin.ProgressCount = ++_cnt;
 							}
-							else
-								rinfo.Dispose();
+							// Released whether or not the record was added.
+							rinfo.Dispose();
 						}
 					}
 				}

@@ -7,20 +7,20 @@ namespace Base
 {
     public partial class LoadProgressWindow : Window
     {
-        private Action g5rFiVSmp0;
+        private Action _stop;
 
-        private Rect pihFR2YeN6;
+        private Rect _sizes;
 
         public Action Stop
         {
-            get { return g5rFiVSmp0; }
-            set { g5rFiVSmp0 = value; }
+            get { return _stop; }
+            set { _stop = value; }
         }
 
         public Rect sizes
         {
-            get { return pihFR2YeN6; }
-            set { pihFR2YeN6 = value; }
+            get { return _sizes; }
+            set { _sizes = value; }
         }
 
         public LoadProgressWindow()

@@ -2,23 +2,23 @@ namespace Base
 {
     public class LoaderInfo
     {
-        private string wXfFJ1vyav;
+        private string _inidir;
 
-        private RecordBase XkkFChU2gA;
+        private RecordBase _firstSelected;
 
         /// <summary>
         /// Plain holders, no checks; either may be null until assigned.
         /// </summary>
         public string inidir
         {
-            get { return wXfFJ1vyav; }
-            set { wXfFJ1vyav = value; }
+            get { return _inidir; }
+            set { _inidir = value; }
         }
 
         public RecordBase firstSelected
         {
-            get { return XkkFChU2gA; }
-            set { XkkFChU2gA = value; }
+            get { return _firstSelected; }
+            set { _firstSelected = value; }
         }
     }
 }

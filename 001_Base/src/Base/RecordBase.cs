@@ -43,8 +43,7 @@ namespace Base
             get
             {
                 string n = (IsNested) ? "" : AppUtilities.TrimEndPoint("." + this.bookReader(RecordProperty.ext));
-                string ret = this.bookReader(RecordProperty.file) + n;
-                return ret;
+                return this.bookReader(RecordProperty.file) + n;
             }
 
             set
@@ -88,8 +87,7 @@ namespace Base
                 string f = (bookReader(RecordProperty.folder) + @"\" + FileName).Trim();
                 // The backslashes are trimmed so an empty folder gives no leading separator.
                 // Example: folder "" and "x.fb2" give "x.fb2".
-                string ret = f.Trim('\\');
-                return ret;
+                return f.Trim('\\');
             }
             set
             {
@@ -248,8 +246,7 @@ namespace Base
             {
                 return "";
             }
-            string ret = line.Substring(start, len);
-            return ret;
+            return line.Substring(start, len);
         }
 
         public static void WriteToLine(ref string line, RecordProperty id, string value)
@@ -329,7 +326,7 @@ namespace Base
                     }
                     else
                     {
-                        long fsize = _res / (long)1024;
+                        long fsize = _res / 1024;
                         dis = fsize + " kB";
                     }
                 }

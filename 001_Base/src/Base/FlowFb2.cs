@@ -299,15 +299,15 @@ public partial class FlowFb2 : FlowBase
 			}
 			else if (item is ParagraphItem)
 			{
-				Paragraph item2 = ParagraphItem(item as ParagraphItem);
-				AddToSection(blocks, item2);
+				Paragraph paragraphBlock = ParagraphItem(item as ParagraphItem);
+				AddToSection(blocks, paragraphBlock);
 			}
 			else if (item is StanzaItem)
 			{
 				// Passes whether this stanza is the list's last item; reference comparison, so a
 				// stanza that appears twice counts as last at both places.
-				Section item3 = StanzaItem(item as StanzaItem, list.Last() == item);
-				AddToSection(blocks, item3);
+				Section stanza = StanzaItem(item as StanzaItem, list.Last() == item);
+				AddToSection(blocks, stanza);
 			}
 			else if (item is SectionItem)
 			{
@@ -350,8 +350,8 @@ public partial class FlowFb2 : FlowBase
 			return null;
 		}
 		Table table = new Table();
-		TableRowGroup item2 = new TableRowGroup();
-		table.RowGroups.Add(item2);
+		TableRowGroup rowGroup = new TableRowGroup();
+		table.RowGroups.Add(rowGroup);
 		// Table cells are not indented. Any exception while building rows is swallowed, and the
 		// rows built so far are kept.
 		IsPseudoPoint = true;
@@ -394,7 +394,7 @@ public partial class FlowFb2 : FlowBase
 					}
 					tableRow.Cells.Add(tableCell);
 				}
-				item2.Rows.Add(tableRow);
+				rowGroup.Rows.Add(tableRow);
 			}
 		}
 		catch (System.Exception)
@@ -423,16 +423,16 @@ public partial class FlowFb2 : FlowBase
 		}
 		// The title block always starts a new page after the cover, even when the title text is
 		// null.
-		Section item2 = new Section(new Paragraph(new Run(ti?.BookTitle?.Text)))
+		Section title = new Section(new Paragraph(new Run(ti?.BookTitle?.Text)))
 		{
 			FontSize = FlowFontSize + 3.0,
 			TextAlignment = TextAlignment.Center,
 			BreakPageBefore = true
 		};
-		AddToSection(section.Blocks, item2);
+		AddToSection(section.Blocks, title);
 		AddToParagraph(section.Blocks);
-		Section item3 = StyledParagraphItemList(ti?.Annotation?.Content);
-		AddToSection(section.Blocks, item3);
+		Section annotation = StyledParagraphItemList(ti?.Annotation?.Content);
+		AddToSection(section.Blocks, annotation);
 		AddToParagraph(section.Blocks);
 		return section;
 	}
@@ -540,15 +540,15 @@ public partial class FlowFb2 : FlowBase
 				FontFamily = new FontFamily("Courier New")
 			});
 		}
-		foreach (StyleType item2 in pi.ParagraphData)
+		foreach (StyleType style in pi.ParagraphData)
 		{
-			Debug.Assert(item2 != null);
-			System.Windows.Documents.Inline inline = ElementItem(item2);
+			Debug.Assert(style != null);
+			System.Windows.Documents.Inline inline = ElementItem(style);
 			if (inline != null)
 			{
 				// An image that opens a paragraph gets a 4-unit right margin to separate it from
 				// the text after it.
-				if (pi.ParagraphData.First() == item2 && inline is InlineUIContainer inlineUIContainer && inlineUIContainer.Child is FrameworkElement frameworkElement)
+				if (pi.ParagraphData.First() == style && inline is InlineUIContainer inlineUIContainer && inlineUIContainer.Child is FrameworkElement frameworkElement)
 				{
 					frameworkElement.Margin = new Thickness(0.0, 0.0, 4.0, 0.0);
 				}

@@ -584,15 +584,14 @@ namespace Base
             // The parameter is a RecordProperty member name. Its position in GetNames is cast to
             // the enum, which holds only while the members are numbered 0, 1, 2... in declaration
             // order. Unknown names and non-RecordBase values give null.
-            int num = this.fieldNamesList.IndexOf(parameter + "");
-            string result = null;
-            if (num == -1)
+            int index = this.fieldNamesList.IndexOf(parameter + "");
+            if (index == -1)
             {
-                return result;
+                return null;
             }
 
-            result = arg.resultDisplay((RecordProperty)num);
-            return RecordBase.Display(result, (RecordProperty)num);
+            string result = arg.resultDisplay((RecordProperty)index);
+            return RecordBase.Display(result, (RecordProperty)index);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

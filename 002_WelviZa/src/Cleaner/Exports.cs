@@ -147,9 +147,9 @@ namespace WelviZa.Cleaner
 			mIDset.Clear();
 			langs.Clear();
 			iscopy = false;
-			List<ViewItem> list0 = new List<ViewItem>();
-			List<ViewItem> list1 = new List<ViewItem>();
-			List<ViewItem> list2 = new List<ViewItem>();
+			List<ViewItem> copies = new List<ViewItem>();
+			List<ViewItem> languages = new List<ViewItem>();
+			List<ViewItem> genres = new List<ViewItem>();
 			foreach(var view in views)
 				if(view.IsSelected)
 				{
@@ -157,16 +157,16 @@ namespace WelviZa.Cleaner
 					{
 						case RecordProperty.del:
 							iscopy = true;
-							list0.Add(view);
+							copies.Add(view);
 							break;
 						case RecordProperty.lang:
 							langs.Add(view.original);
-							list1.Add(view);
+							languages.Add(view);
 							break;
 						case RecordProperty.genre:
 							mgenresSet.Add(view.original);
 							mIDset.Add(view.ID);
-							list2.Add(view);
+							genres.Add(view);
 							break;
 					}
 				}
@@ -174,7 +174,7 @@ namespace WelviZa.Cleaner
 			// overwrite newer lists.
 			mtaskrc?.Wait();
 			mtaskrc = Task.Factory.StartNew(
-				() => { Items[0].Items = list0; Items[1].Items = list1; Items[2].Items = list2; }
+				() => { Items[0].Items = copies; Items[1].Items = languages; Items[2].Items = genres; }
 			);
 		}
 

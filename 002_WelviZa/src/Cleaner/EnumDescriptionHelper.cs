@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.ComponentModel;
 
-namespace UKmmccpdwYs94IJ0dbP
+namespace WelviZa.Cleaner
 {
     sealed class EnumDescriptionHelper
     {

@@ -16,22 +16,22 @@ namespace WelviZa.Cleaner
 {
 	public class RunBase : INotifyPropertyChanged
 	{
-		private int ProgressYa;
-		private string ProgressMsgYa;
-		private bool IsOkYa;
-		private bool IsRunningYa;
-		private bool IsCompletedYa;
+		private int _Progress;
+		private string _ProgressMsg;
+		private bool _IsOk;
+		private bool _IsRunning;
+		private bool _IsCompleted;
 
 		public string entryname { get; set; }
 		public int total { get; set; }
 		public string deleteStr => delete != 0 ? delete.ToString() : "0";
 		public int delete { get; set; }
 		public bool IsBold { get; set; }
-		public int Progress { get { return ProgressYa; } set { ProgressYa = value; SetProperty(nameof(Progress)); } }
-		public string ProgressMsg { get { return ProgressMsgYa; } set { ProgressMsgYa = value; SetProperty(nameof(ProgressMsg)); } }
-		public bool IsOk { get { return IsOkYa; } set { IsOkYa = value; SetProperty(nameof(IsOk)); } }
-		public bool IsRunning { get { return IsRunningYa; } set { IsRunningYa = value; SetProperty(nameof(IsRunning)); } }
-		public bool IsCompleted { get { return IsCompletedYa; } set { IsCompletedYa = value; SetProperty(nameof(IsCompleted)); } }
+		public int Progress { get { return _Progress; } set { _Progress = value; SetProperty(nameof(Progress)); } }
+		public string ProgressMsg { get { return _ProgressMsg; } set { _ProgressMsg = value; SetProperty(nameof(ProgressMsg)); } }
+		public bool IsOk { get { return _IsOk; } set { _IsOk = value; SetProperty(nameof(IsOk)); } }
+		public bool IsRunning { get { return _IsRunning; } set { _IsRunning = value; SetProperty(nameof(IsRunning)); } }
+		public bool IsCompleted { get { return _IsCompleted; } set { _IsCompleted = value; SetProperty(nameof(IsCompleted)); } }
 
 		public RunBase() { }
 		public RunBase(string entryname)
@@ -59,22 +59,22 @@ namespace WelviZa.Cleaner
 		public Sync sync { get; set; }
 		public Action<ExportCatalog> processEvent { get; set; }
 
-		private List<ExportCatalog> catalogsListYa = new List<ExportCatalog>();
-		public List<ExportCatalog> catalogsList { get { return catalogsListYa; } set { catalogsListYa = value; } }
+		private List<ExportCatalog> _catalogsList = new List<ExportCatalog>();
+		public List<ExportCatalog> catalogsList { get { return _catalogsList; } set { _catalogsList = value; } }
 
 		public string defaultTargetCatalog { get; set; }
 
-		private bool IsDefaultTargetYa;
-		public bool IsDefaultTarget { get { return IsDefaultTargetYa; } set { IsDefaultTargetYa = value; OnChanged(nameof(IsDefaultTarget)); } }
+		private bool _IsDefaultTarget;
+		public bool IsDefaultTarget { get { return _IsDefaultTarget; } set { _IsDefaultTarget = value; OnChanged(nameof(IsDefaultTarget)); } }
 		
-		private string targetCatalogYa;
+		private string _targetCatalog;
 		public string targetCatalog
 
 		{
 			get
 			{
-				if (string.IsNullOrWhiteSpace(targetCatalogYa)) return defaultTargetCatalog;
-				else return targetCatalogYa;
+				if (string.IsNullOrWhiteSpace(_targetCatalog)) return defaultTargetCatalog;
+				else return _targetCatalog;
 			}
 			set
 			{
@@ -85,7 +85,7 @@ namespace WelviZa.Cleaner
 					targetCatalog = null;
 					return;
 				}
-				if (string.IsNullOrWhiteSpace(value)) targetCatalogYa = null;
+				if (string.IsNullOrWhiteSpace(value)) _targetCatalog = null;
 				else
 				{
 					try
@@ -93,7 +93,7 @@ namespace WelviZa.Cleaner
 						// The setting is cleared before the new value is written, so a failure
 						// while writing does not leave the previous folder stored.
 						AppSettings.SetValue("lastTargetCatalog", "");
-						targetCatalogYa = value;
+						_targetCatalog = value;
 						AppSettings.SetValue("lastTargetCatalog", value);
 					}
 					catch
@@ -121,17 +121,17 @@ namespace WelviZa.Cleaner
 			if (outPut != null) outPut.exportTime = exportTime;
 		}
 
-		private bool IsBreakYa;
-		public bool IsBreak { get { return IsBreakYa; } set { IsBreakYa = value; OnChanged(nameof(IsBreak)); } }
+		private bool _IsBreak;
+		public bool IsBreak { get { return _IsBreak; } set { _IsBreak = value; OnChanged(nameof(IsBreak)); } }
 
-		private long exportedSizeZipYa;
-		public long exportedSizeZip { get { return exportedSizeZipYa; } set { exportedSizeZipYa = value; OnChanged(nameof(exportedSizeZip)); } }
-		private string totalExportSizeStrYa;
-		public string totalExportSizeStr { get { return totalExportSizeStrYa; } set { totalExportSizeStrYa = value; } }
+		private long _exportedSizeZip;
+		public long exportedSizeZip { get { return _exportedSizeZip; } set { _exportedSizeZip = value; OnChanged(nameof(exportedSizeZip)); } }
+		private string _totalExportSizeStr;
+		public string totalExportSizeStr { get { return _totalExportSizeStr; } set { _totalExportSizeStr = value; } }
 		public string exportSizeStr => AppUtilities.sizeToStringConvert(exportedSizeZip, true);
 
-		private ProcessStatus statusYa;
-		public ProcessStatus status { get { return statusYa; } set { statusYa = value; OnChanged(nameof(status)); } }
+		private ProcessStatus _status;
+		public ProcessStatus status { get { return _status; } set { _status = value; OnChanged(nameof(status)); } }
 
 		public RelayCommand selectTargetComm { get; set; }
 
@@ -331,18 +331,18 @@ namespace WelviZa.Cleaner
 		public long zipExportSize { get; set; }
 		public string zipExportSizeStr { get { return AppUtilities.sizeToStringConvert(zipExportSize, true); } }
 
-		private bool IsTargetExistsYa;
-		public bool IsTargetExists { get { return IsTargetExistsYa; } set { IsTargetExistsYa = value; OnChanged(nameof(IsTargetExists)); } }
+		private bool _IsTargetExists;
+		public bool IsTargetExists { get { return _IsTargetExists; } set { _IsTargetExists = value; OnChanged(nameof(IsTargetExists)); } }
 		public string targetCatalog { get; set; }
 		public string targetFile { get; set; }
-		private string targetFileSizeYa;
-		public string targetFileSize { get { return targetFileSizeYa; } set { targetFileSizeYa = value; OnChanged(nameof(targetFileSize)); } }
+		private string _targetFileSize;
+		public string targetFileSize { get { return _targetFileSize; } set { _targetFileSize = value; OnChanged(nameof(targetFileSize)); } }
 
-		private double exportTimeYa;
+		private double _exportTime;
 		/// <summary>
 		/// Passing null refreshes every binding, including exportTimeStr.
 		/// </summary>
-		public double exportTime { get { return exportTimeYa; } set { exportTimeYa = value; OnChanged(null); } }
+		public double exportTime { get { return _exportTime; } set { _exportTime = value; OnChanged(null); } }
 		public string exportTimeStr
 		{
 			get
@@ -360,8 +360,8 @@ namespace WelviZa.Cleaner
 			}
 		}
 
-		private List<ZipEntryInfo> exportEntryListYa = new List<ZipEntryInfo>();
-		public List<ZipEntryInfo> exportEntryList { get { return exportEntryListYa; } set { exportEntryListYa = value; } }
+		private List<ZipEntryInfo> _exportEntryList = new List<ZipEntryInfo>();
+		public List<ZipEntryInfo> exportEntryList { get { return _exportEntryList; } set { _exportEntryList = value; } }
 
 		private List<ZipEntryInfo> jarchiveEntries;
 

@@ -6,11 +6,9 @@ namespace Resources;
 
 internal static class StringResolver
 {
-	public static string MffXXl85AT(int id) => "s" + id;
+	public static string Get(int id) => "s" + id;
 
-	public static string Get(int id) => MffXXl85AT(id);
+	public static string Resolve(int id) => Get(id);
 
-	public static string Resolve(int id) => MffXXl85AT(id);
-
-	public static string GetString(int id) => MffXXl85AT(id);
+	public static string GetString(int id) => Get(id);
 }

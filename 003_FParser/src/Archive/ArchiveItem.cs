@@ -16,7 +16,7 @@ namespace Archive
         /// Notifies only when HasArchive is set through this property; writing ArchiveFlag directly
         /// raises no change notification.
         /// </summary>
-        public bool? HasArchive { get { return ArchiveFlag; } set { ArchiveFlag = value; SetProperty(Resources.StringResolver.MffXXl85AT(1523822927 ^ 1523826671)); } }
+        public bool? HasArchive { get { return ArchiveFlag; } set { ArchiveFlag = value; SetProperty(Resources.StringResolver.Get(1523822927 ^ 1523826671)); } }
 
         internal string Title;
         internal bool HasTitle()

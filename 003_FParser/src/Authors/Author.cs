@@ -18,9 +18,9 @@ namespace Authors
         public Author(List<string> values)
         {
             authorId = DateConverter.ParseInt(values[0]);
-            firstName = values[1]?.Replace(StringResolver.MffXXl85AT(7862), "");
-            middleName = values[2]?.Replace(StringResolver.MffXXl85AT(7862), "");
-            lastName = values[3]?.Replace(StringResolver.MffXXl85AT(7862), "");
+            firstName = values[1]?.Replace(StringResolver.Get(7862), "");
+            middleName = values[2]?.Replace(StringResolver.Get(7862), "");
+            lastName = values[3]?.Replace(StringResolver.Get(7862), "");
         }
 
         private readonly int authorId;
@@ -43,10 +43,10 @@ namespace Authors
         /// Joins last, first and middle name with a separator, collapses the doubled separator left
         /// by an empty middle name, then trims the ends.
         /// </summary>
-        internal string GetFullName() { return (LastName + StringResolver.MffXXl85AT(6980) + FirstName + StringResolver.MffXXl85AT(6980) + MiddleName).Replace(StringResolver.MffXXl85AT(7868), StringResolver.MffXXl85AT(6980)).Trim(); }
+        internal string GetFullName() { return (LastName + StringResolver.Get(6980) + FirstName + StringResolver.Get(6980) + MiddleName).Replace(StringResolver.Get(7868), StringResolver.Get(6980)).Trim(); }
         /// <summary>
         /// Keeps the names joined by the same token that the constructor strips from each part.
         /// </summary>
-        internal string GetRawName() { return LastName + StringResolver.MffXXl85AT(7862) + FirstName + StringResolver.MffXXl85AT(7862) + MiddleName; }
+        internal string GetRawName() { return LastName + StringResolver.Get(7862) + FirstName + StringResolver.Get(7862) + MiddleName; }
     }
 }

@@ -94,7 +94,7 @@ namespace BookExport
             // Two stopwatches start here: "sw" times only record loading, while "stopwatch" runs
             // until the index is saved.
             stopwatch = Stopwatch.StartNew(); 
-            StatusMessage = StringResolver.MffXXl85AT(4202);
+            StatusMessage = StringResolver.Get(4202);
             IsUpdating = true;
             foreach (ArchiveItem book in this.Items) {
                 try {
@@ -115,7 +115,7 @@ namespace BookExport
                 SetStripExtensions(booksByName.First().Value.Item.Context.mark.File.State == FileState.Zipped);
             }
             sw.Stop();
-            StatusMessage = StringResolver.MffXXl85AT(4248);
+            StatusMessage = StringResolver.Get(4248);
             if (GetMode() == InpVersion.Folder) {
                 ScanArchives(GetRootPath());
             }
@@ -125,7 +125,7 @@ namespace BookExport
             OperationCompleted();
         }
         private void ScanArchives(string folder) {
-            foreach (string file in Directory.GetFiles(folder, StringResolver.MffXXl85AT(4302), SearchOption.TopDirectoryOnly).ToList()) {
+            foreach (string file in Directory.GetFiles(folder, StringResolver.Get(4302), SearchOption.TopDirectoryOnly).ToList()) {
                 try {
                     if (GetCancelRequested()) return;
                     string inpFileName = file.Substring(GetRootPath().Length + 1);
@@ -157,7 +157,7 @@ namespace BookExport
                 foreach (var archive in ReadArchiveFolders(file)) {
                     relativeFileName = file.Substring(GetRootPath().Length+1);
                     var books1 = MatchBooks(archive.Value, true, relativeFileName);
-                    AddGroup(false, file + StringResolver.MffXXl85AT(262) + archive.Key, books1);
+                    AddGroup(false, file + StringResolver.Get(262) + archive.Key, books1);
                 }
                 if (GetCancelRequested()) return;
 
@@ -179,15 +179,15 @@ namespace BookExport
                 outPath = AppUtilities.GetFileName(path);
             }
             else {
-                outPath = AppUtilities.TrimSeparator(path).Replace(StringResolver.MffXXl85AT(262), StringResolver.MffXXl85AT(4316));
+                outPath = AppUtilities.TrimSeparator(path).Replace(StringResolver.Get(262), StringResolver.Get(4316));
             }
             // Zip sources have their extension swapped for the index extension; other names get a
             // suffix appended.
-            if (outPath.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
-                outPath = Path.ChangeExtension(outPath, StringResolver.MffXXl85AT(4334));
+            if (outPath.EndsWith(StringResolver.Get(4322), StringComparison.OrdinalIgnoreCase)) {
+                outPath = Path.ChangeExtension(outPath, StringResolver.Get(4334));
             }
             else {
-                outPath += StringResolver.MffXXl85AT(2640);
+                outPath += StringResolver.Get(2640);
             }
             // Groups.Add throws if two sources map to the same output name; in ScanArchives that
             // exception is swallowed per archive, dropping that group.
@@ -198,17 +198,17 @@ namespace BookExport
         string time;
         public string Time {
             get { return time; }
-            set { time = value; SetProperty(StringResolver.MffXXl85AT(4052)); }
+            set { time = value; SetProperty(StringResolver.Get(4052)); }
         }
         int addedBooks;
         public int AddedBooks {
             get { return addedBooks; }
-            set { addedBooks = value; SetProperty(StringResolver.MffXXl85AT(5354)); }
+            set { addedBooks = value; SetProperty(StringResolver.Get(5354)); }
         }
         int missedBooks;
         public int MissedBooks {
             get { return missedBooks; }
-            set { missedBooks = value; SetProperty(StringResolver.MffXXl85AT(5378)); }
+            set { missedBooks = value; SetProperty(StringResolver.Get(5378)); }
         }
         List<ArchiveItem> MatchBooks(List<string> lines, bool inArchive, string network) {
             List<ArchiveItem> items = new List<ArchiveItem>(7000);
@@ -252,7 +252,7 @@ namespace BookExport
                 else {
                     unMatchedFiles.Add(name);
                     var relname = inArchive ? name : name.Substring(GetRootPath().Length + 1);
-                    GetMissedNames().Add(AppUtilities.TrimSeparator(network) + StringResolver.MffXXl85AT(262) + AppUtilities.TrimSeparator(relname.Replace(StringResolver.MffXXl85AT(256), StringResolver.MffXXl85AT(262))));
+                    GetMissedNames().Add(AppUtilities.TrimSeparator(network) + StringResolver.Get(262) + AppUtilities.TrimSeparator(relname.Replace(StringResolver.Get(256), StringResolver.Get(262))));
                 }
             }
             lines.Clear();
@@ -271,9 +271,9 @@ namespace BookExport
             // Reset to 0 before any zip inspection, so a failed or non-matching archive still
             // leaves a defined sequence number.
             info.SetCustomSeqNum(new int?(0));
-            if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+            if (name.EndsWith(StringResolver.Get(4322), StringComparison.OrdinalIgnoreCase)) {
                 var type = info.FileType.ToLower();
-                if (type==StringResolver.MffXXl85AT(4130)) return;
+                if (type==StringResolver.Get(4130)) return;
                 if (GetStripExtensions()) {
                     var k0 = name.LastIndexOf('.');
                     if (k0 > 0) {
@@ -305,7 +305,7 @@ namespace BookExport
                     // Fallback for a two-entry archive whose first entry matches the fixed name:
                     // the book is taken to be the second entry. Otherwise the number stays 0 as
                     // set above.
-                    if(fsfiles.Count==2 && fsfiles[0]==StringResolver.MffXXl85AT(4344)) {
+                    if(fsfiles.Count==2 && fsfiles[0]==StringResolver.Get(4344)) {
                         info.SetCustomSeqNum( new int?(1));
                         return;
                     }
@@ -317,7 +317,7 @@ namespace BookExport
         List<string> ReadArchiveEntries(string name) {
             List<string> items = new List<string>();
             try {
-                if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                if (name.EndsWith(StringResolver.Get(4322), StringComparison.OrdinalIgnoreCase)) {
                     using var f = ZipArchive.Open(name, FileAccess.Read);
                     items = f.EntryInfoFiles.Select(en => en.FilePath).ToList();
                     return items;
@@ -332,17 +332,17 @@ namespace BookExport
             SortedDictionary<string, List<string> > items = new SortedDictionary<string, List<string> >();
                 
             try {
-                if (name.EndsWith(StringResolver.MffXXl85AT(4322), StringComparison.OrdinalIgnoreCase)) {
+                if (name.EndsWith(StringResolver.Get(4322), StringComparison.OrdinalIgnoreCase)) {
                     var f = ZipArchive.Open(name, FileAccess.Read);
                     var all = f.EntryInfoFiles.Select(en => en.FilePath).ToList();
                     f.Dispose();
-                    var root = all.Where(en => !en.Contains(StringResolver.MffXXl85AT(262))).ToList();
+                    var root = all.Where(en => !en.Contains(StringResolver.Get(262))).ToList();
 
 
                     // Entries without a separator form the root group under the empty key, which
                     // sorts first in the SortedDictionary.
                     if (root.Count > 0) items.Add("", root);
-                    foreach (var xtop in all.Where(en => en.EndsWith(StringResolver.MffXXl85AT(262))).ToList()) {
+                    foreach (var xtop in all.Where(en => en.EndsWith(StringResolver.Get(262))).ToList()) {
                         all.Remove(xtop);
                         // Entries under a folder are grouped by prefix; each entry is removed from
                         // "all" once grouped so nested folder prefixes do not claim it again.
@@ -363,64 +363,64 @@ namespace BookExport
             if (GetMode() == InpVersion.Folder) return;
             var ms = new MemoryStream();
             var sw = new StreamWriter(ms);
-            sw.WriteLine(StringResolver.MffXXl85AT(4774));
+            sw.WriteLine(StringResolver.Get(4774));
             sw.Flush();
             ms.Position = 0;
-            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(4970), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.Get(4970), ms, DateTime.Now, null);
         }
         void WriteDateEntry(ZipArchive zip) {
             var now = DateTime.Now;
-            var now_=now.ToString(StringResolver.MffXXl85AT(5002));
+            var now_=now.ToString(StringResolver.Get(5002));
             var ms = new MemoryStream();
             var sw = new StreamWriter(ms);
             sw.Write(now_);
             sw.Flush();
             ms.Position = 0;
-            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5022), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.Get(5022), ms, DateTime.Now, null);
         }
 
         void WriteInfoEntry(ZipArchive zip) {
             var ms = new MemoryStream();
             var sw = new StreamWriter(ms);
-            sw.Write(StringResolver.MffXXl85AT(5050));
-            sw.WriteLine(DateTime.Now.ToString(StringResolver.MffXXl85AT(2274), CultureInfo.GetCultureInfo(StringResolver.MffXXl85AT(2302))));
-            sw.Write(StringResolver.MffXXl85AT(5088));
-            sw.WriteLine(DateTime.Now.ToString(StringResolver.MffXXl85AT(5130)));
+            sw.Write(StringResolver.Get(5050));
+            sw.WriteLine(DateTime.Now.ToString(StringResolver.Get(2274), CultureInfo.GetCultureInfo(StringResolver.Get(2302))));
+            sw.Write(StringResolver.Get(5088));
+            sw.WriteLine(DateTime.Now.ToString(StringResolver.Get(5130)));
             if (GetMode() == InpVersion.Folder) {
-                sw.WriteLine(StringResolver.MffXXl85AT(5154));
+                sw.WriteLine(StringResolver.Get(5154));
             }
             if (GetMode() == InpVersion.Inp17) {
-                sw.WriteLine(StringResolver.MffXXl85AT(5168));
+                sw.WriteLine(StringResolver.Get(5168));
             }
-            sw.Write(StringResolver.MffXXl85AT(5182));
+            sw.Write(StringResolver.Get(5182));
             var x0 = Groups.Sum(en => en.Value.Items.Count);
             sw.Write(x0.ToString());
-            sw.WriteLine(StringResolver.MffXXl85AT(5260));
-            sw.WriteLine(StringResolver.MffXXl85AT(5278));
+            sw.WriteLine(StringResolver.Get(5260));
+            sw.WriteLine(StringResolver.Get(5278));
             sw.Flush();
             ms.Position = 0;
-            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.MffXXl85AT(5320), ms, DateTime.Now, null);
+            zip.AddStream(ZipArchive.ZipCompression.Deflate, StringResolver.Get(5320), ms, DateTime.Now, null);
         }
         string savePath;
         public string SavePath {
             get { return savePath; }
-            set { savePath = value; SetProperty(StringResolver.MffXXl85AT(5434)); }
+            set { savePath = value; SetProperty(StringResolver.Get(5434)); }
         }
         bool isUpdating;
         public bool IsUpdating {
             get { return isUpdating; }
-            set { isUpdating = value; SetProperty(StringResolver.MffXXl85AT(5454)); }
+            set { isUpdating = value; SetProperty(StringResolver.Get(5454)); }
         }
         string statusMessage;
         public string StatusMessage {
             get { return statusMessage; }
-            set { statusMessage = value; SetProperty(StringResolver.MffXXl85AT(5404)); }
+            set { statusMessage = value; SetProperty(StringResolver.Get(5404)); }
         }
         void WriteIndex() {
             ZipArchive zip=null;
-            StatusMessage = StringResolver.MffXXl85AT(4354);
+            StatusMessage = StringResolver.Get(4354);
             OutputFolder = Path.Combine(GetRootPath(), SettingsStore.GetRootElementName());
-            var path = Path.Combine(OutputFolder, DateTime.Now.ToString(StringResolver.MffXXl85AT(4384)) + StringResolver.MffXXl85AT(4426));
+            var path = Path.Combine(OutputFolder, DateTime.Now.ToString(StringResolver.Get(4384)) + StringResolver.Get(4426));
             LogPath = Path.Combine(OutputFolder, SettingsStore.GetLogFileName());
             int count = 0;
             int written = 0;
@@ -440,7 +440,7 @@ namespace BookExport
                     if (GetCancelRequested()) {
                         // Cancelling mid-write throws so the catch below reports the status and
                         // the partial archive is not saved.
-                        Exception ex = new Exception(StringResolver.MffXXl85AT(4440));
+                        Exception ex = new Exception(StringResolver.Get(4440));
                         throw ex;
                     }
                     var fileName = kvp.Key;
@@ -450,8 +450,8 @@ namespace BookExport
                         var an = kvp.Value.Name;
                         // Group names that contain the separator get a trailing one, marking them
                         // as folder paths inside an archive.
-                        if (an.Contains(StringResolver.MffXXl85AT(262))) {
-                            an += StringResolver.MffXXl85AT(262);
+                        if (an.Contains(StringResolver.Get(262))) {
+                            an += StringResolver.Get(262);
                         }
                         a0.AppendLine(card.Item.BuildInpLine(an));
 
@@ -482,20 +482,20 @@ namespace BookExport
                 if (written > 0) {
                     zip.Save(path);
                     zip.Save(LogPath);
-                    StatusMessage = StringResolver.MffXXl85AT(4458) + count.ToString() + StringResolver.MffXXl85AT(4482);
-                    SavePath = path + StringResolver.MffXXl85AT(4520) + LogPath;
+                    StatusMessage = StringResolver.Get(4458) + count.ToString() + StringResolver.Get(4482);
+                    SavePath = path + StringResolver.Get(4520) + LogPath;
                 
                     stopwatch.Stop();
                     // Elapsed time in seconds, e.g. 2500 ms becomes 2.5 before formatting.
-                    Time = (stopwatch.ElapsedMilliseconds / 1000.0).ToString(StringResolver.MffXXl85AT(4528));
+                    Time = (stopwatch.ElapsedMilliseconds / 1000.0).ToString(StringResolver.Get(4528));
                     IsSavedOk = true;
                 }
                 else {
-                    StatusMessage = StringResolver.MffXXl85AT(4536);
+                    StatusMessage = StringResolver.Get(4536);
                 }
             } 
             catch (Exception ex) {
-                StatusMessage = StringResolver.MffXXl85AT(4722) + ex.Message;
+                StatusMessage = StringResolver.Get(4722) + ex.Message;
             }
             // Disposal runs on both success and failure; its own errors are ignored so IsUpdating
             // is always cleared.
@@ -509,7 +509,7 @@ namespace BookExport
         bool isSavedOk;
         public bool IsSavedOk {
             get { return isSavedOk; }
-            set { isSavedOk = value; SetProperty(StringResolver.MffXXl85AT(5478)); }
+            set { isSavedOk = value; SetProperty(StringResolver.Get(5478)); }
         }
     }
 }

@@ -17,7 +17,7 @@ namespace BookListing
     using Data2;
     using Authors;
     using GenreModels;
-    using tkPnmg7aLsebHa1SM4u;
+    using BookGenres;
     using RatingModels;
     using BookModels;
     using BookSearch;
@@ -29,7 +29,7 @@ namespace BookListing
     using Archive;
     class BookListViewModel : BaseNotify
     {
-        public string TabHeader => Resources.StringResolver.MffXXl85AT(-1837367692 ^ -1837374458);
+        public string TabHeader => Resources.StringResolver.Get(-1837367692 ^ -1837374458);
 
         IEnumerable<BookRow> items;
         public IEnumerable<BookRow> Items
@@ -38,7 +38,7 @@ namespace BookListing
             set
             {
                 items = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(593261972 ^ 593257092));
+                SetProperty(Resources.StringResolver.Get(593261972 ^ 593257092));
             }
         }
 
@@ -168,28 +168,28 @@ namespace BookListing
                     string fileType = book.FileType;
                     if (fileType != null)
                     {
-                        if (fileType == Resources.StringResolver.MffXXl85AT(643803039 ^ 643807165))
+                        if (fileType == Resources.StringResolver.Get(643803039 ^ 643807165))
                         {
                             num = 48;
                         }
-                        else if (fileType == Resources.StringResolver.MffXXl85AT(-328789945 ^ -328791353))
+                        else if (fileType == Resources.StringResolver.Get(-328789945 ^ -328791353))
                         {
                             num = 90;
                         }
-                        else if (fileType == Resources.StringResolver.MffXXl85AT(-981185855 ^ -981184437)
-                                 || fileType == Resources.StringResolver.MffXXl85AT(952924774 << 5 ^ 428824178))
+                        else if (fileType == Resources.StringResolver.Get(-981185855 ^ -981184437)
+                                 || fileType == Resources.StringResolver.Get(952924774 << 5 ^ 428824178))
                         {
                             num = 40;
                         }
-                        else if (fileType == Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990972619))
+                        else if (fileType == Resources.StringResolver.Get(-1990970975 ^ -1990972619))
                         {
                             num = 21;
                         }
-                        else if (fileType == Resources.StringResolver.MffXXl85AT(-1923085049 ^ 383313167 ^ -1682378090))
+                        else if (fileType == Resources.StringResolver.Get(-1923085049 ^ 383313167 ^ -1682378090))
                         {
                             num = 42;
                         }
-                        else if (fileType == Resources.StringResolver.MffXXl85AT(-1302419857 ^ -1302414137))
+                        else if (fileType == Resources.StringResolver.Get(-1302419857 ^ -1302414137))
                         {
                             num = 32;
                         }
@@ -201,9 +201,9 @@ namespace BookListing
                 }
             }
 
-            this.SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40661542));
-            this.SetProperty(Resources.StringResolver.MffXXl85AT(-1030440893 ^ -1216218651 ^ 1964333848));
-            this.SetProperty(Resources.StringResolver.MffXXl85AT(-1578481713 ^ -1578476257));
+            this.SetProperty(Resources.StringResolver.Get(unchecked(-341338970 + 382003004) ^ 40661542));
+            this.SetProperty(Resources.StringResolver.Get(-1030440893 ^ -1216218651 ^ 1964333848));
+            this.SetProperty(Resources.StringResolver.Get(-1578481713 ^ -1578476257));
             sw.Stop();
         }
 
@@ -259,7 +259,7 @@ namespace BookListing
             set
             {
                 fitCount = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(-1790698311 ^ -1790700163));
+                SetProperty(Resources.StringResolver.Get(-1790698311 ^ -1790700163));
             }
         }
 
@@ -270,7 +270,7 @@ namespace BookListing
             set
             {
                 fitSize = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(519608075 ^ 519605685));
+                SetProperty(Resources.StringResolver.Get(519608075 ^ 519605685));
             }
         }
 
@@ -281,7 +281,7 @@ namespace BookListing
             set
             {
                 fitSizeZip = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(643803039 ^ 643808591));
+                SetProperty(Resources.StringResolver.Get(643803039 ^ 643808591));
             }
         }
     }

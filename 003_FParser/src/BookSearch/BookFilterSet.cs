@@ -64,14 +64,14 @@ namespace BookSearch
             basePath = path;
             // The file name is appended to basePath by plain concatenation, not Path.Combine, so
             // basePath must already end where the name should begin.
-            Store = new XmlSettingsStore.XmlDocumentStore(basePath + Resources.StringResolver.MffXXl85AT(-115834844 ^ -115831052));
+            Store = new XmlSettingsStore.XmlDocumentStore(basePath + Resources.StringResolver.Get(-115834844 ^ -115831052));
             // Each filter is built on its own element of the same settings document, and its
             // choices are read from and written to that element.
-            deleteFilter = new DeletedFiltering.DeletedFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(-80150780 ^ -80154130)));
-            timeFilter = new TimeFiltering.TimeFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40662250)));
-            bookidFilter = new BookIdFiltering.BookIdFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1348379555 ^ 1348381827)));
-            filetypeFilter = new FileTypeFiltering.FileTypeFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815712827)));
-            langFilter = new LanguageFiltering.LanguageFilter(Store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(~-387959970 ^ 387957757)));
+            deleteFilter = new DeletedFiltering.DeletedFilter(Store.GetOrCreateElement(Resources.StringResolver.Get(-80150780 ^ -80154130)));
+            timeFilter = new TimeFiltering.TimeFilter(Store.GetOrCreateElement(Resources.StringResolver.Get(unchecked(-341338970 + 382003004) ^ 40662250)));
+            bookidFilter = new BookIdFiltering.BookIdFilter(Store.GetOrCreateElement(Resources.StringResolver.Get(1348379555 ^ 1348381827)));
+            filetypeFilter = new FileTypeFiltering.FileTypeFilter(Store.GetOrCreateElement(Resources.StringResolver.Get(1815714567 ^ 1815712827)));
+            langFilter = new LanguageFiltering.LanguageFilter(Store.GetOrCreateElement(Resources.StringResolver.Get(~-387959970 ^ 387957757)));
         }
 
         internal void ApplyFilters(IEnumerable<Data2.BookRow> books)
@@ -132,8 +132,8 @@ namespace BookSearch
             }
             // Change notifications are raised only after both MinBookId and MaxBookId hold their
             // final values.
-            SetProperty(Resources.StringResolver.MffXXl85AT(-137980168 << 1 ^ -275963252));
-            SetProperty(Resources.StringResolver.MffXXl85AT(-505134369 << 4 ^ 507781730));
+            SetProperty(Resources.StringResolver.Get(-137980168 << 1 ^ -275963252));
+            SetProperty(Resources.StringResolver.Get(-505134369 << 4 ^ 507781730));
         }
 
         /// <summary>
@@ -195,19 +195,19 @@ namespace Filtering
         }
         public virtual string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(643803039 ^ 643803191); }
+            get { return Resources.StringResolver.Get(643803039 ^ 643803191); }
         }
         public bool IsMarked
         {
             // This is read from the settings element on each access and is not cached, so
             // ApplyFilters sees the stored value at the moment it is called.
-            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-981185855 ^ -981187327)); }
+            get { return GetStore().GetBool(Resources.StringResolver.Get(-981185855 ^ -981187327)); }
             set
             {
                 // The value is written before the notification is raised, so listeners that read
                 // it back get the new value.
-                GetStore().Set(Resources.StringResolver.MffXXl85AT(1083122843 ^ 1083124571), value);
-                SetProperty(Resources.StringResolver.MffXXl85AT(1919172036 ^ 1919169028));
+                GetStore().Set(Resources.StringResolver.Get(1083122843 ^ 1083124571), value);
+                SetProperty(Resources.StringResolver.Get(1919172036 ^ 1919169028));
             }
         }
         internal FilterBase(System.Xml.Linq.XElement element)
@@ -230,30 +230,30 @@ namespace TimeFiltering
     {
         public override string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(-115834844 ^ -115830800); }
+            get { return Resources.StringResolver.Get(-115834844 ^ -115830800); }
         }
         public int? From
         {
             get
             {
-                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(unchecked(780844707 + -521360781) ^ 259483382), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.Get(unchecked(780844707 + -521360781) ^ 259483382), default(int?));
                 // A stored 0 is reported as null, so 0 and an absent value both mean no bound.
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-543106891 ^ -543107243), value); }
+            set { GetStore().Set(Resources.StringResolver.Get(-543106891 ^ -543107243), value); }
         }
         public int? To
         {
             get
             {
-                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.Get(-1490563979 ^ -1490566247), default(int?));
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-887788436 ^ -887790720), value); }
+            set { GetStore().Set(Resources.StringResolver.Get(-887788436 ^ -887790720), value); }
         }
         internal TimeFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -278,30 +278,30 @@ namespace BookIdFiltering
     {
         public override string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700521308); }
+            get { return Resources.StringResolver.Get(-1700523862 ^ -1700521308); }
         }
         public int? From
         {
             get
             {
-                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990967743), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.Get(-1990970975 ^ -1990967743), default(int?));
                 // As in TimeFilter, a stored 0 is reported as null, meaning no bound.
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1186726761 ^ -1186729097), value); }
+            set { GetStore().Set(Resources.StringResolver.Get(-1186726761 ^ -1186729097), value); }
         }
         public int? To
         {
             get
             {
-                int value = GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1490563979 ^ -1490566247), default(int?));
+                int value = GetStore().GetInt(Resources.StringResolver.Get(-1490563979 ^ -1490566247), default(int?));
                 if (value == 0)
                     return null;
                 return value;
             }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1578481713 ^ -1578481629), value); }
+            set { GetStore().Set(Resources.StringResolver.Get(-1578481713 ^ -1578481629), value); }
         }
         internal BookIdFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -325,17 +325,17 @@ namespace FileTypeFiltering
     {
         public override string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(1622201535 ^ 1622203211); }
+            get { return Resources.StringResolver.Get(1622201535 ^ 1622203211); }
         }
         public bool Fb2
         {
-            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-1343186096 ^ -1343190184)); }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(384766514 ^ 384762426), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.Get(-1343186096 ^ -1343190184)); }
+            set { GetStore().Set(Resources.StringResolver.Get(384766514 ^ 384762426), value); }
         }
         public bool NonFb2
         {
-            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(970593979 ^ 1856431837 ^ 1467801716)); }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(unchecked(1180761737 - -250284586) ^ 1431050401), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.Get(970593979 ^ 1856431837 ^ 1467801716)); }
+            set { GetStore().Set(Resources.StringResolver.Get(unchecked(1180761737 - -250284586) ^ 1431050401), value); }
         }
         internal FileTypeFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -344,9 +344,9 @@ namespace FileTypeFiltering
         {
             // The two options combine as OR. If neither is set, no book fits. If both are set,
             // every book fits.
-            if (Fb2 && book.FileType == Resources.StringResolver.MffXXl85AT(unchecked(-1149996492 + -2134954203) ^ 1010020731))
+            if (Fb2 && book.FileType == Resources.StringResolver.Get(unchecked(-1149996492 + -2134954203) ^ 1010020731))
                 return true;
-            if (NonFb2 && book.FileType != Resources.StringResolver.MffXXl85AT(1186553962 ^ 1186558024))
+            if (NonFb2 && book.FileType != Resources.StringResolver.Get(1186553962 ^ 1186558024))
                 return true;
             return false;
         }
@@ -359,17 +359,17 @@ namespace LanguageFiltering
     {
         public override string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(unchecked(659667109 + -225805492) ^ 433857501); }
+            get { return Resources.StringResolver.Get(unchecked(659667109 + -225805492) ^ 433857501); }
         }
         public bool Russian
         {
-            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(-1351861061 ^ -1351865213)); }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(901137643 ^ 901141715), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.Get(-1351861061 ^ -1351865213)); }
+            set { GetStore().Set(Resources.StringResolver.Get(901137643 ^ 901141715), value); }
         }
         public bool English
         {
-            get { return GetStore().GetBool(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40659874)); }
-            set { GetStore().Set(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700527894), value); }
+            get { return GetStore().GetBool(Resources.StringResolver.Get(unchecked(-341338970 + 382003004) ^ 40659874)); }
+            set { GetStore().Set(Resources.StringResolver.Get(-1700523862 ^ -1700527894), value); }
         }
         internal LanguageFilter(System.Xml.Linq.XElement element) : base(element)
         {
@@ -378,9 +378,9 @@ namespace LanguageFiltering
         {
             // Only the two checked languages can pass. Books in any other language always fail
             // while this filter is marked, and if neither option is set no book fits.
-            if (Russian && book.Lang == Resources.StringResolver.MffXXl85AT(2139708352 ^ 2139704200))
+            if (Russian && book.Lang == Resources.StringResolver.Get(2139708352 ^ 2139704200))
                 return true;
-            if (English && book.Lang == Resources.StringResolver.MffXXl85AT(-844457424 << 2 ^ 917141648))
+            if (English && book.Lang == Resources.StringResolver.Get(-844457424 << 2 ^ 917141648))
                 return true;
             return false;
         }
@@ -393,7 +393,7 @@ namespace DeletedFiltering
     {
         public override string Header
         {
-            get { return Resources.StringResolver.MffXXl85AT(unchecked(659667109 + -225805492) ^ 433857449); }
+            get { return Resources.StringResolver.Get(unchecked(659667109 + -225805492) ^ 433857449); }
         }
         internal override bool Matches(Data2.BookRow book)
         {

@@ -14,10 +14,10 @@ namespace BookTabs
             : base(name, element)
         {
             GetParseState()
-                .AddDescending(Resources.StringResolver.MffXXl85AT(-1700523862 ^ -1700521308), 11, true)
-                .AddAscending(Resources.StringResolver.MffXXl85AT(-305131421 ^ -305133973), 255, true);
+                .AddDescending(Resources.StringResolver.Get(-1700523862 ^ -1700521308), 11, true)
+                .AddAscending(Resources.StringResolver.Get(-305131421 ^ -305133973), 255, true);
 
-            TabHeader = Resources.StringResolver.MffXXl85AT(unchecked(780844707 + -521360781) ^ 259489566);
+            TabHeader = Resources.StringResolver.Get(unchecked(780844707 + -521360781) ^ 259489566);
         }
 
         /// <summary>

@@ -28,31 +28,31 @@ namespace Catalog
             // Declares the export columns in record order; ProcessRecord reads values by position,
             // so reordering these entries shifts every field BookEntry picks out.
             GetParseState()
-                .AddDescending(StringResolver.MffXXl85AT(2574), 10, true)
-                .AddDescending(StringResolver.MffXXl85AT(7876), 10, true)
-                .AddAscending(StringResolver.MffXXl85AT(4052), 25, true)
-                .AddAscending(StringResolver.MffXXl85AT(7896), 254, true)
-                .AddAscending(StringResolver.MffXXl85AT(7910), 254, false)
-                .AddAscending(StringResolver.MffXXl85AT(4140), 3, true)
-                .AddDescending(StringResolver.MffXXl85AT(7926), 6, false)
-                .AddAscending(StringResolver.MffXXl85AT(7942), 3, true)
-                .AddAscending(StringResolver.MffXXl85AT(4084), 4, true)
-                .AddAscending(StringResolver.MffXXl85AT(7960), 32, false)
-                .AddDescending(StringResolver.MffXXl85AT(7980), 6, false)
-                .AddAscending(StringResolver.MffXXl85AT(4184), 1, true)
-                .AddAscending(StringResolver.MffXXl85AT(7992), 8, false)
-                .AddAscending(StringResolver.MffXXl85AT(8002), 64, false)
-                .AddDescending(StringResolver.MffXXl85AT(8026), 10, false)
-                .AddAscending(StringResolver.MffXXl85AT(8032), 255, true)
-                .AddAscending(StringResolver.MffXXl85AT(8052), 32, false)
-                .AddAscending(StringResolver.MffXXl85AT(8062), 25, false)
-                .AddAscending(StringResolver.MffXXl85AT(8082), 32, false)
-                .AddDescending(StringResolver.MffXXl85AT(8094), 3, false)
-                .AddDescending(StringResolver.MffXXl85AT(8114), 10, false)
-                .AddDescending(StringResolver.MffXXl85AT(8128), 10, false);
+                .AddDescending(StringResolver.Get(2574), 10, true)
+                .AddDescending(StringResolver.Get(7876), 10, true)
+                .AddAscending(StringResolver.Get(4052), 25, true)
+                .AddAscending(StringResolver.Get(7896), 254, true)
+                .AddAscending(StringResolver.Get(7910), 254, false)
+                .AddAscending(StringResolver.Get(4140), 3, true)
+                .AddDescending(StringResolver.Get(7926), 6, false)
+                .AddAscending(StringResolver.Get(7942), 3, true)
+                .AddAscending(StringResolver.Get(4084), 4, true)
+                .AddAscending(StringResolver.Get(7960), 32, false)
+                .AddDescending(StringResolver.Get(7980), 6, false)
+                .AddAscending(StringResolver.Get(4184), 1, true)
+                .AddAscending(StringResolver.Get(7992), 8, false)
+                .AddAscending(StringResolver.Get(8002), 64, false)
+                .AddDescending(StringResolver.Get(8026), 10, false)
+                .AddAscending(StringResolver.Get(8032), 255, true)
+                .AddAscending(StringResolver.Get(8052), 32, false)
+                .AddAscending(StringResolver.Get(8062), 25, false)
+                .AddAscending(StringResolver.Get(8082), 32, false)
+                .AddDescending(StringResolver.Get(8094), 3, false)
+                .AddDescending(StringResolver.Get(8114), 10, false)
+                .AddDescending(StringResolver.Get(8128), 10, false);
 
             // Caption of the tab that shows this catalogue.
-            TabHeader = StringResolver.MffXXl85AT(8142);
+            TabHeader = StringResolver.Get(8142);
         }
 
         internal override void OnReset()

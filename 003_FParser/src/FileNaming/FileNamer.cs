@@ -34,10 +34,10 @@ namespace FileNaming
           this.basePath = basePath;
           // All settings come from one XML document under the base path; the three sections below
           // are read from it in turn, so the store must exist before any of them.
-          this.store = new XmlSettingsStore.XmlDocumentStore(this.basePath + Resources.StringResolver.MffXXl85AT(-543106891 ^ -543109687));
-          this.File = new FileOptions.FileSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(1395720845 ^ 1395726111)));
-          this.folder = new FolderOptions.FolderSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554562087)));
-          this.sequence = new SequenceOptions.SequenceSettings(this.store.GetOrCreateElement(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763788)));
+          this.store = new XmlSettingsStore.XmlDocumentStore(this.basePath + Resources.StringResolver.Get(-543106891 ^ -543109687));
+          this.File = new FileOptions.FileSettings(this.store.GetOrCreateElement(Resources.StringResolver.Get(1395720845 ^ 1395726111)));
+          this.folder = new FolderOptions.FolderSettings(this.store.GetOrCreateElement(Resources.StringResolver.Get(-1554557313 ^ -1554562087)));
+          this.sequence = new SequenceOptions.SequenceSettings(this.store.GetOrCreateElement(Resources.StringResolver.Get(384766514 ^ 384763788)));
         }
 
         /// <summary>
@@ -69,10 +69,10 @@ namespace FileNaming
                 {
                     from = filter.From;
                     string fromDate = Converters.DateConverter.IntToDate(from.Value);
-                    string str1 = fromDate.Replace(Resources.StringResolver.MffXXl85AT(-2067615322 ^ -2067614708), Resources.StringResolver.MffXXl85AT(1713286098 ^ 1713285740)) + Resources.StringResolver.MffXXl85AT(-866168647 >> 6 ^ -13535000);
+                    string str1 = fromDate.Replace(Resources.StringResolver.Get(-2067615322 ^ -2067614708), Resources.StringResolver.Get(1713286098 ^ 1713285740)) + Resources.StringResolver.Get(-866168647 >> 6 ^ -13535000);
                     from = filter.To;
                     string toDate = Converters.DateConverter.IntToDate(from.Value);
-                    string str2 = toDate.Replace(Resources.StringResolver.MffXXl85AT(-906278421 ^ -906277823), Resources.StringResolver.MffXXl85AT(~-387959970 ^ 387960095));
+                    string str2 = toDate.Replace(Resources.StringResolver.Get(-906278421 ^ -906277823), Resources.StringResolver.Get(~-387959970 ^ 387960095));
                     string str3 = str1 + str2;
                     name = name + str3;
                 }
@@ -82,9 +82,9 @@ namespace FileNaming
                 if (this.folder.State == ClockResolution.ShortTime)
                 {
                   from = filter.From;
-                  string str4 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.MffXXl85AT(-1186726761 ^ -1186727619), Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990971361)) + Resources.StringResolver.MffXXl85AT(-1302419857 ^ -1302420539);
+                  string str4 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(-1186726761 ^ -1186727619), Resources.StringResolver.Get(-1990970975 ^ -1990971361)) + Resources.StringResolver.Get(-1302419857 ^ -1302420539);
                   from = filter.To;
-                  string str5 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.MffXXl85AT(unchecked(-(427587050)) ^ -427585604), Resources.StringResolver.MffXXl85AT(-124381837 ^ -124382003));
+                  string str5 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(unchecked(-(427587050)) ^ -427585604), Resources.StringResolver.Get(-124381837 ^ -124382003));
                   string str6 = str4 + str5;
                   name = name + str6;
                 }

@@ -11,7 +11,7 @@ namespace FileOptions
    /// </summary>
    internal class FileSettings : SettingsBase
    {
-    public override string Header => Resources.StringResolver.MffXXl85AT(69633842 >> 5 ^ 2171351);
+    public override string Header => Resources.StringResolver.Get(69633842 >> 5 ^ 2171351);
 
     internal FileSettings(XElement element)
       : base(element)
@@ -24,14 +24,14 @@ namespace FileOptions
       {
         // The stored integer is cast straight to the enum, so a stored value outside FileState
         // still yields a value that matches none of the flags.
-        return (FileState) this.GetStore().GetInt(Resources.StringResolver.MffXXl85AT(-1990970975 ^ -1990974373), default(int?));
+        return (FileState) this.GetStore().GetInt(Resources.StringResolver.Get(-1990970975 ^ -1990974373), default(int?));
       }
       set
       {
-        this.GetStore().Set(Resources.StringResolver.MffXXl85AT(-1888367993 ^ -1888362627), (object) (int) value);
+        this.GetStore().Set(Resources.StringResolver.Get(-1888367993 ^ -1888362627), (object) (int) value);
         // Change notifications are raised after the new value is written, so bound controls read
         // the updated state.
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(-1832529145 ^ -1832527607), Resources.StringResolver.MffXXl85AT(-463749492 >> 6 ^ -7243534), Resources.StringResolver.MffXXl85AT(unchecked (-1681701091 + -741599224) ^ 1871663345));
+        this.SetProperty(Resources.StringResolver.Get(-1832529145 ^ -1832527607), Resources.StringResolver.Get(-463749492 >> 6 ^ -7243534), Resources.StringResolver.Get(unchecked (-1681701091 + -741599224) ^ 1871663345));
       }
     }
 

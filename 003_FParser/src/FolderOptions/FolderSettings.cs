@@ -11,7 +11,7 @@ namespace FolderOptions
     /// </summary>
     internal class FolderSettings : SettingsBase
     {
-    public override string Header => Resources.StringResolver.MffXXl85AT(-137980168 << 1 ^ -275956756);
+    public override string Header => Resources.StringResolver.Get(-137980168 << 1 ^ -275956756);
 
     internal FolderSettings(XElement element)
       : base(element)
@@ -24,14 +24,14 @@ namespace FolderOptions
       {
         // Stored integer cast to ClockResolution; any value other than the three modes makes
         // BuildName return an empty name.
-        return (ClockResolution) this.GetStore().GetInt(Resources.StringResolver.MffXXl85AT(~-128664016 ^ 128668725), default(int?));
+        return (ClockResolution) this.GetStore().GetInt(Resources.StringResolver.Get(~-128664016 ^ 128668725), default(int?));
       }
       set
       {
-        this.GetStore().Set(Resources.StringResolver.MffXXl85AT(-137980168 << 1 ^ -275957750), (object) (int) value);
+        this.GetStore().Set(Resources.StringResolver.Get(-137980168 << 1 ^ -275957750), (object) (int) value);
         // Notifications follow the write so every mode flag bound to this state refreshes
         // together.
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(149045815 ^ 149047353), Resources.StringResolver.MffXXl85AT(764799174 ^ 764798738), Resources.StringResolver.MffXXl85AT(-115834844 ^ -115829234));
+        this.SetProperty(Resources.StringResolver.Get(149045815 ^ 149047353), Resources.StringResolver.Get(764799174 ^ 764798738), Resources.StringResolver.Get(-115834844 ^ -115829234));
       }
     }
 
@@ -74,54 +74,54 @@ namespace FolderOptions
     /// </summary>
     public string suffixTime
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(-305131421 ^ -305134045));
-      set => GetStore().Set(Resources.StringResolver.MffXXl85AT(220941554 ^ 220945074), (object) value);
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(-305131421 ^ -305134045));
+      set => GetStore().Set(Resources.StringResolver.Get(220941554 ^ 220945074), (object) value);
     }
 
     public string suffixShortTime
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(-2147061187 ^ -2147064731));
-      set => GetStore().Set(Resources.StringResolver.MffXXl85AT(1234901330 ^ 883253183 ^ 2101235893), (object) value);
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(-2147061187 ^ -2147064731));
+      set => GetStore().Set(Resources.StringResolver.Get(1234901330 ^ 883253183 ^ 2101235893), (object) value);
     }
 
     public string prefix
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(1124753578 ^ 1124759248));
-      set => GetStore().Set(Resources.StringResolver.MffXXl85AT(unchecked (-(698228239)) ^ -698222709), (object) value);
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(1124753578 ^ 1124759248));
+      set => GetStore().Set(Resources.StringResolver.Get(unchecked (-(698228239)) ^ -698222709), (object) value);
     }
 
     public string id1
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(637799538 ^ 637803256));
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(637799538 ^ 637803256));
       set
       {
         // The id setters also raise a change notification, unlike the prefix and separator
         // setters, so only id edits update bound views.
-        GetStore().Set(Resources.StringResolver.MffXXl85AT(-1925731827 ^ -1925727097), (object) value);
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(-339412935 ^ -339415373));
+        GetStore().Set(Resources.StringResolver.Get(-1925731827 ^ -1925727097), (object) value);
+        this.SetProperty(Resources.StringResolver.Get(-339412935 ^ -339415373));
       }
     }
 
     public string id2
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(1395720845 ^ 1395725337));
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(1395720845 ^ 1395725337));
       set
       {
-        GetStore().Set(Resources.StringResolver.MffXXl85AT(unchecked (-(427587050)) ^ -427582334), (object) value);
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(-887788436 ^ -887784712));
+        GetStore().Set(Resources.StringResolver.Get(unchecked (-(427587050)) ^ -427582334), (object) value);
+        this.SetProperty(Resources.StringResolver.Get(-887788436 ^ -887784712));
       }
     }
 
     public string separator
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(1644458604 << 1 ^ -1006046650));
-      set => GetStore().Set(Resources.StringResolver.MffXXl85AT(-543106891 ^ -543109589), (object) value);
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(1644458604 << 1 ^ -1006046650));
+      set => GetStore().Set(Resources.StringResolver.Get(-543106891 ^ -543109589), (object) value);
     }
 
     public string suffix
     {
-      get => (string) GetStore().GetStringElement(Resources.StringResolver.MffXXl85AT(-124381837 ^ -124386361));
-      set => GetStore().Set(Resources.StringResolver.MffXXl85AT(-803207601 >> 1 ^ -401599085), (object) value);
+      get => (string) GetStore().GetStringElement(Resources.StringResolver.Get(-124381837 ^ -124386361));
+      set => GetStore().Set(Resources.StringResolver.Get(-803207601 >> 1 ^ -401599085), (object) value);
     }
   }
 }

@@ -13,16 +13,16 @@ namespace GenreTabs
         /// <summary>
         /// The header comes from this override rather than being assigned in the constructor.
         /// </summary>
-        public override string TabHeader { get { return Resources.StringResolver.MffXXl85AT(-1319453279 ^ -1319460689); } }
+        public override string TabHeader { get { return Resources.StringResolver.Get(-1319453279 ^ -1319460689); } }
 
         internal GenreTab(string name, XElement element)
             : base(name, element)
         {
             GetParseState()
-                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-341338970 + 382003004) ^ 40658700), 10, true)
-                .AddAscending(Resources.StringResolver.MffXXl85AT(-803091096 ^ -1016452450 ^ 323746514), 45, true)
-                .AddAscending(Resources.StringResolver.MffXXl85AT(1815714567 ^ 1815709245), 99, true)
-                .AddAscending(Resources.StringResolver.MffXXl85AT(-431572721 ^ -431578017), 45, true);
+                .AddDescending(Resources.StringResolver.Get(unchecked(-341338970 + 382003004) ^ 40658700), 10, true)
+                .AddAscending(Resources.StringResolver.Get(-803091096 ^ -1016452450 ^ 323746514), 45, true)
+                .AddAscending(Resources.StringResolver.Get(1815714567 ^ 1815709245), 99, true)
+                .AddAscending(Resources.StringResolver.Get(-431572721 ^ -431578017), 45, true);
         }
 
         internal override void OnReset()

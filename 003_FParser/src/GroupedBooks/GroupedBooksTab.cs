@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Linq;
-using tkPnmg7aLsebHa1SM4u;
+using BookGenres;
 using Tabs;
 
 namespace GroupedBooks
@@ -15,10 +15,10 @@ namespace GroupedBooks
             : base(name, element)
         {
             GetParseState()
-                .AddDescending(Resources.StringResolver.MffXXl85AT(685477708 ^ 685478826), 10, false)
-                .AddDescending(Resources.StringResolver.MffXXl85AT(139141425 >> 2 ^ 34783810), 10, true)
-                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-(219085825)) ^ -219078895), 10, true);
-            TabHeader = Resources.StringResolver.MffXXl85AT(-1790698311 ^ -1790705223);
+                .AddDescending(Resources.StringResolver.Get(685477708 ^ 685478826), 10, false)
+                .AddDescending(Resources.StringResolver.Get(139141425 >> 2 ^ 34783810), 10, true)
+                .AddDescending(Resources.StringResolver.Get(unchecked(-(219085825)) ^ -219078895), 10, true);
+            TabHeader = Resources.StringResolver.Get(-1790698311 ^ -1790705223);
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace ItemRows
                 // only rows that moved.
                 if (position == value) return;
                 position = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(932730341 << 6 ^ -434805256));
+                SetProperty(Resources.StringResolver.Get(932730341 << 6 ^ -434805256));
             }
         }
 
@@ -45,7 +45,7 @@ namespace ItemRows
             {
                 // Notifies on every set, even for the same value.
                 indexChanged = value;
-                SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-(698228239)) ^ -698221257));
+                SetProperty(Resources.StringResolver.Get(unchecked(-(698228239)) ^ -698221257));
             }
         }
     }

@@ -10,7 +10,7 @@ namespace NodeSettings
     internal class SettingsBase : FParser.BaseNotify
     {
         private XmlElementModel.XmlElementBase element;
-        public virtual string Header => Resources.StringResolver.MffXXl85AT(1083122843 ^ 1083126081);
+        public virtual string Header => Resources.StringResolver.Get(1083122843 ^ 1083126081);
 
         protected XmlElementModel.XmlElementBase GetStore() => this.element;
 

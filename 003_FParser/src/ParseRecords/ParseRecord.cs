@@ -33,7 +33,7 @@ namespace ParseRecords
 		/// </summary>
 		public override string ToString()
 		{
-			return (owner.IndexOfEntry(this) + 1).ToString() + Resources.StringResolver.MffXXl85AT(-551057455 ^ -551051817) + GetLines()[0].ToString() + Resources.StringResolver.MffXXl85AT(1234901330 ^ 883253183 ^ 2101239011);
+			return (owner.IndexOfEntry(this) + 1).ToString() + Resources.StringResolver.Get(-551057455 ^ -551051817) + GetLines()[0].ToString() + Resources.StringResolver.Get(1234901330 ^ 883253183 ^ 2101239011);
 		}
 
 		private ParseResults.ParseResultList owner;

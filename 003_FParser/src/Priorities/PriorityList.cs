@@ -19,7 +19,7 @@ namespace Priorities
         /// </summary>
         internal PriorityList(string path, IEnumerable<Series> seriesList)
         {
-            file = path + Resources.StringResolver.MffXXl85AT(738563782 ^ 738560594);
+            file = path + Resources.StringResolver.Get(738563782 ^ 738560594);
 
             try
             {

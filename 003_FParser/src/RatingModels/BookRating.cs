@@ -47,7 +47,7 @@ namespace RatingModels
                 // Rounds to one decimal. Example: total 10 over 3 votes gives 3.333, then 33.33
                 // rounds to 33, giving 3.3.
                 nR = System.Math.Round(nR * 10) / 10;
-                return (nR.ToString()) + Resources.StringResolver.MffXXl85AT(-659176211 ^ -659169557) + votes.ToString() + Resources.StringResolver.MffXXl85AT(unchecked(-(427587050)) ^ -427585512);
+                return (nR.ToString()) + Resources.StringResolver.Get(-659176211 ^ -659169557) + votes.ToString() + Resources.StringResolver.Get(unchecked(-(427587050)) ^ -427585512);
             }
         }
 

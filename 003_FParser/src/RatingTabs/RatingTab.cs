@@ -16,11 +16,11 @@ namespace RatingTabs
             : base(name, element)
         {
             GetParseState()
-                .AddDescending(Resources.StringResolver.MffXXl85AT(9815970 ^ 9820996), 11, false)
-                .AddDescending(Resources.StringResolver.MffXXl85AT(-26460559 ^ -26463105), 11, true)
-                .AddDescending(Resources.StringResolver.MffXXl85AT(unchecked(-(1351861061)) ^ -1351867939), 11, false)
-                .AddAscending(Resources.StringResolver.MffXXl85AT(1393255992 ^ 1393261390), 1, true);
-            TabHeader = Resources.StringResolver.MffXXl85AT(1054649153 ^ 1054651959);
+                .AddDescending(Resources.StringResolver.Get(9815970 ^ 9820996), 11, false)
+                .AddDescending(Resources.StringResolver.Get(-26460559 ^ -26463105), 11, true)
+                .AddDescending(Resources.StringResolver.Get(unchecked(-(1351861061)) ^ -1351867939), 11, false)
+                .AddAscending(Resources.StringResolver.Get(1393255992 ^ 1393261390), 1, true);
+            TabHeader = Resources.StringResolver.Get(1054649153 ^ 1054651959);
         }
 
         internal override void OnReset()

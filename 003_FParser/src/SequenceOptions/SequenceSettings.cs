@@ -8,7 +8,7 @@ namespace SequenceOptions
     /// </summary>
     internal class SequenceSettings : NodeSettings.SettingsBase
     {
-    public override string Header => Resources.StringResolver.MffXXl85AT(unchecked (-(742357183)) ^ -742354555);
+    public override string Header => Resources.StringResolver.Get(unchecked (-(742357183)) ^ -742354555);
 
     public SequenceSettings(XElement element)
       : base(element)
@@ -22,15 +22,15 @@ namespace SequenceOptions
     {
       get
       {
-        return (SequenceMode) this.GetStore().GetInt(Resources.StringResolver.MffXXl85AT(576124733 ^ 576119495), default(int?));
+        return (SequenceMode) this.GetStore().GetInt(Resources.StringResolver.Get(576124733 ^ 576119495), default(int?));
       }
       set
       {
-        this.GetStore().Set(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763848), (object) (int) value);
+        this.GetStore().Set(Resources.StringResolver.Get(384766514 ^ 384763848), (object) (int) value);
         // Both flag names are notified because changing the one stored mode flips both flags at
         // once.
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(unchecked (970134272 + 2009123606) ^ -1315714876));
-        this.SetProperty(Resources.StringResolver.MffXXl85AT(-1888367993 ^ -1888363429));
+        this.SetProperty(Resources.StringResolver.Get(unchecked (970134272 + 2009123606) ^ -1315714876));
+        this.SetProperty(Resources.StringResolver.Get(-1888367993 ^ -1888363429));
       }
     }
 

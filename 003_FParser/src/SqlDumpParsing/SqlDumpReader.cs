@@ -58,7 +58,7 @@ namespace SqlDumpParsing
                 IEnumerable<string> lines = null;
                 // Files with this suffix are decompressed as gzip; every other path is read as
                 // plain text.
-                if (GetFilePath().EndsWith(Resources.StringResolver.MffXXl85AT(1348379555 ^ 1348385207),
+                if (GetFilePath().EndsWith(Resources.StringResolver.Get(1348379555 ^ 1348385207),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     using (var reader = new StreamReader(
@@ -83,7 +83,7 @@ namespace SqlDumpParsing
                 foreach (string line in lines)
                 {
                     // Only lines with this prefix carry rows; all others are skipped.
-                    if (line.StartsWith(Resources.StringResolver.MffXXl85AT(-339412935 ^ -339418585)))
+                    if (line.StartsWith(Resources.StringResolver.Get(-339412935 ^ -339418585)))
                     {
                         this.currentLine = line;
                         // Skips the fixed-length prefix so the search for the first '(' starts
@@ -205,7 +205,7 @@ namespace SqlDumpParsing
                 }
                 else
                 {
-                    throw new Exception(Resources.StringResolver.MffXXl85AT(-1030440893 ^ -1216218651 ^
+                    throw new Exception(Resources.StringResolver.Get(-1030440893 ^ -1216218651 ^
                                                                              1964333974));
                 }
 
@@ -247,13 +247,13 @@ namespace SqlDumpParsing
                 if (escapeCount > 0)
                 {
                     output = output.Replace(
-                            Resources.StringResolver.MffXXl85AT(-125079035 ^ -125081533),
-                            Resources.StringResolver.MffXXl85AT(-328789945 ^ -328791543))
-                        .Replace(Resources.StringResolver.MffXXl85AT(-1976469310 << 4 ^ -1558735244),
-                            Resources.StringResolver.MffXXl85AT(-1976469310 << 4 ^ -1558735236))
-                        .Replace(Resources.StringResolver.MffXXl85AT(524461250 ^ 524467872), "")
-                        .Replace(Resources.StringResolver.MffXXl85AT(-906278421 ^ -906275967),
-                            Resources.StringResolver.MffXXl85AT(unchecked(410326167 + -292147502) ^
+                            Resources.StringResolver.Get(-125079035 ^ -125081533),
+                            Resources.StringResolver.Get(-328789945 ^ -328791543))
+                        .Replace(Resources.StringResolver.Get(-1976469310 << 4 ^ -1558735244),
+                            Resources.StringResolver.Get(-1976469310 << 4 ^ -1558735236))
+                        .Replace(Resources.StringResolver.Get(524461250 ^ 524467872), "")
+                        .Replace(Resources.StringResolver.Get(-906278421 ^ -906275967),
+                            Resources.StringResolver.Get(unchecked(410326167 + -292147502) ^
                                                                 118178415));
                 }
 

@@ -20,7 +20,7 @@ namespace Tabs
 		{
 			// The partial download lives in a subfolder of the cache folder under the same file
 			// name, so a finished download can be moved onto the final path.
-			return Path.Combine(GetCacheFolder(), Resources.StringResolver.MffXXl85AT(~1586189402 ^ -1586185049), Path.GetFileName(Url));
+			return Path.Combine(GetCacheFolder(), Resources.StringResolver.Get(~1586189402 ^ -1586185049), Path.GetFileName(Url));
 		}
 
 		internal string GetSqlPath()
@@ -47,7 +47,7 @@ namespace Tabs
 			set
 			{
 				items = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554562705));
+				SetProperty(Resources.StringResolver.Get(-1554557313 ^ -1554562705));
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Tabs
 		internal void RunUpdate()
 		{
 			IsUpdating = true;
-			updateMessage = Resources.StringResolver.MffXXl85AT(1622201535 ^ 1622197153) + Url;
+			updateMessage = Resources.StringResolver.Get(1622201535 ^ 1622197153) + Url;
 			while (IsUpdating)
 			{
 				try
@@ -152,7 +152,7 @@ namespace Tabs
 					updateProgress = 0;
 					request = ((HttpWebRequest)WebRequest.Create(Url));
 					response = ((HttpWebResponse)request.GetResponse());
-					remoteLastModified = response.LastModified.ToString(Resources.StringResolver.MffXXl85AT(-1092706259 ^ -1092700399));
+					remoteLastModified = response.LastModified.ToString(Resources.StringResolver.Get(-1092706259 ^ -1092700399));
 					long contentLength = response.ContentLength;
 					// Only the headers are needed here, so the response is closed before any body
 					// is read.
@@ -173,7 +173,7 @@ namespace Tabs
 					{
 						break;
 					}
-					updateMessage = Resources.StringResolver.MffXXl85AT(-1451142878 ^ -1451145610) + TabHeader;
+					updateMessage = Resources.StringResolver.Get(-1451142878 ^ -1451145610) + TabHeader;
 					try
 					{
 						string directoryName = Path.GetDirectoryName(GetPartPath());
@@ -209,14 +209,14 @@ namespace Tabs
 					// errors only set the message and loop again.
 					if (httpWebResponse != null)
 					{
-						MessageBox.Show(Resources.StringResolver.MffXXl85AT(unchecked(473107326 - -1900415067) ^ -1921448799) + ex.Message + Resources.StringResolver.MffXXl85AT(-305131421 ^ -305133607) + httpWebResponse.StatusCode.ToString() + Resources.StringResolver.MffXXl85AT(unchecked(1914129034 - -242203289) ^ -2138631437) + httpWebResponse.StatusDescription + Resources.StringResolver.MffXXl85AT(-1660883658 ^ -1660880174), Resources.StringResolver.MffXXl85AT(-1660883658 ^ -1660881580));
+						MessageBox.Show(Resources.StringResolver.Get(unchecked(473107326 - -1900415067) ^ -1921448799) + ex.Message + Resources.StringResolver.Get(-305131421 ^ -305133607) + httpWebResponse.StatusCode.ToString() + Resources.StringResolver.Get(unchecked(1914129034 - -242203289) ^ -2138631437) + httpWebResponse.StatusDescription + Resources.StringResolver.Get(-1660883658 ^ -1660880174), Resources.StringResolver.Get(-1660883658 ^ -1660881580));
 						break;
 					}
-					updateMessage = Resources.StringResolver.MffXXl85AT(1393255992 ^ 1393262150) + ex.Message;
+					updateMessage = Resources.StringResolver.Get(1393255992 ^ 1393262150) + ex.Message;
 				}
 				catch (Exception ex2)
 				{
-					updateMessage = Resources.StringResolver.MffXXl85AT(-271643239 ^ -271641343) + ex2.Message;
+					updateMessage = Resources.StringResolver.Get(-271643239 ^ -271641343) + ex2.Message;
 				}
 			}
 			IsUpdating = false;
@@ -228,7 +228,7 @@ namespace Tabs
 			// RunUpdate's outer loop starts a new attempt.
 			if (e.Error != null)
 			{
-				updateMessage = Resources.StringResolver.MffXXl85AT(-1554557313 ^ -1554559275) + e.Error.Message;
+				updateMessage = Resources.StringResolver.Get(-1554557313 ^ -1554559275) + e.Error.Message;
 				downloadFailed = true;
 				return;
 			}
@@ -264,7 +264,7 @@ namespace Tabs
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(Resources.StringResolver.MffXXl85AT(1003208473 ^ 1003202527) + ex.Message, Resources.StringResolver.MffXXl85AT(unchecked(-1681701091 + -741599224) ^ 1871660545));
+				MessageBox.Show(Resources.StringResolver.Get(1003208473 ^ 1003202527) + ex.Message, Resources.StringResolver.Get(unchecked(-1681701091 + -741599224) ^ 1871660545));
 				return;
 			}
 			LastModified = remoteLastModified;
@@ -373,8 +373,8 @@ namespace Tabs
 			set
 			{
 				error = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-844457424 << 2) ^ 917139954));
-				SetProperty(Resources.StringResolver.MffXXl85AT(-906278421 ^ -906276693));
+				SetProperty(Resources.StringResolver.Get(unchecked(-844457424 << 2) ^ 917139954));
+				SetProperty(Resources.StringResolver.Get(-906278421 ^ -906276693));
 			}
 		}
 
@@ -395,7 +395,7 @@ namespace Tabs
 			set
 			{
 				hasSql = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(1083122843 ^ 1083129295));
+				SetProperty(Resources.StringResolver.Get(1083122843 ^ 1083129295));
 			}
 		}
 
@@ -408,7 +408,7 @@ namespace Tabs
 			set
 			{
 				isUpdating = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(384766514 ^ 384763772));
+				SetProperty(Resources.StringResolver.Get(384766514 ^ 384763772));
 			}
 		}
 
@@ -421,7 +421,7 @@ namespace Tabs
 			set
 			{
 				hasPart = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(-339412935 ^ -339418787));
+				SetProperty(Resources.StringResolver.Get(-339412935 ^ -339418787));
 			}
 		}
 
@@ -434,7 +434,7 @@ namespace Tabs
 			set
 			{
 				isOld = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(-1923085049 ^ 383313167 ^ -1682378370));
+				SetProperty(Resources.StringResolver.Get(-1923085049 ^ 383313167 ^ -1682378370));
 			}
 		}
 
@@ -447,7 +447,7 @@ namespace Tabs
 			set
 			{
 				isParsing = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-(219085825)) ^ -219080069));
+				SetProperty(Resources.StringResolver.Get(unchecked(-(219085825)) ^ -219080069));
 			}
 		}
 
@@ -460,7 +460,7 @@ namespace Tabs
 			set
 			{
 				progressValue = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(1003208473 ^ 1003202179)));
+				SetProperty(Resources.StringResolver.Get(unchecked(1003208473 ^ 1003202179)));
 			}
 		}
 
@@ -473,7 +473,7 @@ namespace Tabs
 			set
 			{
 				messageValue = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(1644458604 << 1) ^ -1006043806));
+				SetProperty(Resources.StringResolver.Get(unchecked(1644458604 << 1) ^ -1006043806));
 			}
 		}
 
@@ -486,7 +486,7 @@ namespace Tabs
 			set
 			{
 				hasUpdated = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-1149996492 + -2134954203) ^ 1010022529));
+				SetProperty(Resources.StringResolver.Get(unchecked(-1149996492 + -2134954203) ^ 1010022529));
 			}
 		}
 
@@ -499,7 +499,7 @@ namespace Tabs
 			set
 			{
 				parseSeconds = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(unchecked(-803091096 ^ -1016452450 ^ 323747334)));
+				SetProperty(Resources.StringResolver.Get(unchecked(-803091096 ^ -1016452450 ^ 323747334)));
 			}
 		}
 
@@ -565,7 +565,7 @@ namespace Tabs
 			{
 				GetCacheInfo().Url = value;
 				RefreshStatus();
-				SetProperty(Resources.StringResolver.MffXXl85AT(~-387959970 ^ 387959077));
+				SetProperty(Resources.StringResolver.Get(~-387959970 ^ 387959077));
 			}
 		}
 
@@ -579,12 +579,12 @@ namespace Tabs
 				{
 					return GetCacheInfo()?.LastModified;
 				}
-				return Resources.StringResolver.MffXXl85AT(970593979 ^ 1856431837 ^ 1467803276);
+				return Resources.StringResolver.Get(970593979 ^ 1856431837 ^ 1467803276);
 			}
 			set
 			{
 				GetCacheInfo().LastModified = value;
-				SetProperty(Resources.StringResolver.MffXXl85AT(1054649153 ^ 1054650063));
+				SetProperty(Resources.StringResolver.Get(1054649153 ^ 1054650063));
 			}
 		}
 

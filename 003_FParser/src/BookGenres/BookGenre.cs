@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Converters;
 
-namespace tkPnmg7aLsebHa1SM4u
+namespace BookGenres
 {
     class BookGenre
     {

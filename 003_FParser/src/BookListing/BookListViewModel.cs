@@ -164,40 +164,40 @@ namespace BookListing
                     this.fitSize += fileSize;
                     // Estimated compressed size as a percentage of the file size; unknown or null
                     // types keep 100, meaning no reduction.
-                    int num = 100;
+                    int compressedPercent = 100;
                     string fileType = book.FileType;
                     if (fileType != null)
                     {
                         if (fileType == Resources.StringResolver.Get(643803039 ^ 643807165))
                         {
-                            num = 48;
+                            compressedPercent = 48;
                         }
                         else if (fileType == Resources.StringResolver.Get(-328789945 ^ -328791353))
                         {
-                            num = 90;
+                            compressedPercent = 90;
                         }
                         else if (fileType == Resources.StringResolver.Get(-981185855 ^ -981184437)
                                  || fileType == Resources.StringResolver.Get(952924774 << 5 ^ 428824178))
                         {
-                            num = 40;
+                            compressedPercent = 40;
                         }
                         else if (fileType == Resources.StringResolver.Get(-1990970975 ^ -1990972619))
                         {
-                            num = 21;
+                            compressedPercent = 21;
                         }
                         else if (fileType == Resources.StringResolver.Get(-1923085049 ^ 383313167 ^ -1682378090))
                         {
-                            num = 42;
+                            compressedPercent = 42;
                         }
                         else if (fileType == Resources.StringResolver.Get(-1302419857 ^ -1302414137))
                         {
-                            num = 32;
+                            compressedPercent = 32;
                         }
                     }
 
                     // Multiplying before dividing keeps precision: 1000 bytes at 48 gives 480,
                     // where dividing first would lose the fraction.
-                    this.fitSizeZip += fileSize * num / 100L;
+                    this.fitSizeZip += fileSize * compressedPercent / 100L;
                 }
             }
 

@@ -69,12 +69,11 @@ namespace FileNaming
                 {
                     from = filter.From;
                     string fromDate = Converters.DateConverter.IntToDate(from.Value);
-                    string str1 = fromDate.Replace(Resources.StringResolver.Get(-2067615322 ^ -2067614708), Resources.StringResolver.Get(1713286098 ^ 1713285740)) + Resources.StringResolver.Get(-866168647 >> 6 ^ -13535000);
+                    string fromText = fromDate.Replace(Resources.StringResolver.Get(-2067615322 ^ -2067614708), Resources.StringResolver.Get(1713286098 ^ 1713285740)) + Resources.StringResolver.Get(-866168647 >> 6 ^ -13535000);
                     from = filter.To;
                     string toDate = Converters.DateConverter.IntToDate(from.Value);
-                    string str2 = toDate.Replace(Resources.StringResolver.Get(-906278421 ^ -906277823), Resources.StringResolver.Get(~-387959970 ^ 387960095));
-                    string str3 = str1 + str2;
-                    name = name + str3;
+                    string toText = toDate.Replace(Resources.StringResolver.Get(-906278421 ^ -906277823), Resources.StringResolver.Get(~-387959970 ^ 387960095));
+                    name = name + fromText + toText;
                 }
                 // Short date mode keeps only the first seven characters of each converted date
                 // before the same replacement, so the result depends on the date text being at
@@ -82,11 +81,10 @@ namespace FileNaming
                 if (this.folder.State == ClockResolution.ShortTime)
                 {
                   from = filter.From;
-                  string str4 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(-1186726761 ^ -1186727619), Resources.StringResolver.Get(-1990970975 ^ -1990971361)) + Resources.StringResolver.Get(-1302419857 ^ -1302420539);
+                  string fromText = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(-1186726761 ^ -1186727619), Resources.StringResolver.Get(-1990970975 ^ -1990971361)) + Resources.StringResolver.Get(-1302419857 ^ -1302420539);
                   from = filter.To;
-                  string str5 = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(unchecked(-(427587050)) ^ -427585604), Resources.StringResolver.Get(-124381837 ^ -124382003));
-                  string str6 = str4 + str5;
-                  name = name + str6;
+                  string toText = Converters.DateConverter.IntToDate(from.Value).Substring(0, 7).Replace(Resources.StringResolver.Get(unchecked(-(427587050)) ^ -427585604), Resources.StringResolver.Get(-124381837 ^ -124382003));
+                  name = name + fromText + toText;
                 }
               }
             }

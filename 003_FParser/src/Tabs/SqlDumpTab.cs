@@ -309,8 +309,8 @@ namespace Tabs
 			parseTime = 0.0;
 			SetReader(new SqlDumpParsing.SqlDumpReader(GetSqlPath(), GetParseState()));
 			SetParseResults(new ParseResults.ParseResultList(this));
-			bool flag = GetReader().Parse(GetParseResults());
-			if (flag)
+			bool parsed = GetReader().Parse(GetParseResults());
+			if (parsed)
 			{
 				ApplyParseResults();
 			}
@@ -319,9 +319,9 @@ namespace Tabs
 				Error = GetReader().Error;
 			}
 			stopwatch.Stop();
-			parseTime = ((double)stopwatch.ElapsedMilliseconds / 1000.0);
+			parseTime = stopwatch.ElapsedMilliseconds / 1000.0;
 			IsParsing = false;
-			return flag;
+			return parsed;
 		}
 
 		internal virtual void ApplyParseResults()

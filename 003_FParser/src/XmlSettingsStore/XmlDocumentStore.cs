@@ -80,12 +80,12 @@ namespace WindowLayout
         /// An absent or unparsable value reads as NaN, which lets callers tell "never saved" apart
         /// from 0.
         /// </summary>
-        internal double Left { get => GetDouble(nameof(Left)); set => Set(nameof(Left),(object)value); }
+        internal double Left { get => GetDouble(nameof(Left)); set => Set(nameof(Left), value); }
 
-        internal double Top { get => GetDouble(nameof(Top)); set => Set(nameof(Top), (object)value); }
+        internal double Top { get => GetDouble(nameof(Top)); set => Set(nameof(Top), value); }
 
-        internal double Width { get => GetDouble(nameof(Width)); set => Set(nameof(Width), (object)value); }
+        internal double Width { get => GetDouble(nameof(Width)); set => Set(nameof(Width), value); }
 
-        internal double Height { get => GetDouble(nameof(Height)); set => Set(nameof(Height), (object)value); }
+        internal double Height { get => GetDouble(nameof(Height)); set => Set(nameof(Height), value); }
     }
 }

@@ -444,9 +444,9 @@ namespace FParser.View.Flibusta {
 
                 XmlElementBase columnSettings = new(columnsSettings.GetOrCreateElement(membernamr));
                 column.DisplayIndex = columnSettings.GetInt(StringResolver.Get(1182768307 ^ -139672181 ^ -1311551464), column.DisplayIndex);
-                double num = columnSettings.GetDouble(StringResolver.Get(unchecked(-(80150780)) ^ -80151988));
-                if (num > 0.0) {
-                    column.Width = num;
+                double width = columnSettings.GetDouble(StringResolver.Get(unchecked(-(80150780)) ^ -80151988));
+                if (width > 0.0) {
+                    column.Width = width;
                 }
             }
         }

@@ -68,7 +68,7 @@ namespace RtfPreview
                         // can receive null for it.
                         Images = new List<ImageInfo>();
                     }
-                    int num = 0;
+                    int imageNumber = 0;
                     foreach (System.Windows.Controls.Image img in list)
                     {
                         try
@@ -77,7 +77,7 @@ namespace RtfPreview
                             if (bitmapSource == null) continue;
                             // The counter rises before the frozen check, so skipped frozen bitmaps
                             // still use up a number and the image labels can have gaps.
-                            ++num;
+                            ++imageNumber;
                             if (bitmapSource.IsFrozen) continue;
                             var pnge = new PngBitmapEncoder();
                             pnge.Frames.Add(BitmapFrame.Create(bitmapSource));
@@ -86,7 +86,7 @@ namespace RtfPreview
                             mst.Seek(0, SeekOrigin.Begin);
                             // ToArray holds the encoded PNG alone, without the buffer's unused tail.
                             var imageinfo = new Base.ImageInfo(mst.ToArray());
-                            imageinfo.Text = num + "_";
+                            imageinfo.Text = imageNumber + "_";
                             Images.Add(imageinfo);
                         }
                         catch (Exception) {}

@@ -215,19 +215,19 @@ namespace BookExport
             List<string> unMatchedFiles = new List<string>(7000);
             for (int j = 0; j < lines.Count; j++) {
                 var name = lines[j];
-                string name1 = GetMode()==InpVersion.Folder? name: AppUtilities.GetFileName(name);
-                if (string.IsNullOrWhiteSpace(name1)) continue;
-                var fileName = name1;
+                string bookKey = GetMode()==InpVersion.Folder? name: AppUtilities.GetFileName(name);
+                if (string.IsNullOrWhiteSpace(bookKey)) continue;
+                var fileName = bookKey;
                 ArchiveItem book;
                 if (GetStripExtensions()) {
                     // The first dot is used, not the last, so a name like "a.b.fb2" is looked up
                     // as "a"; a leading dot (k == 0) leaves the name whole.
-                    var k = name1.IndexOf('.');
+                    var k = bookKey.IndexOf('.');
                     if (k > 0) {
-                        name1 = name1.Substring(0, k);
+                        bookKey = bookKey.Substring(0, k);
                     }
                 }
-                if (booksByName.TryGetValue(name1, out book)) {
+                if (booksByName.TryGetValue(bookKey, out book)) {
                     if (GetStripExtensions()) {
                         book.Item.SetCustomFileName(fileName);
                     }
@@ -247,7 +247,7 @@ namespace BookExport
                     // A matched record is removed so a second file with the same name is reported
                     // as missing rather than matched twice, and so later folders cannot reclaim
                     // it.
-                    booksByName.Remove(name1);
+                    booksByName.Remove(bookKey);
                 }
                 else {
                     unMatchedFiles.Add(name);
@@ -275,14 +275,14 @@ namespace BookExport
                 var type = info.FileType.ToLower();
                 if (type==StringResolver.Get(4130)) return;
                 if (GetStripExtensions()) {
-                    var k0 = name.LastIndexOf('.');
-                    if (k0 > 0) {
+                    var lastDot = name.LastIndexOf('.');
+                    if (lastDot > 0) {
                         // With extensions stripped, the file type is taken from between the last
                         // two dots, e.g. "123.fb2.zip" gives "fb2"; a name with a single dot keeps
                         // the record's type.
-                        var k1 = name.LastIndexOf('.', k0 - 1);
-                        if (k1 > 0) {
-                            var filetype = name.Substring(k1 + 1, k0 - k1 - 1);
+                        var previousDot = name.LastIndexOf('.', lastDot - 1);
+                        if (previousDot > 0) {
+                            var filetype = name.Substring(previousDot + 1, lastDot - previousDot - 1);
                             info.SetCustomFileType(filetype);
                         }
                     }
@@ -393,8 +393,8 @@ namespace BookExport
                 sw.WriteLine(StringResolver.Get(5168));
             }
             sw.Write(StringResolver.Get(5182));
-            var x0 = Groups.Sum(en => en.Value.Items.Count);
-            sw.Write(x0.ToString());
+            var bookCount = Groups.Sum(en => en.Value.Items.Count);
+            sw.Write(bookCount.ToString());
             sw.WriteLine(StringResolver.Get(5260));
             sw.WriteLine(StringResolver.Get(5278));
             sw.Flush();
@@ -445,7 +445,7 @@ namespace BookExport
                     }
                     var fileName = kvp.Key;
                     var cards = kvp.Value.Items;
-                    var a0 = new StringBuilder();
+                    var inpLines = new StringBuilder();
                     foreach (var card in cards) {
                         var an = kvp.Value.Name;
                         // Group names that contain the separator get a trailing one, marking them
@@ -453,11 +453,11 @@ namespace BookExport
                         if (an.Contains(StringResolver.Get(262))) {
                             an += StringResolver.Get(262);
                         }
-                        a0.AppendLine(card.Item.BuildInpLine(an));
+                        inpLines.AppendLine(card.Item.BuildInpLine(an));
 
                         count++;
                     }
-                    if (a0.Length > 0) {
+                    if (inpLines.Length > 0) {
                         // At most one entry write runs at a time: the previous task is awaited
                         // before the next starts, because all tasks share one zip object; group
                         // building overlaps with the pending write.
@@ -466,7 +466,7 @@ namespace BookExport
                             var s = fileName;
                             var stream = new MemoryStream();
                             var sw = new StreamWriter(stream);
-                            sw.Write(a0.ToString());
+                            sw.Write(inpLines.ToString());
                             sw.Flush();
                             stream.Position = 0;
                             zip.AddStream(ZipArchive.ZipCompression.Deflate, s, stream, DateTime.Now, null);

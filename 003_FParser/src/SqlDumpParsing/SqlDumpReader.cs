@@ -196,12 +196,12 @@ namespace SqlDumpParsing
             // empty string.
             if (this.currentLine[this.position - 1] == 'N')
             {
-                var int32 = currentLine.IndexOfAny(new[] { ',', ')' }, position);
+                var separator = currentLine.IndexOfAny(new[] { ',', ')' }, position);
                 // The separator is searched from position, so it is always at least position and
                 // never zero here.
-                if (int32 > 0)
+                if (separator > 0)
                 {
-                    this.position = int32 + 1;
+                    this.position = separator + 1;
                 }
                 else
                 {

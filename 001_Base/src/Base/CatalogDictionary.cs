@@ -111,13 +111,13 @@ namespace Base
 			{
 				if(IsStopped)
 					break;
-				var code1 = AppUtilities.GetFileName(f);
+				var fileName = AppUtilities.GetFileName(f);
 				// A zip with a book extension inside its name, e.g. "x.fb2.zip", stays a single
 				// file; other zips are opened and each inner folder becomes a key.
-				if(code1.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)
-				   && !isBook(code1))//some zips is not books
+				if(fileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)
+				   && !isBook(fileName))//some zips is not books
 				{
-					d.Add(code1, null);
+					d.Add(fileName, null);
 					try
 					{
 						Dictionary<string,Dictionary<string,int?>> dz =
@@ -128,7 +128,7 @@ namespace Base
 							if(dd.Value.Count > 0)
 							{
 								// E.g. "a\b" + "lib.zip" + "sub" gives "a\b\lib.zip\sub".
-								string entry = AppUtilities.TrimSeparator($"{path}\\{code1}\\{dd.Key}");
+								string entry = AppUtilities.TrimSeparator($"{path}\\{fileName}\\{dd.Key}");
 								Dict.Add(entry, dd.Value);
 								TotalEntries += dd.Value.Count;
 							}
@@ -142,7 +142,7 @@ namespace Base
 					}
 				}
 				else
-					d.Add(code1, null);
+					d.Add(fileName, null);
 			}
 			// A folder without files adds no key, and an existing key keeps its first value.
 			if(d.Count > 0 && !Dict.ContainsKey(path))

@@ -177,8 +177,7 @@ namespace Base {
 								string lastName = "";
 								while (auth.Read()) {
 									if (auth.NodeType == XmlNodeType.Element) {
-										string name1 = auth.Name;
-										switch (name1) {
+										switch (auth.Name) {
 											case "last-name":
 												lastName = auth.ReadString();
 												break;

@@ -70,7 +70,7 @@ namespace Base.EpubSharp
         {
             get
             {
-                string s1 = "";
+                string dates = "";
                  
                 // Each date is rewritten in place, so the normalized text also stays in the book's
                 // metadata.
@@ -83,12 +83,12 @@ namespace Base.EpubSharp
                         // 5, 2001" becomes "2001-03-05". Text it cannot parse is kept unchanged.
                         o.Text = outDate.ToString("yyyy-MM-dd");
                     }
-                    s1 = s1 + o.Text + ":";
+                    dates = dates + o.Text + ":";
                 }
 
                 // This drops the trailing separator, e.g. "2001-03-05:2002:" becomes
                 // "2001-03-05:2002".
-                return s1.TrimEnd(new char[]{':', ' '});                
+                return dates.TrimEnd(new char[]{':', ' '});                
             }
         }
 
@@ -96,19 +96,19 @@ namespace Base.EpubSharp
         {
             get
             {
-                string s1 = book?.Format?.Opf?.Metadata?.Languages?.FirstOrDefault();  
+                string lang = book?.Format?.Opf?.Metadata?.Languages?.FirstOrDefault();  
                 // Only the first language is used, cut to a lowercase two-letter prefix, so
                 // "en-US" becomes "en". A missing or one-character value gives "".
-                if (s1?.Count() > 1)
+                if (lang?.Count() > 1)
                 {
-                    s1 = s1.Substring(0, 2).ToLower();
+                    lang = lang.Substring(0, 2).ToLower();
                 }
                 else
                 {
-                    s1 = "";
+                    lang = "";
                 }
 
-                return s1;
+                return lang;
             }
         }
 
@@ -117,20 +117,20 @@ namespace Base.EpubSharp
             this.filename = file;
             this.book = EpubReader.ReadBookMeta(stream);
 
-            string t1 = (book?.Format.Opf.Metadata.Types).MergeStrings(":");
-            string t2 = (book?.Format.Opf.Metadata.Subjects).MergeStrings(":");
+            string types = (book?.Format.Opf.Metadata.Types).MergeStrings(":");
+            string subjects = (book?.Format.Opf.Metadata.Subjects).MergeStrings(":");
 
             // Types come first and Subjects are appended after one colon, e.g. "Novel" and
             // "Fantasy" give "Novel:Fantasy". If either is absent, the other is used alone.
-            genre = t1;
+            genre = types;
             if (genre.IsNull())
             {
-                genre = t2;
+                genre = subjects;
             }
-            else if(!t2.IsNull())
+            else if(!subjects.IsNull())
             {
                 // Merge the two strings with a single colon
-                genre = genre + ":" + t2;
+                genre = genre + ":" + subjects;
             }            
         }
     }    

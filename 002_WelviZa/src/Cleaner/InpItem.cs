@@ -57,9 +57,9 @@ namespace WelviZa.Cleaner
         public string copy { get => iscopy ? "copy" : ""; }
         public string fullname => catalog + @"\" + file;
 
-        private bool _wtkExclude;
+        private bool _IsExclude;
         public bool IsExclude {
-            get { return _wtkExclude; } set { _wtkExclude = value; FirePropertyChanged("IsExclude"); } }
+            get { return _IsExclude; } set { _IsExclude = value; FirePropertyChanged("IsExclude"); } }
 
         public bool IsSelected;
 
